@@ -1,0 +1,78 @@
+/*
+ * Draws its text in blue into an off-screen bitmap, underlines it, and copies the bitmap to the
+ * screen in one step. Setting Text resizes the control to the measured text, and that measured
+ * width becomes the underline length.
+ */
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace Garrevik.Handy.Gui
+{
+    public class HandyLink : Control
+    {
+        Bitmap m_bmp;
+        Graphics m_graphics;
+        SolidBrush TextColor;
+        Pen m_pen;
+        int TextWidth;
+
+        public HandyLink()
+            : base()
+        {
+            // Stays 0 until Text changes, so before then the underline has no length.
+            this.TextWidth = 0;
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            CreateMemoryBitmap();
+            CreateGdiObjects();
+
+            m_graphics.Clear(Parent.BackColor);
+
+            // The underline sits one pixel above the measured text height, so it falls inside a
+            // bitmap whose height is that same measure.
+            int height = (int)m_graphics.MeasureString(this.Text, Font).Height;
+            height--;
+            m_graphics.DrawString(this.Text, Font, TextColor, 0, 0);
+            m_graphics.DrawLine(m_pen, 0, height, TextWidth, height);
+
+            e.Graphics.DrawImage(m_bmp, 0, 0);
+        }
+
+        protected override void OnTextChanged(EventArgs e)
+        {
+            // The bitmap is made here only so there is a Graphics to measure the new text with.
+            CreateMemoryBitmap();
+
+            Size TextSize = m_graphics.MeasureString(this.Text, Font).ToSize();
+            // Changing Size makes CreateMemoryBitmap build a new bitmap of matching size at the
+            // next paint.
+            this.Size = TextSize;
+            this.TextWidth = TextSize.Width;
+        }
+
+        private void CreateMemoryBitmap()
+        {
+            // The bitmap and its Graphics are reused as long as the control keeps its size.
+            if ((m_bmp == null) || (m_bmp.Width != Width) || (m_bmp.Height != Height))
+            {
+                m_bmp = new Bitmap(this.Width, this.Height);
+                m_graphics = Graphics.FromImage(m_bmp);
+            }
+        }
+
+        private void CreateGdiObjects()
+        {
+            if (TextColor == null)
+            {
+                TextColor = new SolidBrush(Color.Blue);
+            }
+            if (m_pen == null)
+            {
+                m_pen = new Pen(Color.Blue);
+            }
+        }
+    }
+}

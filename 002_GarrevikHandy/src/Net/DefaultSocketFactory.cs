@@ -1,0 +1,10 @@
+using Garrevik.Handy.Net.GSL;
+
+namespace Garrevik.Handy.Net
+{
+	public class DefaultSocketFactory : SocketFactory
+	{
+		public DefaultSocketFactory(): base()
+		{}
+	}
+}

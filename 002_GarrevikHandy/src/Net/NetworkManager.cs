@@ -1,0 +1,238 @@
+using System;
+using System.Net;
+using Microsoft.WindowsCE.Forms;
+using System.Runtime.InteropServices;
+
+
+namespace Garrevik.Handy.Net
+{
+	/// <summary>
+	/// EventHandlers are not thread safe.
+	/// </summary>
+	public sealed class NetworkManager : IDisposable
+	{
+		private const int WM_USER = 0x0400;
+		public const int WM_CHANGE_STATUS  = 6025;
+		
+		private IPAddress			_ipAddress;
+		private System.Threading.Thread	_t;
+
+		private bool				userIsConnected;
+		private bool				systemIsConnected;
+		private bool				isConnected;
+
+		private void _initclass()
+		{
+			userIsConnected=true;
+			systemIsConnected=SystemIsConnected();
+			isConnected=userIsConnected&&systemIsConnected;
+		}
+
+
+		public static NetworkManager getInstance()
+		{
+			if (manager==null)
+			{
+				throw new Exception("Manager not initialized");
+			}
+			return manager;
+		}
+
+		public static NetworkManager getInstance(int interval)
+		{
+			if (manager==null)
+			{
+				manager=new NetworkManager(true,interval);
+				manager.NetworkConnected+=new NetworkConnectedEventHandler(manager_NetworkConnected);
+				manager.EnableRaisingEvents=true;
+			}
+
+			return manager;
+		}
+
+		private bool	_notify = false;
+		private bool	_isRunning = false;
+		private int		_interval = 10;
+
+		private System.Collections.ArrayList listeners=new System.Collections.ArrayList();
+
+		
+		private NetworkManager(bool enableEvents, int interval)
+		{
+			_initclass();
+			this.Interval = interval;
+			this.EnableRaisingEvents = enableEvents;
+		}
+
+		
+		public bool EnableRaisingEvents
+		{
+			get
+			{
+				return _notify;
+			}
+			set
+			{
+				_notify	= value;
+				if (_notify)
+				{
+					// check if thread is running after first creation.
+					SetUpNotification(); 
+				}
+			}
+		}
+
+		public int Interval
+		{
+			get
+			{
+				return _interval;
+			}
+			set
+			{
+				_interval = value;
+			}
+		}
+
+		public IPAddress IPAddress
+		{
+			get
+			{
+				return _ipAddress;
+			}
+		}
+
+		public bool IsConnected
+		{
+			get
+			{
+				return isConnected;
+			}
+			set
+			{
+				userIsConnected=value;
+				if (NetworkConnected!=null)
+				{
+					isConnected=value;
+					NetworkConnected(this, new NetworkEventArgs(value));
+				}
+			}
+		}
+
+		#region IDisposable Members
+		void IDisposable.Dispose()
+		{
+			this.EnableRaisingEvents = false;
+			// wait for the backround thread to signal it has quit..
+			while(_isRunning)
+			{
+				System.Threading.Thread.Sleep(250);
+			}
+		}
+		#endregion
+
+		public event NetworkConnectedEventHandler NetworkConnected;
+		
+		[DllImport("CoreDll.dll")]
+		private static extern IntPtr SendMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam);
+
+
+		public delegate void NetworkConnectedEventHandler(object sender, EventArgs e);
+
+		public void addListener(INetworkStatusListener listener)
+		{
+			listeners.Add(listener);
+		}
+
+		public void removeListener(INetworkStatusListener listener)
+		{
+			listeners.Remove(listener);
+		}
+
+		private bool SystemIsConnected()
+		{
+			try 
+			{
+				string hostName = Dns.GetHostName ();
+				IPHostEntry hostEntry = Dns.GetHostByName (hostName);
+				string checkIPAddress=hostEntry.AddressList [0].ToString();
+				systemIsConnected=checkIPAddress!=IPAddress.Parse("127.0.0.1").ToString();
+				_ipAddress=IPAddress.Parse(checkIPAddress);
+			}
+			catch (Exception)
+			{
+				systemIsConnected=false;
+			}
+			return systemIsConnected;
+		}
+
+		
+		private void SetUpNotification()
+		{
+			if (!_isRunning)
+			{
+				_t = new System.Threading.Thread(new System.Threading.ThreadStart(StartBackground));
+				_t.Start();
+			}
+		}
+
+		private void StartBackground()
+		{
+			_isRunning = true;
+			while (_notify)
+			{
+				if (systemIsConnected)
+				{
+					if (!SystemIsConnected())
+						OnNetworkConnected(false);
+				}
+				else
+				{
+					if (SystemIsConnected())
+						OnNetworkConnected(true);
+				}
+				if (_notify)
+					System.Threading.Thread.Sleep(_interval*1000); // Wait
+			}
+			
+			_isRunning = false;
+		}
+
+
+		private void OnNetworkConnected(bool systemConnected)
+		{
+			if (NetworkConnected != null)
+			{
+				isConnected=systemConnected && userIsConnected;
+				NetworkConnected(this, new NetworkEventArgs(isConnected));
+			}
+		}
+
+		private static NetworkManager manager;
+
+		private static void manager_NetworkConnected(object sender, EventArgs e)
+		{
+			NetworkEventArgs nea=(NetworkEventArgs)e;
+			NetworkManager manager=(NetworkManager)sender;
+			bool Connected=nea.Connected;
+			foreach (INetworkStatusListener listener in manager.listeners)
+			{
+				MessageWindow window=listener.GetMessageWindow();
+				
+				if (window==null)
+				{
+					listener.ChangeState(Connected);
+				}
+				else
+				{
+					IntPtr hwnd = window.Hwnd; 
+					int flag=0;
+					if (Connected)
+						flag=1;
+					SendMessage(hwnd, WM_CHANGE_STATUS, flag, 0);
+				}
+			}
+			
+		}
+	}
+}

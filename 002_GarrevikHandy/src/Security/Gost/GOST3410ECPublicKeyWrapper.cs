@@ -1,0 +1,88 @@
+using System;
+using Garrevik.Security.Core;
+using Garrevik.Handy.Util;
+
+namespace Garrevik.Handy.Security.Gost
+{
+	public class GOST3410ECPublicKeyWrapper : PublicKey
+	{
+		private GOST3410ECPublicKey key;
+		
+		public GOST3410ECPublicKeyWrapper(GOST3410ECPublicKey key)
+		{
+			this.key = key;
+		}
+		
+		public GOST3410ECPublicKeyWrapper(GOST3410ECParams ecParams, byte[] Qc)
+		{
+			key = new GOST3410ECPublicKey(ecParams, Qc);
+		}
+		
+		public GOST3410ECPublicKeyWrapper(GOST3410ECParams ecParams, byte[] Qx, byte[] Qy)
+		{
+			key = new GOST3410ECPublicKey(ecParams, Qx, Qy);
+		}
+		
+		public GOST3410ECPublicKey GetKey()
+		{
+			return key;
+		}
+		
+		public byte[] GetQc()
+		{
+			return key.GetQc();
+		}
+		
+		public byte[] GetQx()
+		{
+			return key.GetQx();
+		}
+		
+		public byte[] GetQy()
+		{
+			return key.GetQy();
+		}
+		
+		public AlgParamSpec GetAlgParams()
+		{
+			return new GOST3410ECParamsWrapper(key.GetParams());
+		}
+		
+		public GOST3410ECParams GetParams()
+		{
+			return key.GetParams();
+		}
+		
+		public byte[] GetEncoded()
+		{
+			byte[] QxTemp = key.GetQx();
+			byte[] QyTemp = key.GetQy();
+			byte[] buffer = new byte[QxTemp.Length + QyTemp.Length];
+			System.Array.Copy(QxTemp, 0, buffer, 0, QxTemp.Length);
+			System.Array.Copy(QyTemp, 0, buffer, QxTemp.Length, QyTemp.Length);
+			return buffer;
+		}
+		
+		public override bool Equals(System.Object obj)
+		{
+			if (((System.Object) this) == obj)
+			{
+				return true;
+			}
+			
+			if (!(obj is GOST3410ECPublicKeyWrapper))
+			{
+				return false;
+			}
+			
+			GOST3410ECPublicKeyWrapper other = (GOST3410ECPublicKeyWrapper) obj;
+			
+			GOST3410ECPublicKey thisKey = other.GetKey();
+			GOST3410ECParams thisParams = thisKey.GetParams();
+			GOST3410ECParams thatParams = key.GetParams();
+			
+			bool ret = thisParams.Equals(thatParams) && Utils.equalsBlock(thisKey.GetQx(), key.GetQx()) && Utils.equalsBlock(thisKey.GetQy(), key.GetQy());
+			return ret;
+		}
+	}
+}

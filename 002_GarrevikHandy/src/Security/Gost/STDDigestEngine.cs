@@ -1,0 +1,34 @@
+using IInitable = Garrevik.Security.Core.IInitable;
+using IReset = Garrevik.Security.Core.IReset;
+using Garrevik.Security.Core;
+using Garrevik.Handy.Util;
+
+namespace Garrevik.Handy.Security.Gost
+{
+	internal sealed class STDDigestEngine : Digest
+	{
+		private GOST3411Digest engine;
+		
+		public STDDigestEngine(GOST28147CipherParams param)
+		{
+			engine = new GOST3411Digest(param);
+		}
+		
+		public override void init(byte[] s)
+		{
+			engine.Init(s);
+		}
+		
+		public override void update(byte[] m, int offset, int len)
+		{
+			engine.Update(m, offset, len);
+		}
+		
+		public override byte[] doFinal()
+		{
+			byte[] tmp = engine.DoFinal();
+			Utils.swapByteOrder(tmp, 0, tmp, 0, tmp.Length, tmp.Length);
+			return tmp;
+		}
+	}
+}

@@ -1,0 +1,388 @@
+using System;
+using System.IO;
+using System.Collections;
+
+using Garrevik.Handy.Security.Gost;
+using Garrevik.Handy.Util.Xml;
+using Garrevik.Handy.Util;
+using Garrevik.Security.Core;
+
+namespace Garrevik.Handy.Security
+{
+
+	/// <title>Хранилище ключей</title>
+	/// <summary>
+	///  Класс предсатвляет собой узракализованное хранилище электронно-цифровых
+	///  подписий.
+	/// </summary>
+	internal class KeyStore
+	{
+
+		private Hashtable entries = new Hashtable();
+		public static byte[] CIPHER_SYNC = new byte[]
+		{90,90,90,90,90,90,90,90};
+
+		internal const int VER_2_0_1  = 201;
+		internal const int VER_2_0_6  = 206;
+		internal const int VER_2_0_13 = 213;
+		internal const int VER_2_0_19 = 219;
+
+		private int version = VER_2_0_19;
+
+		public KeyStore()
+		{
+		}
+
+		public int getVersion()
+		{
+			return version;
+		}
+
+		public static KeyStore load(Stream stream, char[] password)
+		{
+
+			if (stream == null) {
+				throw new NullReferenceException("input stream");
+			}
+
+			BinaryReader br = new BinaryReader(stream);
+
+			byte[] buf = br.ReadBytes(8);
+			byte[] xbuff = new byte[108];
+			int cnt;
+			int idx;
+			int readed;
+			int kstype;
+
+
+			if (buf[0] == 'i' &&
+				buf[1] == 'B' &&
+				buf[2] == 'K' &&
+				buf[3] == 'S' &&
+				buf[4] == 2 &&
+				buf[5] == 0 &&
+				buf[6] == 6 &&
+				buf[7] == 0
+			) { // v.2.6; OFB, no header
+				kstype = VER_2_0_6;
+			} else if (buf[0] == 'i' &&
+				buf[1] == 'B' &&
+				buf[2] == 'K' &&
+				buf[3] == 'S' &&
+				buf[4] == 2 &&
+				buf[5] == 0 &&
+				buf[6] == 19 &&
+				buf[7] == 0
+			) { // v.2.13; OFB, no header
+				kstype = VER_2_0_13;
+			} else {
+				// учитываем, что может быть считан меньший объем вместо оставшегося
+
+				Array.Copy(buf, 0, xbuff, 0, 8);
+				cnt = 0;
+
+				idx = 8;
+				while (idx < xbuff.Length)
+				{
+					cnt = br.Read(xbuff, idx, xbuff.Length - idx);
+					if (cnt <= 0)
+					{
+						break;
+					}
+					idx += cnt;
+				}
+
+				if (FileKeystoreShielder.checkHeader(xbuff, password))
+				{
+					kstype = VER_2_0_19;
+				}
+				else
+				{
+
+					throw new IOException("Not keystore.");
+				}
+			}
+
+			byte[] rest = new byte[1024];
+			MemoryStream byteStrem = new MemoryStream();
+
+			if (kstype == VER_2_0_19)
+			{
+				byteStrem.Write(xbuff, 0, 108);
+			}
+
+			readed = 0;
+			while((readed = br.Read(rest, 0, 1024)) > 0)
+			{
+				byteStrem.Write(rest, 0, readed);
+			}
+
+			byte[] decode = byteStrem.ToArray();
+			byte[] secretKey;
+			STDCipherOFB cipher;
+
+			if (kstype == VER_2_0_19) 
+			{
+				decode = FileKeystoreShielder.decodeKeystore(decode, password);
+			}
+			else
+			{
+				secretKey = makeSecretKey(null, password);
+				cipher = new STDCipherOFB(GOST28147CipherParams.DEFAULT_1);
+				cipher.init(Cipher.ENCRYPT_MODE, secretKey, CIPHER_SYNC);
+				cipher.crypt(decode, 0, decode, 0, decode.Length);
+			}
+
+			KeyStore ks = parseKeyStore(new StreamReader(new MemoryStream(decode)));
+
+			ks.version = kstype;
+
+			return ks;
+
+		}
+
+		public void setKey(KeyInfo info, PrivateKey plainKey, char[] keyPass)
+		{
+			if (info == null)	{
+				throw new NullReferenceException("key info");
+			}
+			if (info.system_name == null) {
+				throw new NullReferenceException("system name");
+			}
+			if (info.key_id == null) {
+				throw new NullReferenceException("key id");
+			}
+			if (info.key_alias == null) {
+				throw new NullReferenceException("key alias");
+			}
+			if (info.crypto_type == null) {
+				throw new NullReferenceException("crypto type");
+			}
+
+			KeyInfo nfo = info.copy();
+
+			byte[] buf = makeSecretKey(nfo.key_id, keyPass);	
+
+			Cipher cipher = getCipherOFB(buf);
+
+			byte[] encryptedKey = cipher.crypt(plainKey.GetEncoded());
+
+			KeyRecord record = new KeyRecord(
+				nfo, 
+				encryptedKey,
+				plainKey.GetAlgParams()
+			);
+
+			entries[nfo.key_alias] = record;
+
+		}
+
+		public PrivateKey getKey(String alias, char[] keyPass)
+		{
+			KeyRecord record = getKeyRecord(alias);
+
+			KeyInfo info = record.getKeyInfo();
+
+			byte[] encryptedKey = record.getKey();
+			int kversion = record.getVersion();
+
+			if (kversion < VER_2_0_6)
+			{
+				throw new Exception(version + "." + kversion);
+			}
+
+			byte[] secretKey = makeSecretKey(info.key_id, keyPass);	
+
+			Cipher cipher = getCipherOFB(secretKey);
+
+			encryptedKey = cipher.crypt(encryptedKey);
+
+			PrivateKey plainKey;
+
+            AlgParamSpec param = record.getKeyParam();
+
+            plainKey = KeyFactory.createPrivateKey(param, encryptedKey);
+				
+			return plainKey;
+
+		}
+
+		public KeyInfo getKeyInfo(String alias)
+		{
+			return getKeyRecord(alias).getKeyInfo().copy();
+		}
+
+		public AlgParamSpec getKeyParam(String alias)
+		{
+			return getKeyRecord(alias).getKeyParam();
+		}
+
+
+		public ICollection aliases()
+		{
+			return entries.Keys;
+		}
+
+		public ArrayList serials()
+		{
+			ArrayList list = new ArrayList();
+			
+			foreach (KeyRecord kr in entries.Values)
+			{
+				list.Add(kr.getKeyInfo().key_id);
+			}
+			return list;
+		}
+		public int size()
+		{
+			return entries.Count;
+		}
+
+		public bool containsKey(String alias)
+		{
+			return entries.ContainsKey(alias);
+		}
+
+		public void deleteKey(String alias)
+		{
+			entries.Remove(alias);
+		}
+
+		public void store(StreamWriter stream, char[] password)
+		{
+			XMLElement root = new XMLElement(true);
+			root.setName("KeyStore");
+			root.setAttribute("Version", "2.013");
+
+
+			foreach (KeyRecord kr in entries.Values)
+			{
+				root.addChild(kr.toXML());
+			}
+
+			MemoryStream bos = new MemoryStream();
+			using (StreamWriter writer = new StreamWriter(bos, new System.Text.UTF8Encoding()))
+			{
+				root.write(writer);
+				writer.Close();
+
+				{
+					byte[] xbytes;
+					Cipher cipher;
+					if (version != VER_2_0_19)
+					{
+						stream.Write('i');
+						stream.Write('B');
+						stream.Write('K');
+						stream.Write('S');
+						stream.Write(0x02);
+						stream.Write(0x00);
+						stream.Write(0x13);
+						stream.Write(0x00);
+
+						xbytes = makeSecretKey(null, password);
+						cipher = getCipherOFB(xbytes);
+						stream.Write((object)cipher.crypt(bos.GetBuffer()));
+					}
+					else
+					{
+                        FileKeystoreShielder.writeKeystore(stream, bos.GetBuffer(), password);
+					}
+					stream.Flush();
+				}
+			}
+		} 
+
+		static private byte[] makeSecretKey(String str, char[] c)
+		{
+			Digest md = CryptoFactory.getInstance().getDigestEngine();
+			return makeSecretKey(str, c, md);
+		}
+
+		static Cipher getCipherOFB(byte[] key)
+		{
+
+			Cipher cipher = CryptoFactory.getInstance().getCipherOFB();
+
+			cipher.init(Cipher.ENCRYPT_MODE, key, CIPHER_SYNC);
+
+			return cipher;
+
+		}
+
+		static private byte[] makeSecretKey(String str, char[] c, Digest md)
+		{
+			char[] cstr; 
+
+			if (str == null)
+			{
+				cstr = new char[0]; 
+			}
+			else
+			{
+				cstr = str.ToCharArray();
+			}
+
+			char[] ccc;
+
+			if (c == null)
+			{
+				ccc = new char[0];
+			}
+			else
+			{
+				ccc = c;
+			}
+
+			char[] all = new char[cstr.Length + ccc.Length];
+
+			for (int i = 0; i < cstr.Length; i++)
+			{
+				all[i] = cstr[i];
+			}
+
+			for (int i = 0; i < ccc.Length; i++)
+			{
+				all[i + cstr.Length] = ccc[i];
+			}
+
+			md.init(new byte[32]);
+
+			md.update(Utils.charsToBytes(all));
+
+			return md.doFinal();
+
+		}
+
+		static KeyStore parseKeyStore(StreamReader reader)
+		{
+			XMLElement node = new XMLElement(true);
+			node.parseFromReader(reader);
+
+			KeyStore rs = new KeyStore();
+			foreach (XMLElement e in node.children)
+			{
+				KeyRecord kr = KeyRecord.parseFrom(e);
+                KeyInfo info = kr.getKeyInfo();
+				rs.entries[info.key_alias] = kr;
+			}
+			return rs;
+		}
+
+
+		private KeyRecord getKeyRecord(String alias)
+		{
+
+			KeyRecord result = (KeyRecord)entries[alias];
+
+			if(result == null)	{
+				throw new ArgumentException("No key alias: " + alias);
+			}
+
+			return result;
+
+		}
+
+	}
+
+}

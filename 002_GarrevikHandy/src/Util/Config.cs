@@ -1,0 +1,35 @@
+using System.IO;
+using System.Collections;
+using Garrevik.Handy.Util;
+using System.Reflection;
+
+namespace Garrevik.Handy.Util
+{
+    public class Config
+    {
+        public static bool HasTickerUsers()
+        {
+            return File.Exists(Config.GetBaseDir() + "\\users.txt");
+        }
+
+        public static Hashtable GetTickerUsers()
+        {
+            Hashtable _users = new Hashtable();
+            if (!Config.HasTickerUsers())
+            {
+                return _users;
+            }
+
+            using (FileStream stream = new FileStream(Config.GetBaseDir() + "\\users.txt", FileMode.Open))
+            {
+                _users = Properties.Load(stream);
+            }
+            return _users;
+        }
+
+        public static string GetBaseDir()
+        {
+            return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections;
+
+namespace Garrevik.Handy.Lisp
+{
+	public class Bnot : Function
+	{
+		public Bnot()
+		{
+			name = "not";
+		}
+		
+		public override System.Object evaluate(Interpreter interp,ArrayList sexp, EvalContext context)
+		{
+			return (System.Object) !((bool) interp.evaluateSExp
+					(sexp [0] , context));
+		}
+
+		public override int numArguments()
+		{
+			return 1;
+		}
+	}
+}

@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using Garrevik.Handy.Util;
+
+namespace Garrevik.Handy.Lisp
+{
+
+	public class DebugInfo
+	{
+		private short[] lines	= null;
+		private int[]   offsets = null;
+
+		private DebugInfo( Stream stream )
+		{
+			load( stream );
+		}
+
+		/// <summary>
+		/// Loads the contents of the supplied input stream as a new debug info structure
+		/// </summary>
+		private void load( Stream Is )
+		{
+			try
+			{
+				int hi = Is.ReadByte();
+				int lo = Is.ReadByte();
+				int size  = (hi << 8) | lo;
+				if (size <= 0 )
+				{
+					throw new Exception("size can't be :" + size);
+				}
+				lines 	= new short[size];
+				offsets = new int [size];
+
+				int prevLineNumber = 0;
+				int prevOffset = 0;
+
+				for ( int i = 0; i < size; ++i )
+				{
+					int lineNumber  = readLineNumber( Is );
+					int offset      = readOffset( Is );
+
+					if ( lineNumber < 0 || offset < 0 )
+					{
+						throw new Exception( "Error in debug info" );
+					}
+
+					lines[i]    = (short) (lineNumber + prevLineNumber);
+					prevLineNumber = lines[i];
+				
+					offsets[i]  = offset + prevOffset;
+					prevOffset = offsets[i];
+				}
+				Is.Close();
+			}
+			catch (IOException e)
+			{
+				Logger.Error(e);
+			}
+		}
+
+		/// <summary>
+		/// Reads the next line number from the supplied input stream.<br>
+		/// The result is ranged within [0, 254]
+		/// </summary>
+		private int readLineNumber( Stream Is )
+		{
+			try
+			{
+				int c = Is.ReadByte();
+
+				return c == -1? -1: (c + 1) % 255;
+			}
+			catch (IOException e)
+			{
+				throw e;
+			}
+		}
+
+		/// <summary>
+		/// Reads the next offset from the supplied input stream.<br>
+		/// The result is ranged within [0, 65534]
+		/// </summary>
+		private int readOffset( Stream Is )
+		{
+			try
+			{
+				int h = Is.ReadByte();
+				int l = Is.ReadByte();
+
+				return (h < 0 || l < 0 )? -1: ((h << 8) + l + 1) % 65535;
+			}
+			catch (IOException e)
+			{
+				throw e;
+			}
+		}
+
+		public int getLineNumber( int key )
+		{
+			try			
+			{
+				if ( key > offsets[offsets.Length-1])
+				{
+					return lines[lines.Length-1];
+				}
+
+				int begin = 0;
+				int end = offsets.Length-1;
+
+
+				int mid = -1;
+				int currentCycle = offsets.Length;
+				while ( currentCycle > 1 )
+				{
+					mid = ( begin + end ) >> 1;
+					currentCycle = end - begin;
+					int item = offsets[mid];
+					
+					if ( item > key )
+					{
+						end = mid;
+					}
+					else if ( item < key )
+					{
+						begin = mid;
+					}
+					else
+					{
+						break;
+					}
+					if (currentCycle < 0)
+					{
+						Logger.Error("something wrong...");
+						break;
+					}
+				}
+				return lines[mid];
+			}
+			catch
+			{
+				return -1;
+			}
+
+
+
+		}
+		
+		public static DebugInfo readFromStream( Stream Is )
+		{
+			DebugInfo di = new DebugInfo( Is );
+			return di;
+		}	}
+}

@@ -1,0 +1,30 @@
+/*
+ * Lets a script function order a collection. Each comparison fills slots 1 and 2 of a reused call
+ * list whose slot 0 is the compare function, evaluates it and expects an int result.
+ */
+using System.Collections;
+
+namespace Garrevik.Handy.Lisp
+{
+	public class SortComparator : IComparer
+	{
+		private EvalContext context;
+		ArrayList function = new ArrayList(3);
+		public SortComparator (object compareFunc, EvalContext context)
+		{
+			function.Add (((ArrayList) compareFunc)[0]);
+			function.Add (null);
+			function.Add (null);
+			this.context = context;
+		}
+
+		public int Compare (object arg1, object arg2)
+		{
+			Interpreter interpreter = Interpreter.getInstance ();
+			function[1] = arg1;
+			function[2] = arg2;
+			object o = interpreter.evaluateCall(function, context);
+			return (int)o;
+		}
+	}
+}
