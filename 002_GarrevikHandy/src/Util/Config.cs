@@ -29,7 +29,7 @@ namespace Garrevik.Handy.Util
 
         public static string GetBaseDir()
         {
-            return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+            return Path.GetDirectoryName(new System.Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Garrevik.Handy.Util
 			dtf = new DateTimeFormatInfo();
 			dtf.FullDateTimePattern = "dd.MM.yyyy HH:mm";
 			string fileName = Assembly.GetExecutingAssembly().GetName().Name;
-			string path = System.IO.Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+			string path = System.IO.Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
 			try
 			{
 				writer = new StreamWriter(path + "/" + fileName + ".txt", false, Encoding.GetEncoding(1251));
