@@ -83,7 +83,7 @@ namespace Garrevik.Handy.Text
             {
                 this.entityCase = GENITIVE_CASE;
 
-                return "ноль";
+                return "ноль ";
             }
 
             // The first split leaves the last three digits in low and the rest in high. For

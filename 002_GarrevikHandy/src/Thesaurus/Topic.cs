@@ -417,10 +417,11 @@ namespace Garrevik.Handy.Thesaurus
 
         public ArrayList getSortedTopicList(String path, String field, bool descending)
         {
-            // Sorts the children found by getTopicList in ascending order of the field, using
-            // TopicComparer.
+            // Sorts the children found by getTopicList by the field, using TopicComparer, in
+            // descending order when asked.
             ArrayList items = getTopicList(path);
             items.Sort(new TopicComparer(field));
+            if (descending) items.Reverse();
             return items;
         }
 
