@@ -142,7 +142,7 @@ namespace Garrevik.Handy.Security
 			{
 				throw new System.NullReferenceException("no keystore");
 			}
-			using (FileStream os = new FileStream(keystoreFullPath, FileMode.OpenOrCreate))
+			using (FileStream os = new FileStream(keystoreFullPath, FileMode.Create))
 				ks.store(new StreamWriter(os), ksPass);
 			if (ksPass != null)
 			{

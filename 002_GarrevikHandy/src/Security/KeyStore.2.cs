@@ -271,18 +271,12 @@ namespace Garrevik.Handy.Security
 					Cipher cipher;
 					if (version != VER_2_0_19)
 					{
-						stream.Write('i');
-						stream.Write('B');
-						stream.Write('K');
-						stream.Write('S');
-						stream.Write(0x02);
-						stream.Write(0x00);
-						stream.Write(0x13);
-						stream.Write(0x00);
+						stream.BaseStream.Write(new byte[] { (byte)'i', (byte)'B', (byte)'K', (byte)'S', 0x02, 0x00, 0x13, 0x00 }, 0, 8);
 
 						xbytes = makeSecretKey(null, password);
 						cipher = getCipherOFB(xbytes);
-						stream.Write((object)cipher.crypt(bos.GetBuffer()));
+						xbytes = cipher.crypt(bos.GetBuffer());
+						stream.BaseStream.Write(xbytes, 0, xbytes.Length);
 					}
 					else
 					{
