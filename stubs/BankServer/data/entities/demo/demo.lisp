@@ -1,0 +1,3 @@
+(module demo
+	(defun greet (name) (+ "Здравствуйте, " name))
+)
