@@ -18,6 +18,13 @@ namespace Garrevik.Handy.Gui
 		
 		private Brush brush;
 		private Timer timer;
+
+		public Animator(int frames, int width, int height)
+		{
+			this.frames = frames;
+			frameSize = new Size(width, height);
+			brush = new SolidBrush(Color.Black);
+		}
 		
 		public void nextFrame(Graphics g, Bitmap image, int LocalX, int LocalY, Color color)
 		{

@@ -300,7 +300,9 @@ namespace Garrevik.Handy.Gui
 						if( attrName.Equals( "ICON" ) )
 						{
 							System.IO.Stream iconStream = ImageLoader.LoadIcon( value );
-							if( value.EndsWith( ".ico" ) )
+							if( iconStream == null )
+								toolBar.ImageList.Images.Add( new Bitmap( 1, 1 ) );
+							else if( value.EndsWith( ".ico" ) )
 							{
 								Icon icon;
 								if( hiRes )

@@ -64,7 +64,7 @@ namespace Garrevik.Handy.Gui
 			}
 		}
 
-		private static String APPLICATION_PATH = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.ToString());
+		private static String APPLICATION_PATH = Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 		private MultiLineListBox lvFiles;
 		private Label pathLabel;
 		private ComboBox filtersComboBox;

@@ -79,7 +79,7 @@ namespace Garrevik.Handy.Gui
             if ((m_bmp == null) || (m_bmp.Width != Width) || (m_bmp.Height != Height))
             {
 #if DEBUG
-                Console.WriteLine("Создание графического контекста для рисования по новой.");
+                System.Console.WriteLine("Создание графического контекста для рисования по новой.");
 #endif
                 m_bmp = new Bitmap(this.Width, this.Height);
                 m_graphics = Graphics.FromImage(m_bmp);
@@ -87,7 +87,7 @@ namespace Garrevik.Handy.Gui
 #if DEBUG
             else
             {
-                Console.WriteLine("Использование графического контекста по прежнему.");
+                System.Console.WriteLine("Использование графического контекста по прежнему.");
             }
 #endif
         }

@@ -43,10 +43,8 @@ namespace Garrevik.Handy.Gui
 
         protected override void OnTextChanged(EventArgs e)
         {
-            // The bitmap is made here only so there is a Graphics to measure the new text with.
-            CreateMemoryBitmap();
-
-            Size TextSize = m_graphics.MeasureString(this.Text, Font).ToSize();
+            // Measured apart from the bitmap, which cannot be made while the control has no size.
+            Size TextSize = GuiBuilder.MeasureString(this.Text, Font);
             // Changing Size makes CreateMemoryBitmap build a new bitmap of matching size at the
             // next paint.
             this.Size = TextSize;

@@ -33,14 +33,17 @@ namespace Garrevik.Handy.Gui
         public HandyPanel()
             : base()
         {
-            // Both the scrollbar and the contents panel are children of this panel.
+            // Both the scrollbar and the contents panel are children of this panel. Contents and
+            // its own colour come first: this panel's BackColor is read from it, and a child
+            // without its own colour would read it back from this panel, endlessly.
+            contents = new Panel();
+            contents.BackColor = HandyThemeConstants.COLOR_BACKGROUND;
             vs = new VScrollBar();
             vs.Parent = this;
             vs.ValueChanged += new EventHandler(scrollbar_ValueChanged);
             vs.Minimum = 0;
             vs.Visible = false;
 
-            contents = new Panel();
             contents.Parent = this;
         }
 

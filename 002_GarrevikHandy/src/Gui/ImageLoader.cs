@@ -36,7 +36,7 @@ namespace Garrevik.Handy.Gui {
 				
 			Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(path + name);
 				
-			return new Bitmap(stream);
+			return stream == null ? null : new Bitmap(stream);
 		}
 	}
 }

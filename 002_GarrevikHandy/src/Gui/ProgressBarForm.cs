@@ -3,11 +3,10 @@
  * AsyncClosed. Run enables the timer and then blocks in ShowDialog. Each tick of the timer runs
  * ProgressBarStep, which either closes the form once AsyncClosed is set or moves the bar one delta
  * step, reversing at either end. OnLoad and OnGotFocus recentre the native window in the screen's
- * working area at realSize and add the caption style through coredll calls.
+ * working area at realSize; the form keeps the desktop's caption.
  */
 using System;
 using System.Drawing;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Garrevik.Handy.Gui {
@@ -25,17 +24,25 @@ namespace Garrevik.Handy.Gui {
 
 		private Size realSize;
 
-		[DllImport("coredll", EntryPoint = "GetCapture")]
-		public static extern IntPtr GetCapture();
-
-		[DllImport("coredll", EntryPoint = "MoveWindow")]
-		public static extern IntPtr MoveWindow(IntPtr hWnd, int X, int Y, int Width, int Height, bool Repaint);
-
-		[DllImport("coredll", EntryPoint = "GetWindowLong")]
-		public static extern int GetWindowLong(IntPtr hWnd, int nItem);
-
-		[DllImport("coredll", EntryPoint = "SetWindowLong")]
-		public static extern void SetWindowLong(IntPtr hWnd, int nItem, int nValue);
+		public ProgressBarForm(string title, string message) {
+			Text = title;
+			MaximizeBox = MinimizeBox = false;
+			asyncClosedLock = new object();
+			progressBarDelta = 1;
+			realSize = GuiBuilder.FitSize(new Size(200, 90));
+			description = new Label();
+			description.Text = message;
+			description.Font = HandyThemeConstants.LABEL_FONT;
+			description.Bounds = new Rectangle(GuiBuilder.FitPoint(new Point(5, 5)), GuiBuilder.FitSize(new Size(190, 28)));
+			description.Parent = this;
+			progressBar = new ProgressBarEx();
+			progressBar.Maximum = 20;
+			progressBar.Bounds = new Rectangle(GuiBuilder.FitPoint(new Point(5, 36)), GuiBuilder.FitSize(new Size(190, 12)));
+			progressBar.Parent = this;
+			timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += new EventHandler(ProgressBarStep);
+		}
 
 		/// <summary>
 		/// The lock lets a worker thread set the flag while the UI thread's timer tick reads it.
@@ -67,14 +74,7 @@ namespace Garrevik.Handy.Gui {
 			int x = (Screen.PrimaryScreen.WorkingArea.Width - realSize.Width) / 2;
 			int y = (Screen.PrimaryScreen.WorkingArea.Height - realSize.Height) / 2;
 
-			// Capturing the mouse briefly lets GetCapture return this form's native window handle,
-			// which the two style calls and MoveWindow then use.
-			Capture = true;
-			IntPtr hWnd = GetCapture();
-			Capture = false;
-			// WS_CAPTION is ORed into the current style bits, so the other style flags are kept.
-			SetWindowLong(hWnd, GWL_STYLE, GetWindowLong(hWnd, GWL_STYLE) | WS_CAPTION);
-			MoveWindow(hWnd, x, y, realSize.Width, realSize.Height, true);
+			Bounds = new Rectangle(x, y, realSize.Width, realSize.Height);
 		}
 
 		public void Run() {

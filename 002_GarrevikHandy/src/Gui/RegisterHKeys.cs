@@ -1,23 +1,25 @@
 /*
- * Routes the Enter key to a given window as a hot key. It calls UnregisterFunc1 for Enter with no
- * modifiers, then RegisterHotKey for the window; the results of both calls are ignored.
+ * Routes the Enter key to a given window as a hot key: a message filter takes each Enter key-down
+ * of the application and hands that window WM_HOTKEY (id and key both Enter) instead.
  */
 using System;
-using System.Runtime.InteropServices;
+using System.Reflection;
+using System.Windows.Forms;
 
 namespace Garrevik.Handy.Gui
 {
-    public class RegisterHKeys
+    public class RegisterHKeys : IMessageFilter
     {
-        // Importing native API method.
-        [DllImport("coredll.dll")]
-        private static extern bool UnregisterFunc1(KeyModifiers modifiers, int keyID);
+        private IntPtr hWnd;
 
-        [DllImport("coredll.dll", SetLastError = true)]
-        public static extern bool RegisterHotKey(IntPtr hWnd, 
-            int id, 
-            KeyModifiers Modifiers, 
-            int key);
+        public bool PreFilterMessage(ref Message m)
+        {
+            if (m.Msg != 0x0100 || m.WParam.ToInt32() != (int)Keys.Enter)
+                return false;
+            object[] args = { Message.Create(hWnd, 0x0312, m.WParam, IntPtr.Zero) };
+            typeof(NativeWindow).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NativeWindow.FromHandle(hWnd), args);
+            return true;
+        }
 
         /// <summary>
         /// The hot key id equals the Enter key code, so StatusBarMessageWindow passes that same
@@ -25,8 +27,9 @@ namespace Garrevik.Handy.Gui
         /// </summary>
         public static void RegisterRecordKey(IntPtr hWnd)
         {
-            UnregisterFunc1(KeyModifiers.None, (int)System.Windows.Forms.Keys.Enter);
-            RegisterHotKey(hWnd, (int)System.Windows.Forms.Keys.Enter, KeyModifiers.None, (int)System.Windows.Forms.Keys.Enter);
+            RegisterHKeys filter = new RegisterHKeys();
+            filter.hWnd = hWnd;
+            Application.AddMessageFilter(filter);
         }
     }
 }
