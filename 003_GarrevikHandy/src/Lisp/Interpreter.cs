@@ -67,6 +67,8 @@ namespace Garrevik.Handy.Lisp
 			BUILTINS["nth"] = new Bnth();
 			BUILTINS["time"] = new Btime();
 			BUILTINS["sort"] = new Bsort();
+			BUILTINS["invoke"] = new Binvoke();
+			BUILTINS["value"] = new Bvalue();
 		} 
 				
 		private Interpreter() 

@@ -49,7 +49,7 @@ namespace Garrevik.Handy.Wrappers
 				    MemoryStream mis = new MemoryStream(Utils.GetBytes(source));
 				    return Properties.Load(mis);
 				case GET_PROGRAM_DIR:
-                    return Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase);
+                    return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
 				case LOAD_LISP:
 					{
 						string moduleName = (string) sexp[0];
@@ -516,7 +516,7 @@ namespace Garrevik.Handy.Wrappers
 		}
 	}
 	
-	public class UtilsModule : Module
+	public class UtilsModule : Garrevik.Handy.Lisp.Module
 	{
 		public UtilsModule() : base("utils")
 		{
@@ -577,7 +577,7 @@ namespace Garrevik.Handy.Wrappers
 
 	}
 
-	public class XmlModule : Module
+	public class XmlModule : Garrevik.Handy.Lisp.Module
 	{
 	    public XmlModule()
 			: base("xml-util")
