@@ -368,8 +368,8 @@ namespace Garrevik.Handy.Net.Protocol
 
 			if (header != null)
 				header.writeTo(os);
-
-			os.WriteByte((byte)13); os.WriteByte((byte)10);
+			else
+			{ os.WriteByte((byte)13); os.WriteByte((byte)10); }
 
 			os.Flush();
 
