@@ -3,7 +3,8 @@
  * in nval, WORD_TOKEN with the word in sval, '"' and '$' with the quoted text in sval, and any other
  * character as its own code. A ';' starts a comment to the end of the line. lineno counts lines
  * from 1; getOffset gives the 1-based position of the last token's first character, counted by
- * CountedReader. pushBack makes the next nextToken return the same token again.
+ * CountedReader. pushBack makes the next nextToken return the same token again, and until then
+ * lineno is as it was before that token was read.
  */
 using System;
 using System.Globalization;
@@ -30,7 +31,7 @@ namespace Garrevik.Handy.Lisp
 
 		private bool pushedBack;
 
-		private int line = 1;
+		private int line = 1, lineBefore = 1, tokenLine = 1;
 
 		public Scanner(TextReader input)
 		{
@@ -52,6 +53,8 @@ namespace Garrevik.Handy.Lisp
 		{
 			pushedBack = true;
 			reader.pushBack();
+			tokenLine = line;
+			line = lineBefore;
 		}
 
 		private int read()
@@ -83,9 +86,11 @@ namespace Garrevik.Handy.Lisp
 			{
 				pushedBack = false;
 				reader.nextToken();
+				line = tokenLine;
 				return ttype;
 			}
 			sval = null;
+			lineBefore = line;
 			int c = input.Peek();
 			while (c >= 0 && (Char.IsWhiteSpace((char)c) || c == ';'))
 			{

@@ -1,6 +1,7 @@
 /*
  * Lets a script function order a collection. Each comparison fills slots 1 and 2 of a reused call
- * list whose slot 0 is the compare function, evaluates it and expects an int result.
+ * list whose slot 0 is the compare function, evaluates it and takes the sign of the number
+ * it gives (a script number, or an int from a host function).
  */
 using System.Collections;
 
@@ -24,7 +25,7 @@ namespace Garrevik.Handy.Lisp
 			function[1] = arg1;
 			function[2] = arg2;
 			object o = interpreter.evaluateCall(function, context);
-			return (int)o;
+			return System.Math.Sign(System.Convert.ToDecimal(o));
 		}
 	}
 }
