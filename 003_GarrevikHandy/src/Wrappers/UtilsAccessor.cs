@@ -448,7 +448,7 @@ namespace Garrevik.Handy.Wrappers
 					case '\n':
 					case '\r':
 					case '=':
-						continue;
+						break;
 					case '<':
 						sb.Append("&lt;");
 						continue;
