@@ -10,7 +10,8 @@
  * DIR (default: data/ beside the exe) holds gsl_key.properties (the RSA key pair, made on first start
  * when missing), services.xml (the service list), keys/LOGIN.properties (the public key registered
  * for each client key serial number) and entities/NAME/ (entity sources). --port 0 takes a free port;
- * the port is printed as "listening on 127.0.0.1:N". --client-dir writes the client's public_gsl there.
+ * the port is printed as "listening on 127.0.0.1:N". --client-dir writes the client's public_gsl there, and
+ * its connection.txt (host and port of this server) when it has none.
  *
  * IBTP request (IBTPRequestHeader): lines ended by '\n': encoding, service path, content length
  * (-1 without a body), then KEY:VALUE fields, an empty line, and the body. Response
@@ -89,6 +90,9 @@ namespace BankServer
 			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Log.info("listening on 127.0.0.1:" + ((IPEndPoint) listener.LocalEndpoint).Port);
+			if (clientDir != null && !File.Exists(Path.Combine(clientDir, "connection.txt")))
+				File.WriteAllText(Path.Combine(clientDir, "connection.txt"),
+					"host=127.0.0.1\nport=" + ((IPEndPoint) listener.LocalEndpoint).Port + "\n");
 			while (true)
 			{
 				TcpClient c = listener.AcceptTcpClient();

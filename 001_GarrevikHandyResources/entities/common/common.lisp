@@ -2,5 +2,6 @@
 (module common
 	(defun open-form (id entity name)
 		(gui::create-form id (thesaurus::get-topic-item (+ "resources:" entity) name))
-		(gui::select-form id))
+		(gui::select-form id)
+		(gui::get-form id))
 )
