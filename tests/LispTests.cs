@@ -179,7 +179,7 @@ public class LispTests
 		XMLElement form = new XMLElement();
 		form.parseFromReader(new StringReader("<document TYPE=\"doc/pay\"><field ID=\"1\" NAME=\"sum\" FORMATER=\"number\" FORMATER-RULE=\"1.2d;13\"/></document>"));
 		Bind("doc", new Content(form));
-		Assert.Equal("(form 0 2 Банк-Клиент title sum)", Show(Eval("(setf fx (thesaurus::get-topic-item \"resources:init\" (@ (utils::load-entity \"handy\" \"init\" \"ru_RU\") Name)))"
+		Assert.Equal("(form 0 16 Банк-Клиент title sum)", Show(Eval("(setf fx (thesaurus::get-topic-item (+ \"resources:\" (@ (utils::load-entity \"handy\" \"init\" \"ru_RU\") Name)) \"login\"))"
 			+ " (setf p (xml-util::get-single-node fx \"panel\")) (setf lb (nth 0 (xml-util::get-nodes p \"label\")))"
 			+ " (list (xml-util::get-name fx) (xml-util::get-xml-attribute fx \"statusbar\") (utils::size (xml-util::get-children p)) (xml-util::get-xml-attribute lb \"text\")"
 			+ " (gethash \"id\" (xml-util::get-attributes lb)) (xml-util::get-xml-attribute (xml-util::get-single-node (xml-util::to-xml-element doc) \"field\") \"NAME\"))")));
