@@ -42,7 +42,7 @@
 		(transport::add-services services)
 		(setf text "")
 		(dolist (service (xml-util::get-children services))
-			(setf text (+ text (xml-util::get-xml-attribute service "desc") "\r\n")))
+			(setf text (+ text (xml-util::get-xml-attribute service "desc") "\n")))
 		(setf main (common::open-form "main" "init" "main"))
 		(gui::set-value main "services" text)
 		(gui::close-form "login"))

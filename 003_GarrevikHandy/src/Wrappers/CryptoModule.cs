@@ -133,6 +133,7 @@ namespace Garrevik.Handy.Wrappers
 			else
 				throw new ArgumentException("Unknown key algorithm: " + algorithm);
 			KeyInfo info = new KeyInfo();
+			info.system_name = "";
 			info.key_id = alias;
 			info.key_alias = alias;
 			info.crypto_type = CryptoFactory.STANDARD;
