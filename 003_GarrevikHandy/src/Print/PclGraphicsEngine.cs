@@ -156,7 +156,7 @@ namespace Garrevik.Handy.Print
 			fontSize = sizeNumber;
 			if (monospaced) 
 			{
-				Write(PclCommands.Pitch((144 / fontSize).ToString()));
+				Write(PclCommands.Pitch((120 / fontSize).ToString()));
 			}
 		
 			Write(PclCommands.Height(sizeNumber.ToString()));
