@@ -118,7 +118,8 @@ public class BankFixture : IDisposable
 	}
 }
 
-public class NetTests : IClassFixture<BankFixture>
+[Collection("Scripts")]
+public class NetTests : IClassFixture<BankFixture>, IDisposable
 {
 	/// <summary>Hands on an entity package's bytes as they arrive (the client's own reader is 003's).</summary>
 	class BytesReader : IEntityReader
@@ -138,6 +139,8 @@ public class NetTests : IClassFixture<BankFixture>
 		this.fx = fx;
 		ContentTypeFactory.EntityReader = new BytesReader();
 	}
+
+	public void Dispose() { ContentTypeFactory.EntityReader = new Garrevik.Handy.Entity.EntityReader(); }
 
 	/// <summary>The client as the program makes it: server from the connection settings, GSL key from public_gsl, a key selected.</summary>
 	private IBTPClient client(string alias, string proxyPort, string login, string pass)
