@@ -64,6 +64,7 @@ public class ModuleTests : IClassFixture<BankFixture>
 		Assert.Equal("0", Eval("(setf r (transport::request \"GET_SERVICES\" nil)) (transport::response-code r)"));
 		Eval("(transport::add-services (transport::response-data r))");
 		Assert.Equal("0", Eval("(transport::response-code (transport::request \"GET_RESOURCE\" (utils::load-properties-str \"RID=entity/demo\")))"));
+		Assert.Equal("Здравствуйте, x", Eval("(utils::get-server-entity \"demo\") (demo::greet \"x\")"));
 		Assert.Equal(true, Eval("(transport::is-online)"));
 	}
 }
