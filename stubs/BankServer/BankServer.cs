@@ -1,8 +1,9 @@
 /*
  * Stand-in for the bank's server, which can't be had: a console program listening on loopback that
  * speaks GSL (Gsl.cs) and IBTP as the client's 002 src/Net and src/Service expect, and does the work
- * the client's requests need: the login check, the service list (GET_SERVICES) and resources
- * (GET_RESOURCE entity/NAME, packed from a folder by EntityPacker.cs). It logs every step.
+ * the client's requests need: the login check, the service list (GET_SERVICES), resources
+ * (GET_RESOURCE entity/NAME, packed from a folder by EntityPacker.cs) and the bank's work behind
+ * the other services of services.xml (BankWork.cs). It logs every step.
  *
  *   mono BankServer.exe [serve] [--port N] [--data DIR] [--client-dir DIR]
  *   mono BankServer.exe pack <entity folder> <out.res>
@@ -144,7 +145,7 @@ namespace BankServer
 					continue;
 				if (e.GetAttribute("id") == "GET_RESOURCE")
 					return resource(r.get("RID"), tag);
-				return new Response(4, "Служба " + e.GetAttribute("id") + " не поддерживается", null, null);
+				return BankWork.answer(e.GetAttribute("id"), r, dataDir, tag);
 			}
 			return new Response(4, "Неизвестная служба " + r.service, null, null);
 		}

@@ -1,7 +1,7 @@
 ; The first screen, the login: the key store file, the key and its password; behind a progress bar
 ; the client logs in to the bank, reads the service list and shows its main screen. A wrong password
-; or a refused login shows the message on the login. The frame shows the forms until the last one is
-; closed, which ends the client.
+; or a refused login shows the message on the login. The main screen's work is module main
+; (main.lisp). The frame shows the forms until the last one is closed, which ends the client.
 (module init
 	(import-module common)
 	(defun init ()
@@ -45,6 +45,7 @@
 			(setf text (+ text (xml-util::get-xml-attribute service "desc") "\r\n")))
 		(setf main (common::open-form "main" "init" "main"))
 		(gui::set-value main "services" text)
+		(main::show main)
 		(gui::close-form "login"))
 	(defun new-key (form)
 		(setf alias (gui::get-value form "alias"))
