@@ -240,10 +240,6 @@ namespace Garrevik.Handy.Core
             else if (obj is byte[])
             {
                 byte[] buff = (byte[])obj;
-                using (System.IO.FileStream fs = new System.IO.FileStream("\\Temp\\test_write.txt", System.IO.FileMode.Create))
-                {
-                    fs.Write(buff, 0, buff.Length);
-                }
                 w.Write(buff, 0, buff.Length);
             }
         }

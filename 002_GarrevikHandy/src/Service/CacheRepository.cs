@@ -108,7 +108,7 @@ namespace Garrevik.Handy.Service
 				}
 
 
-				byte[] buff = bos.GetBuffer();
+				byte[] buff = bos.ToArray();
 
 	            byte[] crBytes = encode(buff);
 
