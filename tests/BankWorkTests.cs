@@ -126,6 +126,11 @@ public class BankWorkTests : IClassFixture<BankFixture>
 			string receipt = Value("doc", "attachments").Substring("Квитанция: ".Length).Trim();
 			Assert.Contains("документ 1 (doc/pay) принят банком", File.ReadAllText(receipt, Encoding.GetEncoding(1251)));
 			File.Delete(receipt);
+			string printed = Path.Combine(fx.Dir, "printer.pcl"), old = ClientProperties.Instance.getProperty("printer.file");
+			ClientProperties.Instance.setProperty("printer.file", printed);
+			Eval("(main::on-doc-event \"print\" (gui::get-form \"doc\"))");   // the opened document's print button
+			ClientProperties.Instance.setProperty("printer.file", old);
+			Assert.Contains("100.50", File.ReadAllText(printed, Encoding.GetEncoding(1251)));
 		});
 	}
 

@@ -26,7 +26,7 @@
 			(gui::set-value form "status" error))
 		error)
 	(defun login (form)
-		(setf error (init::open-keys form))
+		(setf error (crypto::load-keystore (gui::get-value form "store") (gui::get-value form "store-pass")))
 		(if (= error nil)
 			(setf error (crypto::select-key (gui::get-value form "key") (gui::get-value form "key-pass"))))
 		(if (= error nil)
