@@ -139,6 +139,8 @@ namespace Garrevik.Handy.Lisp
 							q = '\n';
 						else if (q == 't')
 							q = '\t';
+						else if (q == 'r')
+							q = '\r';
 						else if (q < 0)
 							break;
 					}
