@@ -1,5 +1,5 @@
 // Bank work from the main screen (jobs 11-15) against the bank stand-in: the scripts of the init
-// entity (init::show-main, module main) run in the interpreter as the client runs them, on a forms
+// entity (init::login, module main) run in the interpreter as the client runs them, on a forms
 // thread; then the rules they rest on: the cache's encryption and LRU eviction, content types.
 using System;
 using System.Collections;
@@ -41,13 +41,14 @@ public class BankWorkTests : IClassFixture<BankFixture>
 			throw new Exception(err + "\n" + fx.Log, err);
 	}
 
-	/// <summary>The login's steps (init::login) with the registered key, then init::show-main: the main screen.</summary>
+	/// <summary>The login (init::login) on its form, first with a wrong store password, then with the registered key: the main screen.</summary>
 	void LogIn()
 	{
 		Eval("(utils::load-entity \"handy\" \"common\" \"ru_RU\") (utils::load-entity \"handy\" \"init\" \"ru_RU\")");
-		Eval("(common::open-form \"login\" \"init\" \"login\") (crypto::load-keystore \"" + fx.Keys.Path.Replace("\\", "\\\\") + "\" \"store-pass\")"
-			+ " (crypto::select-key \"gost2001\" \"key-pass\") (transport::init-client \"handy\")"
-			+ " (init::show-main (transport::response-data (transport::request \"GET_SERVICES\" nil)))");
+		Eval("(setf form (common::open-form \"login\" \"init\" \"login\")) (gui::set-value form \"store\" \"" + fx.Keys.Path.Replace("\\", "\\\\") + "\")"
+			+ " (gui::set-value form \"store-pass\" \"wrong\") (gui::set-value form \"key\" (list \"gost2001\")) (gui::set-value form \"key-pass\" \"key-pass\") (init::login form)");
+		Assert.Equal("Not keystore.", Value("login", "status"));
+		Eval("(gui::set-value form \"store-pass\" \"store-pass\") (init::login form)");
 	}
 
 	int Requests(string path) { lock (fx.Log) return Regex.Matches(fx.Log.ToString(), "request /handy/" + path + ",").Count; }
