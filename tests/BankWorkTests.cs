@@ -16,6 +16,7 @@ using Garrevik.Handy.Service;
 using Garrevik.Handy.Util;
 using Garrevik.Handy.Util.Xml;
 using Xunit;
+using static LispTests;
 
 [Collection("Scripts")]
 public class BankWorkTests : IClassFixture<BankFixture>
@@ -23,8 +24,6 @@ public class BankWorkTests : IClassFixture<BankFixture>
 	private readonly BankFixture fx;
 
 	public BankWorkTests(BankFixture fx) { this.fx = fx; }
-
-	static object Eval(string script) { return Interpreter.getInstance().eval(script, null); }
 
 	static string Value(string form, string id) { return HandyFrame.getInstance().getForm(form).getControl(id).Text; }
 

@@ -44,9 +44,9 @@ public class ScriptsCollection : ICollectionFixture<LispFixture> { }
 [Collection("Scripts")]
 public class LispTests
 {
-	static object Eval(string script) { return Interpreter.getInstance().eval(script, null); }
+	internal static object Eval(string script) { return Interpreter.getInstance().eval(script, null); }
 
-	static void Bind(string name, object value) { Interpreter.getInstance().getModule("$USER$").addValue(name, value); }
+	internal static void Bind(string name, object value) { Interpreter.getInstance().getModule("$USER$").addValue(name, value); }
 
 	static string Show(object o)
 	{

@@ -7,6 +7,7 @@ using Garrevik.Handy.Gui;
 using Garrevik.Handy.Lisp;
 using Garrevik.Handy.Util.Xml;
 using Xunit;
+using static LispTests;
 
 [Collection("Scripts")]
 public class ModuleTests : IClassFixture<BankFixture>
@@ -14,10 +15,6 @@ public class ModuleTests : IClassFixture<BankFixture>
 	private readonly BankFixture fx;
 
 	public ModuleTests(BankFixture fx) { this.fx = fx; }
-
-	static object Eval(string script) { return Interpreter.getInstance().eval(script, null); }
-
-	static void Bind(string name, object value) { Interpreter.getInstance().getModule("$USER$").addValue(name, value); }
 
 	[Fact]
 	public void FormControlsAreReadSetAndEnabledById()

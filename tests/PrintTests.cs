@@ -8,6 +8,7 @@ using Garrevik.Handy.Lisp;
 using Garrevik.Handy.Util;
 using Garrevik.Handy.Util.Xml;
 using Xunit;
+using static LispTests;
 
 [Collection("Scripts")]
 public class PrintTests : IDisposable
@@ -21,8 +22,6 @@ public class PrintTests : IDisposable
 		ClientProperties.Instance.setProperty("printer.file", old);
 		File.Delete(file);
 	}
-
-	static object Eval(string script) { return Interpreter.getInstance().eval(script, null); }
 
 	static string Printed(string file) { return File.ReadAllText(file, Encoding.GetEncoding(866)); }
 
