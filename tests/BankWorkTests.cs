@@ -185,6 +185,10 @@ public class BankWorkTests : IClassFixture<BankFixture>
 		Assert.Null(lru.Get("f1"));
 		Assert.False(File.Exists(f[1].FullName));
 		Assert.Equal(300, lru.Size);
+		// a key written again counts its new file, as the cache's repository rewrites it
+		File.WriteAllBytes(f[0].FullName, new byte[150]);
+		lru.Put("f0", f[0]);
+		Assert.Equal(350, lru.Size);
 		// the list's date fields are left out of its cache key
 		CacheManager cm = CacheManager.getInstance();
 		cm.Add(new Request("DOC_LIST", new Hashtable { { "BDate", "01.01.2024" } }, null), new Response("DOC_LIST", xml, "xml", "0"));

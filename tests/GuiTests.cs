@@ -1,5 +1,5 @@
 // Forms under Mono and Xvfb: a form built from XML, its events, the frame's form stack, the
-// progress and splash forms, and the masked text box. Each test runs on its own STA thread.
+// progress and splash forms, the masked text box, scrolling. Each test runs on its own STA thread.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -8,10 +8,14 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Garrevik.Handy.Gui;
+using Garrevik.Handy.Net;
 using Xunit;
 
 public class GuiTests
 {
+	// a form's status bar listens to the network manager, which the client starts before any form
+	static GuiTests() { NetworkManager.getInstance(5).EnableRaisingEvents = false; }
+
 	static void Ui(Action a)
 	{
 		Exception err = null;
@@ -61,6 +65,35 @@ public class GuiTests
 		HandyForm f = GuiBuilder.createContainer(new StringReader(xml));
 		f.ID = id;
 		return f;
+	}
+
+	/// <summary>Whether the control lies whole in each parent's client area up to the form's.</summary>
+	static bool InClientArea(Control c)
+	{
+		Rectangle r = c.Bounds;
+		for (Control p = c.Parent; p != null; r.Offset(p.Location), p = p.Parent)
+			if (!p.ClientRectangle.Contains(r))
+				return false;
+		return true;
+	}
+
+	[Fact]
+	public void ControlBelowTheFoldScrollsIntoTheClientArea()
+	{
+		Ui(() => {
+			string[] rows = new string[30];
+			for (int i = 0; i < rows.Length; i++)
+				rows[i] = Row(i, "button", "id='b" + i + "' text='B'");
+			HandyForm f = GuiBuilder.createContainer(new StringReader("<form statusbar='1'><panel name='p' scrollbar='1'><layout><param name='cols' value='fill'/><param name='rows' value='"
+				+ string.Join(",", Array.ConvertAll(rows, r => "preferred")) + "'/></layout>" + string.Concat(rows) + "</panel></form>"));
+			Control last = f.getControl("b29"), panel = last.Parent.Parent;
+			Assert.True(InClientArea(panel) && InClientArea(f.Controls[0]));   // the panel and the status bar
+			Assert.False(InClientArea(last));
+			VScrollBar bar = (VScrollBar)panel.Controls[0];
+			bar.Value = bar.Maximum - bar.LargeChange + 1;
+			Assert.True(InClientArea(last));
+			f.Dispose();
+		});
 	}
 
 	[Fact]
@@ -139,6 +172,9 @@ public class GuiTests
 			bool cancelled = false;
 			SplashScreen s = null;
 			s = new SplashScreen(delegate { cancelled = true; });
+			// with its picture missing, the screen is not the colour drawn as transparent (black)
+			Bitmap buffer = (Bitmap)typeof(SplashScreen).GetField("backBuffer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s);
+			Assert.NotEqual(Color.FromArgb(100, 99, 98).ToArgb(), buffer.GetPixel(1, 1).ToArgb());
 			Rectangle close = ((Rectangle[])typeof(SplashScreen).GetField("rects", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s))[2];
 			MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic);
 			s.Shown += delegate { down.Invoke(s, new object[] { new MouseEventArgs(MouseButtons.Left, 1, close.X + 1, close.Y + 1, 0) }); };

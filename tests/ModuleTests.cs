@@ -20,14 +20,16 @@ public class ModuleTests : IClassFixture<BankFixture>
 	public void FormControlsAreReadSetAndEnabledById()
 	{
 		XMLElement xml = new XMLElement();
-		xml.parseFromReader(new StringReader("<form><panel name='p'><layout><param name='cols' value='fill'/><param name='rows' value='preferred,preferred,preferred'/></layout>"
+		xml.parseFromReader(new StringReader("<form><panel name='p'><layout><param name='cols' value='fill'/><param name='rows' value='preferred,preferred,preferred,preferred'/></layout>"
 			+ "<textfield id='t'><constraints><param name='c' value='0,0,0,0'/></constraints></textfield>"
 			+ "<checkbox id='c' text='C'><constraints><param name='c' value='0,1,0,1'/></constraints></checkbox>"
-			+ "<choice id='k'><constraints><param name='c' value='0,2,0,2'/></constraints></choice></panel></form>"));
+			+ "<choice id='k'><constraints><param name='c' value='0,2,0,2'/></constraints></choice>"
+			+ "<checkbox id='r' text='R' group='g'><constraints><param name='c' value='0,3,0,3'/></constraints></checkbox></panel></form>"));
 		Bind("xml", xml);
 		HandyForm form = (HandyForm)Eval("(setf f (gui::create-form \"modules\" xml)) (gui::set-value f \"t\" \"text\") (gui::set-value f \"c\" true)"
-			+ " (gui::set-value f \"k\" (list \"a\" \"b\")) (gui::set-enabled f \"t\" false) (gui::get-form \"modules\")");
-		Assert.Equal(new ArrayList { "text", true, "a" }, (ArrayList)Eval("(list (gui::get-value f \"t\") (gui::get-value f \"c\") (gui::get-value f \"k\"))"));
+			+ " (gui::set-value f \"k\" (list \"a\" \"b\")) (gui::set-value f \"r\" true) (gui::set-enabled f \"t\" false) (gui::get-form \"modules\")");
+		Assert.Equal(new ArrayList { "text", true, "a", true }, (ArrayList)Eval("(list (gui::get-value f \"t\") (gui::get-value f \"c\") (gui::get-value f \"k\") (gui::get-value f \"r\"))"));
+		Assert.Equal("R", form.getControl("r").Text);
 		Assert.False(form.getControl("t").Enabled);
 		Assert.Equal(2, ((ComboBox)form.getControl("k")).Items.Count);
 		form.Dispose();
@@ -46,6 +48,26 @@ public class ModuleTests : IClassFixture<BankFixture>
 		Assert.Null(Eval("(crypto::select-key \"k1\" \"kp\")"));
 		Assert.NotEqual(Eval("(crypto::sign \"a\")"), Eval("(crypto::sign \"b\")"));
 		Assert.Throws<RunTimeException>(() => Eval("(crypto::generate-key store \"sp\" \"k2\" \"kp\" \"RSA\")"));
+		// the login's button makes one too, and its message names the public key's file
+		Eval("(utils::load-entity \"handy\" \"common\" \"ru_RU\") (utils::load-entity \"handy\" \"init\" \"ru_RU\") (setf form (common::open-form \"login\" \"init\" \"login\"))"
+			+ " (gui::set-value form \"store\" store) (gui::set-value form \"store-pass\" \"sp\") (gui::set-value form \"key-pass\" \"kp\") (gui::set-value form \"alias\" \"k3\") (init::new-key form)");
+		string file = (string)Eval("(+ (utils::get-program-dir) \"/k3.properties\")");
+		Assert.Equal("Ключ создан. Открытый ключ для банка: " + file, HandyFrame.getInstance().getForm("login").getControl("status").Text);
+		File.Delete(file);
+	}
+
+	[Fact]
+	public void StatusBarTakesTheColourOfTheOnlineState()
+	{
+		XMLElement xml = new XMLElement();
+		xml.parseFromReader(new StringReader("<form statusbar='1'/>"));
+		Bind("xml", xml);
+		HandyForm form = (HandyForm)Eval("(gui::create-form \"state\" xml)");
+		Eval("(transport::set-online false)");
+		Assert.Equal(HandyThemeConstants.OFFLINE_STATUS_COLOR, form.Controls[0].BackColor);
+		Eval("(transport::set-online true)");
+		Assert.Equal(HandyThemeConstants.ONLINE_STATUS_COLOR, form.Controls[0].BackColor);
+		form.Dispose();
 	}
 
 	[Fact]

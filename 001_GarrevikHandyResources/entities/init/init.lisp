@@ -53,6 +53,6 @@
 			alias (gui::get-value form "key-pass") "GOST R 34.10-2001"))
 		(setf file (+ (utils::get-program-dir) "/" alias ".properties"))
 		(utils::save-properties public file)
-		(gui::set-value form "status" (+ "Ключ создан. Открытый ключ для банка: " file))
-		(init::open-keys form))
+		(if (= (init::open-keys form) nil)
+			(gui::set-value form "status" (+ "Ключ создан. Открытый ключ для банка: " file))))
 )

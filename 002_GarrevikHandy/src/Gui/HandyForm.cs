@@ -5,6 +5,7 @@ using System.ComponentModel;
 using Microsoft.WindowsCE.Forms;
 using Garrevik.Handy.Text;
 using Garrevik.Handy.Gui;
+using Garrevik.Handy.Net;
 
 namespace Garrevik.Handy.Gui
 {	
@@ -33,6 +34,9 @@ namespace Garrevik.Handy.Gui
 			inputPanel.EnabledChanged += new EventHandler(this.inputPanel_EnabledChanged);
 			Closing += new CancelEventHandler(Form_Closing);
 			Menu = new MainMenu();
+			// as on the device, a form fills the screen under its title: 240x270 at the top left
+			StartPosition = FormStartPosition.Manual;
+			ClientSize = GuiBuilder.FitSize(new System.Drawing.Size(240, 270));
 			//инициализация обработчиков событий
 			processClickEventHandler = new EventHandler(processClick);
 			processDataChangedEventHandler = new EventHandler(processDataChanged);
@@ -53,6 +57,7 @@ namespace Garrevik.Handy.Gui
 			bool b = (tabControl != null);			
 			if(b)
 			{
+				tabControl.Width = ClientSize.Width;
 				if(showStatusBar)
 				{					
 					tabControl.Height = ClientSize.Height - statusBar.Height;
@@ -75,7 +80,7 @@ namespace Garrevik.Handy.Gui
 		/// <param name="panel">Панель, которую надо установить</param>
 		private void LayoutPanel(Panel panel)
 		{						
-			panel.Size = Size;
+			panel.Size = ClientSize;
 			if(showStatusBar)
 			{			
 				panel.Height -= statusBar.Height;
@@ -387,6 +392,7 @@ namespace Garrevik.Handy.Gui
 					statusBar.Size = GuiBuilder.FitSize(new System.Drawing.Size(240, 22));
 					statusBar.Location = GuiBuilder.FitPoint(new System.Drawing.Point(0,248));
 					Controls.Add(statusBar);
+					NetworkManager.getInstance().addListener(statusBar);
 				}										
 			}
 		}

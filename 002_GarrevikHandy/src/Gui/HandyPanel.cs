@@ -156,7 +156,7 @@ namespace Garrevik.Handy.Gui
             // and LargeChange 300, so the highest value the user can reach is 500 - 300 + 1 = 201.
             this.layout.LayoutContainer(contents.Size);
             vs.Maximum = this.layout.GetOverallSize().Height;
-            contents.Height = this.Height;   
+            contents.Height = Math.Max(ClientSize.Height, vs.Maximum);
         }
 
         /// <summary>

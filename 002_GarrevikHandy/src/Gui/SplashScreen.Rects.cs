@@ -14,8 +14,13 @@ namespace Garrevik.Handy.Gui {
 			};
 			Size[] sizes = { realSize, new Size(animSize.Width * IMAGE_FRAME_COUNT, animSize.Height), close };
 			for (int i = 0; i < images.Length; i++)
-				if (images[i] == null)
+				if (images[i] == null) {
 					images[i] = new Bitmap(sizes[i].Width, sizes[i].Height);
+					// A blank background is the form's colour: a transparent one left the window black.
+					if (i == 0)
+						using (Graphics g = Graphics.FromImage(images[i]))
+							g.Clear(BackColor);
+				}
 		}
 	}
 }

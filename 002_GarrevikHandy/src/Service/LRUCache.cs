@@ -45,7 +45,11 @@ namespace Garrevik.Handy.Service {
         public void Put(string key, FileInfo file) {
             FileInfoItem fileInfo = fileTable[key];
             if (fileInfo != null) {
+                // the table counts the file written now, not the one it replaces
+                fileTable.Remove(key);
+                file.Refresh();
                 fileInfo.file = file;
+                fileTable[key] = fileInfo;
                 moveToHead(fileInfo);
             }
             else {

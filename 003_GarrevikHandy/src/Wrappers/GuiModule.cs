@@ -77,6 +77,8 @@ namespace Garrevik.Handy.Wrappers
 					Control control = ((HandyForm) sexp[0]).getControl((string) sexp[1]);
 					if (control is CheckBox)
 						return ((CheckBox) control).Checked;
+					if (control is RadioButton)
+						return ((RadioButton) control).Checked;
 					return control.Text;
 				}
 				case SET_VALUE:
@@ -85,6 +87,8 @@ namespace Garrevik.Handy.Wrappers
 					object value = sexp[2];
 					if (control is CheckBox)
 						((CheckBox) control).Checked = (bool) value;
+					else if (control is RadioButton)
+						((RadioButton) control).Checked = (bool) value;
 					else if (control is ComboBox && value is IList)
 					{
 						ComboBox box = (ComboBox) control;
