@@ -3,8 +3,8 @@
  * of the application and hands that window WM_HOTKEY (id and key both Enter) instead.
  */
 using System;
-using System.Reflection;
 using System.Windows.Forms;
+using Garrevik.Handy.Win32;
 
 namespace Garrevik.Handy.Gui
 {
@@ -16,8 +16,7 @@ namespace Garrevik.Handy.Gui
         {
             if (m.Msg != 0x0100 || m.WParam.ToInt32() != (int)Keys.Enter)
                 return false;
-            object[] args = { Message.Create(hWnd, 0x0312, m.WParam, IntPtr.Zero) };
-            typeof(NativeWindow).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NativeWindow.FromHandle(hWnd), args);
+            Win32Window.SendMessage(hWnd, 0x0312, m.WParam.ToInt32(), 0);
             return true;
         }
 

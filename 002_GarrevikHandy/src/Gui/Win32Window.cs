@@ -1,5 +1,5 @@
-// Window helpers SplashScreen uses, done with the desktop's managed calls: the handle of a
-// control, its style (from its CreateParams) and moving it.
+// Window helpers done with the desktop's managed calls: the handle of a control, its style (from
+// its CreateParams) and moving it (SplashScreen), and sending a window a message.
 using System;
 using System.Drawing;
 using System.Reflection;
@@ -36,6 +36,14 @@ namespace Garrevik.Handy.Win32
 		public static void MoveWindow(IntPtr hWnd, int x, int y, int width, int height)
 		{
 			Control.FromHandle(hWnd).Bounds = new Rectangle(x, y, width, height);
+		}
+
+		// The message goes straight to the window's own handling (its WndProc), on the caller's thread.
+		public static IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, int lParam)
+		{
+			object[] args = { Message.Create(hWnd, msg, (IntPtr)wParam, (IntPtr)lParam) };
+			typeof(NativeWindow).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NativeWindow.FromHandle(hWnd), args);
+			return ((Message)args[0]).Result;
 		}
 	}
 }

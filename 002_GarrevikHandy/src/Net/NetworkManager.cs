@@ -1,8 +1,7 @@
 using System;
 using System.Net;
 using Microsoft.WindowsCE.Forms;
-using System.Reflection;
-using System.Windows.Forms;
+using static Garrevik.Handy.Win32.Win32Window;
 
 
 namespace Garrevik.Handy.Net
@@ -134,14 +133,6 @@ namespace Garrevik.Handy.Net
 
 		public event NetworkConnectedEventHandler NetworkConnected;
 		
-		// The message goes straight to the window's own handling, as the device's SendMessage hands it.
-		private static IntPtr SendMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam)
-		{
-			object[] args = { System.Windows.Forms.Message.Create(hWnd, Msg, (IntPtr)wParam, (IntPtr)lParam) };
-			typeof(NativeWindow).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(NativeWindow.FromHandle(hWnd), args);
-			return ((System.Windows.Forms.Message)args[0]).Result;
-		}
-
 
 		public delegate void NetworkConnectedEventHandler(object sender, EventArgs e);
 
