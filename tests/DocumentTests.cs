@@ -51,6 +51,30 @@ public class DocumentTests
 		Assert.Equal(new byte[] { 0, (byte)'s', 0, (byte)'u' }, new[] { enc[0], enc[1], enc[2], enc[3] });
 		Assert.Equal(2 * c.ToString(true).Length, c.getEncodedWithExcludedFields().Length);
 		Assert.Throws<ArgumentException>(() => c.parseFrom(reader("7=x\n\n")));
+
+		Content one = new Document(xml).getContent();   // records numbered from one
+		one.parseFrom(reader("1=1\n3.1.1=40817\n3.2.1=40818\n\n"));
+		Assert.Equal("1=1\n2=\n3.1.1=40817\n3.2.1=40818\n\n", written(one.writeTo));
+	}
+
+	[Fact]
+	public void SignersFormattedAndParsedBack()
+	{
+		ArrayList signers = new ArrayList();
+		foreach (string owner in new[] { "Ivanov", "Petrov" })
+		{
+			SignerInfo s = new SignerInfo();
+			s.setSignLevel("1");
+			s.setOwner(owner);
+			s.setTime("18.12.2026 10:00:00");
+			s.setKeyId(owner + "-key");
+			signers.Add(s);
+		}
+		ArrayList back = ContentUtils.parseSigners(ContentUtils.formatSigners(signers));
+		Assert.Equal(2, back.Count);
+		Assert.Equal("Ivanov", ((SignerInfo)back[0]).getOwner());
+		Assert.Equal("Petrov-key", ((SignerInfo)back[1]).getKeyId());
+		Assert.Empty(ContentUtils.parseSigners(ContentUtils.formatSigners(new ArrayList())));
 	}
 
 	[Fact]

@@ -56,12 +56,13 @@ public class GuiTests
 			Row(17, "html", "id='htm' text='&lt;b&gt;Hi&lt;/b&gt; &amp;amp; bye'"),
 			Row(18, "panel", "name='inner'", "<layout><param name='cols' value='fill'/><param name='rows' value='preferred'/></layout>" + Row(0, "label", "id='in' text='In'")),
 		};
-		string xml = "<form disposable='0' statusbar='1'><menu><item id='mOpen' text='Open'/><menu text='More'><item id='mX' text='X'/></menu></menu>"
+		// the tab panel comes before its siblings, which are read after its end
+		string xml = "<form disposable='0' statusbar='1'><tab-panel><panel name='T' id='tab1'><layout><param name='cols' value='fill'/><param name='rows' value='preferred'/></layout>"
+			+ Row(0, "label", "id='tl' text='Tab'") + "</panel></tab-panel>"
+			+ "<menu><item id='mOpen' text='Open'/><menu text='More'><item id='mX' text='X'/></menu></menu>"
 			+ "<menubar><button id='tb1' icon='missing.png'/></menubar>"
 			+ "<panel name='main' scrollbar='1'><layout><param name='cols' value='fill'/><param name='rows' value='"
-			+ string.Join(",", Array.ConvertAll(rows, r => "preferred")) + "'/></layout>" + string.Concat(rows) + "</panel>"
-			+ "<tab-panel><panel name='T' id='tab1'><layout><param name='cols' value='fill'/><param name='rows' value='preferred'/></layout>"
-			+ Row(0, "label", "id='tl' text='Tab'") + "</panel></tab-panel></form>";
+			+ string.Join(",", Array.ConvertAll(rows, r => "preferred")) + "'/></layout>" + string.Concat(rows) + "</panel></form>";
 		HandyForm f = GuiBuilder.createContainer(new StringReader(xml));
 		f.ID = id;
 		return f;
@@ -147,6 +148,10 @@ public class GuiTests
 			Assert.True(Application.FilterMessage(ref enter));
 			Assert.Equal(Keys.Enter, hot);
 
+			frame.selectForm("A");   // A, B, A: closing the top A shows B
+			a.Close();
+			Assert.Same(b, frame.getCurrentForm());
+			Assert.True(b.Visible && !a.Visible);
 			b.Close();
 			Assert.Same(a, frame.getCurrentForm());
 			Assert.True(a.Visible);
@@ -194,6 +199,58 @@ public class GuiTests
 				press.Invoke(sum, new object[] { new KeyPressEventArgs(c) });
 			Assert.Equal("12.00", sum.Text);
 			f.Dispose();
+		});
+	}
+
+	[Fact]
+	public void ControlsWorkWithNoHandlerOrValueAndAfterClearOrResize()
+	{
+		Ui(() => {
+			HandyButtonBox bb = new HandyButtonBox();
+			bb.AddItem("a");
+			bb.Clear();
+			bb.SelectItem("a");
+			Assert.Null(bb.SelectedValue());
+			bb.AddItem("b");
+			((ContextMenu)typeof(HandyButtonBox).GetField("contextMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(bb)).MenuItems[0].PerformClick();
+			Assert.Equal("b", bb.SelectedValue()["VALUE"]);
+			HandyForm f = new HandyForm();
+			f.Form_Closing(f, new System.ComponentModel.CancelEventArgs());
+			Assert.False(f.Visible);
+			MaskTextBox m = new MaskTextBox(null);
+			bool enabledSeen = false;
+			m.EnabledChanged += delegate { enabledSeen = true; };
+			m.Enabled = false;
+			Assert.True(enabledSeen);
+
+			HandyListView lv = new HandyListView();
+			lv.Columns.Add(new HandyListViewColumnHeader { ID = "I", Type = "IMAGE" });
+			lv.Columns.Add(new HandyListViewColumnHeader { ID = "A" });
+			lv.AddItem(new Hashtable { { "I", "none" }, { "A", "x" } });
+			lv.RefreshList();
+			Assert.Equal("x", lv.Items[0].Text);
+
+			// no value for the image column; a fill column follows the list's width
+			MultiLineListBox ml = new MultiLineListBox();
+			MultiLineListBox.Column fill = new MultiLineListBox.Column(MultiLineListBox.Column.ColumnFormat.Fill) { ID = "A" };
+			ml.AddColumn(new MultiLineListBox.Column(20) { ID = "I", Type = "IMAGE" });
+			ml.AddColumn(fill);
+			ml.AddItem(new Hashtable { { "A", "x" } });
+			MethodInfo paint = typeof(Control).GetMethod("OnPaint", BindingFlags.Instance | BindingFlags.NonPublic);
+			using (Bitmap bmp = new Bitmap(300, 100))
+			using (Graphics g = Graphics.FromImage(bmp))
+			{
+				ml.Size = new Size(200, 100);
+				paint.Invoke(ml, new object[] { new PaintEventArgs(g, ml.ClientRectangle) });
+				int width = fill.Width;
+				ml.Width = 300;
+				paint.Invoke(ml, new object[] { new PaintEventArgs(g, ml.ClientRectangle) });
+				Assert.Equal(width + 100, fill.Width);
+
+				System.Threading.Tasks.Task<string> cut = System.Threading.Tasks.Task.Run(() => HandyLabel.GetInscribedStr(g, ml.Font, "abcdef", 1));
+				Assert.True(cut.Wait(5000), "a text wider than the control is cut");
+				Assert.Equal("...", cut.Result);
+			}
 		});
 	}
 }

@@ -59,12 +59,14 @@ public class LispTests
 	[InlineData("(list (= 1 1.0 1) (!= 1 2) (< 1 2) (<= 2 2) (> 1 2) (>= 3 2) (& true false) (| false true) (! false))", "(True True True True False True False True True)")]
 	[InlineData("(list (if (< 2 1) 1 2) (cond ((= 1 2) \"a\") (true \"b\")) (progn (return 5) 9))", "(2 b 5)")]
 	[InlineData("(setf s 0) (do ((i 0 (+ i 1))) ((< i 4)) (setf s (+ s i))) (dolist (x (list 10 20)) (setf s (+ s x))) s", "36")]
+	[InlineData("(do ((i 0 (+ i 1)) (j 5)) ((< i 3)) (+ j i))", "7")]
 	[InlineData("(setf h (make-hash-table)) (setf (gethash \"k\" h) 1 (gethash \"j\" h) 2) (remhash \"j\" h) (list (gethash \"k\" h) (get-hash-keys h) (get-hash-values h) (get-hash-keys (clrhash h)))", "(1 (k) (1) ())")]
 	[InlineData("(defun cmp (a b) (- b a)) (list (nth 1 (sort (list 3 1 2) '(cmp))) (sort (list \"b\" \"a\") '(utils::string-compare-to)))", "(2 (a b))")]
 	[InlineData("(list 'abc (quote (1 2)) (eval (list \"utils::trim\" \" x \")) (typeof 1) (typeof nil) (typeof (time)) (print \"p\" 1) (println \"q\"))", "(abc (1 2) x number nil number p1 q\n)")]
 	[InlineData("(module m1 (defun f (x) (+ x 1))) (module m2 (import-module m1) (defun g () (f 1))) (m2::g)", "2")]
+	[InlineData("(module m3 (progn (setf w 7)) (defun g3 () w)) (m3::g3)", "7")]
 	[InlineData("(list (^ \"abc\" Substring 1 1) (^ \"abc\" \"ToUpper\") (@ \"abc\" Length) (@ (list 1) \"Count\"))", "(b ABC 3 1)")]
-	[InlineData("(list (utils::trim \" a \") (utils::length \"abc\") (utils::length (list 1)) (utils::substring \"abcd\" 1) (utils::substring \"abcd\" 1 2) (utils::index-of \"abab\" \"b\") (utils::index-of \"abab\" \"b\" 2) (utils::last-index-of \"abab\" \"a\"))", "(a 3 1 bcd bc 1 3 2)")]
+	[InlineData("(list (utils::trim \" a \") (utils::length \"abc\") (utils::length (list 1)) (utils::substring \"abcd\" 1) (utils::substring \"abcd\" 1 3) (utils::index-of \"abab\" \"b\") (utils::index-of \"abab\" \"b\" 2) (utils::last-index-of \"abab\" \"a\"))", "(a 3 1 bcd bc 1 3 2)")]
 	[InlineData("(list (utils::string-replace \"a-b\" \"-\" \"+\") (utils::string-normalize \"<a\\\"&\\\">\") (utils::to-upper-case \"ab\") (utils::to-lower-case \"AB\") (utils::split \"a;b,c\" \";,\") (utils::starts-with \"abc\" \"ab\") (utils::ends-with \"abc\" \"bc\") (utils::matches \"a1\" \"^[a-z][0-9]$\") (utils::contains \"b\" \"a; b\"))", "(a+b &lt;a&quot;&amp;&quot;&gt; AB ab (a b c) True True True True)")]
 	[InlineData("(list (utils::cons (list 1 2) 3) (utils::size (list 1 2)) (utils::to-string 5) (utils::format 2 (utils::parse-number \"12.3\")) (utils::string-compare-to \"a\" \"b\"))", "((1 2 3) 2 5 12.30 -1)")]
 	[InlineData("(setf b \"044525225\" k \"30101810400000000225\") (list (utils::check-account b k \"40702810938000000001\") (utils::check-account b k \"40702810938000000002\") (utils::check-account b \"\" \"40702810738000000001\") (utils::check-account b k \"40702C10538000000001\") (utils::check-account \"04452522\" \"\" \"40702810738000000001\"))", "(True False True True False)")]
@@ -127,21 +129,21 @@ public class LispTests
 
 	static byte[] Text(string s) { return Encoding.GetEncoding(1251).GetBytes(s); }
 
-	// An entity stream of six: magic, encoding, stream headers (offset, unread; size; type; name), the streams.
+	// An entity stream: magic, encoding, count, stream headers (offset, unread; size; type; name), the streams.
 	static MemoryStream Entity(params object[] d)
 	{
 		MemoryStream m = new MemoryStream();
 		Action<int> i4 = v => m.Write(new byte[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }, 0, 4);
 		Action<byte[]> put = b => m.Write(b, 0, b.Length);
 		i4(0x45545459);
-		put(Text("windows-1251\0\0\u0006"));
-		for (int i = 0; i < 18; i += 3)
+		put(Text("windows-1251\0\0" + (char)(d.Length / 3)));
+		for (int i = 0; i < d.Length; i += 3)
 		{
 			i4(0);
 			i4(((byte[])d[i + 2]).Length);
 			put(Text((char)(int)d[i] + (string)d[i + 1] + "\0"));
 		}
-		for (int i = 2; i < 18; i += 3)
+		for (int i = 2; i < d.Length; i += 3)
 			put((byte[])d[i]);
 		m.Position = 0;
 		return m;
@@ -161,13 +163,17 @@ public class LispTests
 			ResourceType.PROPERTIES, "conf", Text("name=Иван\n"),
 			ResourceType.REF_XML, "ref/cur", Text("<cur id=\"currency\"><c id=\"rub\" code=\"810\"/></cur>"),
 			ResourceType.IMAGE, "logo", png.ToArray(),
-			ResourceType.LISP_DEBUG, "dbg.lisp", debug));
-		Assert.Equal(6, items.Count);
+			ResourceType.LISP_DEBUG, "dbg.lisp", debug,
+			ResourceType.JAVA_CLASS, "Main.class", new byte[] { 0xCA, 0xFE, 0xBA, 0xBE }));
+		Assert.Equal(7, items.Count);
+		Assert.Null(((EntityItem)items[6]).ItemContent);   // skipped
 		Bind("ex", ((EntityItem)items[1]).ItemContent);
 		Assert.Equal("(Счет Итого)", Show(Eval("(list (xml-util::get-xml-attribute ex \"title\") (xml-util::get-content ex))")));
 		Assert.Equal("Иван", ((Hashtable)((EntityItem)items[2]).ItemContent)["name"]);
 		Assert.Equal("810", ((Topic)((EntityItem)items[3]).ItemContent).getTopicItem("rub", "code"));
 		Assert.Equal(3, ((Bitmap)((EntityItem)items[4]).ItemContent).Width);
+		Bind("img", ((EntityItem)items[4]).ItemContent);
+		Assert.Equal(72m, Convert.ToDecimal(Eval("(^ img SetResolution 72 72.0) (@ img HorizontalResolution)")));   // float parameters
 		Assert.IsType<DebugInfo>(((EntityItem)items[5]).ItemContent);
 		Assert.Equal(1m, Eval("(dbg::boom false)"));
 		Assert.Contains("at dbg::throw(dbg.lisp:5)", Assert.Throws<RunTimeException>(() => Eval("(dbg::boom true)")).ToString());

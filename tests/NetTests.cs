@@ -195,6 +195,21 @@ public class NetTests : IClassFixture<BankFixture>, IDisposable
 	}
 
 	[Fact]
+	public void HeaderValueKeepsItsColonsAndARequestCancelsBeforeItsAnswer()
+	{
+		Garrevik.Handy.Net.Protocol.IBTPHeader h = new Garrevik.Handy.Net.Protocol.IBTPHeader(), back = new Garrevik.Handy.Net.Protocol.IBTPHeader();
+		h.set("T", "18.12.2026 10:00:00");
+		MemoryStream m = new MemoryStream();
+		h.writeTo(m);
+		m.Position = 0;
+		back.parseFrom(m);
+		Assert.Equal("18.12.2026 10:00:00", back.get("T"));
+		Garrevik.Handy.Net.Protocol.IBTPConnection con = new Garrevik.Handy.Net.Protocol.IBTPConnection("127.0.0.1", 1);
+		con.stopRequest();
+		Assert.True(con.WasCanceled);
+	}
+
+	[Fact]
 	public void UnregisteredKeyIsRefusedAtLogin()
 	{
 		Response r;

@@ -38,6 +38,9 @@ public class PrintTests : IDisposable
 		Assert.True((decimal)h > 12, "the text box wraps: " + pcl);
 		Assert.Contains(e + "*p20x" + (2 * (100 + (decimal)h)) + "Y", pcl);
 		Assert.EndsWith(e + "E" + e + "%-12345X", pcl);
+		var narrow = System.Threading.Tasks.Task.Run(() => Garrevik.Handy.Print.PclGraphicsEngine.NewInstance().FormatString("ab c", 1));
+		Assert.True(narrow.Wait(5000), "a box narrower than a letter still wraps");
+		Assert.Equal(new object[] { "a", "b", "c" }, narrow.Result.ToArray());
 	}
 
 	[Fact]

@@ -132,6 +132,7 @@ public class SecurityTests : IClassFixture<KeyStoreFixture>
 			engine.selectPrivateKey("gost94", KeyStoreFixture.KeyPass);
 			engine.storeSelectedKey("new-key-pass".ToCharArray());
 			engine.saveKeystore("new-pass".ToCharArray());
+			Assert.True(verify("gost94", Message, engine.copy().sign(Message)));   // the engine reads the key under its new password
 			Assert.Throws<IOException>(() => new CryptoEngine().loadKeystore(path, KeyStoreFixture.KsPass));
 			engine = new CryptoEngine();
 			engine.loadKeystore(path, "new-pass".ToCharArray());
@@ -140,6 +141,23 @@ public class SecurityTests : IClassFixture<KeyStoreFixture>
 			Assert.True(verify("gost94", Message, engine.sign(Message)));
 		}
 		finally { File.Delete(path); }
+	}
+
+	[Fact]
+	public void KeyKeepsItsCryptoTypeThroughTheStore()
+	{
+		KeyStore ks;
+		using (FileStream fs = File.OpenRead(fx.Path))
+			ks = KeyStore.load(fs, KeyStoreFixture.KsPass);
+		KeyInfo info = ks.getKeyInfo("gost94").copy();
+		info.key_alias = "other";
+		info.crypto_type = "other-type";
+		ks.setKey(info, ks.getKey("gost94", KeyStoreFixture.KeyPass), KeyStoreFixture.KeyPass);
+		MemoryStream ms = new MemoryStream();
+		ks.store(new StreamWriter(ms), KeyStoreFixture.KsPass);
+		KeyStore back = KeyStore.load(new MemoryStream(ms.ToArray()), KeyStoreFixture.KsPass);
+		Assert.Equal("other-type", back.getKeyInfo("other").crypto_type);
+		Assert.Equal("std", back.getKeyInfo("gost94").crypto_type);
 	}
 
 	private static string[] sorted(ICollection c)

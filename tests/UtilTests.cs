@@ -52,6 +52,8 @@ public class UtilTests
 		Assert.False(num.IsValid("12a"));
 		Assert.False(num.IsValid("1.2.3"));
 		Assert.False(num.IsValid("12345678901"));
+		Assert.False(num.IsValid("123456789012.5"));   // too long, with a shorter fraction
+		Assert.True(num.IsValid("1234567890.123"));
 		Assert.Equal("5.00", num.Format("5"));
 		Assert.Equal("1.23", num.Format("1.239"));
 		Validator digits = ValidatorFactory.GetValidator("text", "5;!0123456789");

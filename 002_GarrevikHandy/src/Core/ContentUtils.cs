@@ -85,8 +85,8 @@ namespace Garrevik.Handy.Core
 
 		/// <summary>
 		/// Writes each signer as g=, o=, t= and i= lines for sign level, owner, time and key id,
-		/// followed by an empty line, and closes the whole block with a single #. An empty list
-		/// gives just "#".
+		/// followed by an empty line and the # that ends it for parseSigners. An empty list gives an
+		/// empty string.
 		/// </summary>
 		static public string formatSigners(ArrayList signers)
 		{
@@ -108,9 +108,9 @@ namespace Garrevik.Handy.Core
 				sb.Append(signer.getKeyId());
 				sb.Append("\n");
 				sb.Append("\n");
+				sb.Append("#");
 			}
 
-			sb.Append("#");
 			return sb.ToString();
 
 		}

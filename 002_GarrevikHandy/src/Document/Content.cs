@@ -178,14 +178,14 @@ namespace Garrevik.Handy.Document
 
 		/// <summary>
 		/// A null enc falls back to the two-bytes-per-char form; any other enc gives the
-		/// windows-1251 bytes of ToString().
+		/// bytes of ToString() in that encoding.
 		/// </summary>
 		public byte[] getEncoded(string enc)
 		{
 			if(enc==null)
 				return getEncoded();
 
-			return Encoding.GetEncoding("windows-1251").GetBytes(ToString());
+			return Encoding.GetEncoding(enc).GetBytes(ToString());
 		}
 
 		public virtual byte[] getEncoded()
@@ -325,10 +325,11 @@ namespace Garrevik.Handy.Document
 				{				
 					string id=item.getId();
 					DocumentContentTable  dct=getDocumentContentTableByIdx(id);
-					for(j = 0;j<dct.size();j++)
+					int[] keys=dct.Keys();
+					for(j = 0;j<keys.Length;j++)
 					{
-						Content cnt=dct.Get(j.ToString());
-						cnt.writeTo(w,id+"."+j.ToString()+".");
+						Content cnt=dct.Get(keys[j].ToString());
+						cnt.writeTo(w,id+"."+keys[j].ToString()+".");
 					}
 				}
 				else

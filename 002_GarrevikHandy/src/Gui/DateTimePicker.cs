@@ -70,6 +70,7 @@ namespace Garrevik.Handy.Gui
         public void Clear()
         {
             m_empty = true;
+            this.Invalidate();
         }
 
         /// <summary>
@@ -199,6 +200,11 @@ namespace Garrevik.Handy.Gui
         {
             if (m_bmp == null || m_bmp.Width != this.Width || m_bmp.Height != this.Height )
             {
+                if (m_bmp != null)
+                {
+                    m_graphics.Dispose();
+                    m_bmp.Dispose();
+                }
                 m_bmp = new Bitmap(this.Width, this.Height);
                 m_graphics = Graphics.FromImage(m_bmp);
             }

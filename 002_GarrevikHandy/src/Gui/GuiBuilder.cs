@@ -150,7 +150,7 @@ namespace Garrevik.Handy.Gui
 						break;
 				}
 			}
-			while(reader.Read())
+			while(reader.Read() && reader.NodeType != XmlNodeType.EndElement)
 			{
 				switch( reader.NodeType ) 
 				{

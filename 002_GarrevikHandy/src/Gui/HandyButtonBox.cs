@@ -120,16 +120,18 @@ namespace Garrevik.Handy.Gui
 			selectedItem = (Hashtable)menuitem2ht[source];
 			this.Text = currentTitleText = source.Text;
 			Refresh();
-			ItemActivate(this, EventArgs.Empty);
+			if(ItemActivate != null)
+				ItemActivate(this, EventArgs.Empty);
 		}
 
 		private Size MeasureString(string text, Font font )
 		{
-			Bitmap tempBitmap = new Bitmap( 100, 100 );			
-			Graphics graphics = Graphics.FromImage( tempBitmap );
-			SizeF stringSizeF = graphics.MeasureString( text, font );
-			Size stringSize = new Size((int)stringSizeF.Width, (int)stringSizeF.Height);			
-			return stringSize;
+			using( Bitmap tempBitmap = new Bitmap( 100, 100 ) )
+			using( Graphics graphics = Graphics.FromImage( tempBitmap ) )
+			{
+				SizeF stringSizeF = graphics.MeasureString( text, font );
+				return new Size((int)stringSizeF.Width, (int)stringSizeF.Height);
+			}
 		}
 	
 		private MenuItem MakeItem(Hashtable ht)
@@ -250,6 +252,7 @@ namespace Garrevik.Handy.Gui
 		public void Clear()
 		{
 			contextMenu.MenuItems.Clear();
+			menuitem2ht.Clear();
 		}
 	}
 }

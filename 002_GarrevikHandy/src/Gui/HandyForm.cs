@@ -47,7 +47,8 @@ namespace Garrevik.Handy.Gui
 		{
 			Visible = false;			
 			args.Cancel = true;
-			FormClosed(id);
+			if (FormClosed != null)
+				FormClosed(id);
 		}		
 		private void inputPanel_EnabledChanged(object sender, EventArgs eArg)
 		{			

@@ -116,10 +116,12 @@ namespace Garrevik.Handy.Gui
             // The top name is read before removal so the code can tell whether the closed form was
             // the one on screen; this indexing throws if the stack is already empty.
             String visibleFormName = (String)this.stack[this.stack.Count - 1];
-            // ArrayList.Remove drops only the first occurrence. With stack ["A","B"], closing "B"
-            // leaves ["A"] and shows A again; closing "A" leaves ["B"] and shows nothing new,
-            // since B is already visible.
-            this.stack.Remove(formName);
+            // The last occurrence is dropped. With stack ["A","B"], closing "B" leaves ["A"] and
+            // shows A again; closing "A" leaves ["B"] and shows nothing new, since B is already
+            // visible; with ["A","B","A"], closing the top "A" leaves ["A","B"] and shows B.
+            int index = this.stack.LastIndexOf(formName);
+            if (index >= 0)
+                this.stack.RemoveAt(index);
             if (this.stack.Count == 0)
             {
                 // An empty stack means the last screen has closed, which also ends the loop in

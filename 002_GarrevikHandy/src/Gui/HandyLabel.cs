@@ -58,12 +58,16 @@ namespace Garrevik.Handy.Gui
                 workSize = graphics.MeasureString(stringWork.Substring(0, length), font).ToSize();
                 if (workSize.Width + dotsSize.Width > width)
                 {
+                    if (length == 0)
+                    {
+                        break;
+                    }
                     oldLength = length;
                     // резко отнимаем половину дельты
                     length = length / 2;
                     continue;
                 }
-                if (workSize.Width + dotsSize.Width >= width - 2 * dotsSize.Width)
+                if (workSize.Width + dotsSize.Width >= width - 2 * dotsSize.Width || oldLength - length < 2)
                 {
                     break;
                 }
@@ -81,6 +85,11 @@ namespace Garrevik.Handy.Gui
 #if DEBUG
                 System.Console.WriteLine("Создание графического контекста для рисования по новой.");
 #endif
+                if (m_bmp != null)
+                {
+                    m_graphics.Dispose();
+                    m_bmp.Dispose();
+                }
                 m_bmp = new Bitmap(this.Width, this.Height);
                 m_graphics = Graphics.FromImage(m_bmp);
             }

@@ -49,6 +49,7 @@ namespace Garrevik.Handy.Gui
             // next paint.
             this.Size = TextSize;
             this.TextWidth = TextSize.Width;
+            base.OnTextChanged(e);
         }
 
         private void CreateMemoryBitmap()
@@ -56,6 +57,11 @@ namespace Garrevik.Handy.Gui
             // The bitmap and its Graphics are reused as long as the control keeps its size.
             if ((m_bmp == null) || (m_bmp.Width != Width) || (m_bmp.Height != Height))
             {
+                if (m_bmp != null)
+                {
+                    m_graphics.Dispose();
+                    m_bmp.Dispose();
+                }
                 m_bmp = new Bitmap(this.Width, this.Height);
                 m_graphics = Graphics.FromImage(m_bmp);
             }

@@ -110,8 +110,8 @@ namespace Garrevik.Handy.Gui
         }
 
         /// <summary>
-        /// Unlike AddItem, this treats every column, IMAGE ones too, as text and sets no
-        /// ImageIndex.
+        /// Unlike AddItem, this loads no image: IMAGE columns are skipped, and RefreshList keeps
+        /// the old item's ImageIndex.
         /// </summary>
         private ListViewItem CreateItem(Hashtable ht)
         {
@@ -121,6 +121,10 @@ namespace Garrevik.Handy.Gui
             string cellValue;
             foreach (HandyListViewColumnHeader column in this.Columns)
             {
+                if (column.Type == "IMAGE")
+                {
+                    continue;
+                }
                 cellValue = (string)ht[column.ID];
                 if (first)
                 {
@@ -152,8 +156,8 @@ namespace Garrevik.Handy.Gui
                 newOne = CreateItem(ht);
                 index = this.Items.IndexOf(viewItem);
                 this.Items.RemoveAt(index);
-                // Inserting at the same index keeps the order; the rebuilt item comes from
-                // CreateItem, so it carries no ImageIndex.
+                // Inserting at the same index keeps the order; the rebuilt item keeps the icon.
+                newOne.ImageIndex = viewItem.ImageIndex;
                 this.Items.Insert(index, newOne);
                 this.model[newOne] = ht;
             }

@@ -35,6 +35,7 @@ namespace Garrevik.Handy.Gui {
 		 * This method determines if the change needs formating.
 		 */
 		protected override void OnKeyPress(KeyPressEventArgs e) {
+			base.OnKeyPress(e);
 			if(e.KeyChar != (char)8 // if backspace
 				&& char.IsControl(e.KeyChar)) {
 				return;
@@ -90,13 +91,16 @@ namespace Garrevik.Handy.Gui {
 		}
 
 		protected override void OnKeyUp(KeyEventArgs e) {
+			base.OnKeyUp(e);
 		}
 		
 		protected override void OnTextChanged(EventArgs e) {
 			base.OnTextChanged(e);
 		}
 		
-		protected override void OnEnabledChanged(EventArgs e) {}
+		protected override void OnEnabledChanged(EventArgs e) {
+			base.OnEnabledChanged(e);
+		}
 		
 		/**
 		 * Handles the event when control loses focus.

@@ -114,6 +114,9 @@ namespace Garrevik.Handy.Gui {
 		private Object ProcessValue(String s, Column column){
 			String type = column.Type;
 			if ("IMAGE".Equals(type)){
+				if(s == null){
+					return null;
+				}
 				String pathPng = "images." + s + ".png";
 				if(s.StartsWith("resources:")) {
 					pathPng = s;
@@ -299,6 +302,10 @@ namespace Garrevik.Handy.Gui {
 				
 		private void CreateMemoryBitmap() {
 			if(bmp == null || bmp.Width != Width || bmp.Height != Height) {
+				if(bmp != null) {
+					graphics.Dispose();
+					bmp.Dispose();
+				}
 				bmp = new Bitmap(Width, Height);
 				graphics = Graphics.FromImage(bmp);
 			}
@@ -497,7 +504,7 @@ namespace Garrevik.Handy.Gui {
 			 * @param listWidth
 			 */
 			public void Invalidate(Graphics graphics, Font font, int listWidth){
-				if (!changed){
+				if (!changed && listWidth == this.listWidth){
 					return;
 				}
 				if (changed) {
@@ -528,6 +535,7 @@ namespace Garrevik.Handy.Gui {
 					}
 				}
 				SetWidth (xIndex, remainWidth);
+				this.listWidth = listWidth;
 				changed = false;
 			}
 				
@@ -586,9 +594,10 @@ namespace Garrevik.Handy.Gui {
 						Size imgsize = img.Size;
 						int dx = halign(column, imgsize.Width);
 						Rectangle imageRect = new Rectangle(	x+dx, y,	imgsize.Width, imgsize.Height);
-						ImageAttributes attr = new ImageAttributes();
-						attr.SetColorKey(transparentColor, transparentColor);
-						graphics.DrawImage(img, imageRect, 0, 0, imgsize.Width, imgsize.Height, GraphicsUnit.Pixel, attr);
+						using (ImageAttributes attr = new ImageAttributes()) {
+							attr.SetColorKey(transparentColor, transparentColor);
+							graphics.DrawImage(img, imageRect, 0, 0, imgsize.Width, imgsize.Height, GraphicsUnit.Pixel, attr);
+						}
 					}
 					x += column.Width;
 					if ( column.GetFormat () == Column.ColumnFormat.Last ){
@@ -666,6 +675,7 @@ namespace Garrevik.Handy.Gui {
 			private int height;
 			private int[] lineHeight;
 			private bool changed;
+			private int listWidth;
 			private Hashtable content = new Hashtable();
 		}
 	}

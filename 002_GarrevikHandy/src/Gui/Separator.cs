@@ -18,5 +18,11 @@ namespace Garrevik.Handy.Gui {
 			int x = 2;
 			e.Graphics.DrawLine(pen, x, y, Width - x, y);
 		}
+
+		protected override void Dispose(bool disposing) {
+			if (disposing)
+				pen.Dispose();
+			base.Dispose(disposing);
+		}
 	}
 }

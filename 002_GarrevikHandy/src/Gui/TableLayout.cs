@@ -118,8 +118,7 @@ namespace Garrevik.Handy.Gui {
 			for (int i = 0; i < rowSizes.Length && i < rowNum; i++) {
 				y += rowSizes[i];
 			}
-			// Unlike GetX, this adds vgap on top of the summed row heights.
-			return y + vgap;
+			return y;
 		}
 
 		public int GetHeight(int rowBegin, int rowEnd) {
@@ -151,7 +150,8 @@ namespace Garrevik.Handy.Gui {
 		public void LayoutContainer(Size size) {
 			// The 1x1 bitmap only provides a drawing context for MeasureString while the layout
 			// runs.
-			graphics = Graphics.FromImage(new Bitmap(1, 1));
+			Bitmap bitmap = new Bitmap(1, 1);
+			graphics = Graphics.FromImage(bitmap);
 			cr[C] = new int[initCR[C].Length];
 			cr[R] = new int[initCR[R].Length];
 			// This is the space left for cell contents after one gap per column or row;
@@ -180,6 +180,7 @@ namespace Garrevik.Handy.Gui {
 
 
 			graphics.Dispose();
+			bitmap.Dispose();
 			graphics = null;
 		}
 

@@ -113,8 +113,8 @@ namespace Garrevik.Handy.Net
 				userIsConnected=value;
 				if (NetworkConnected!=null)
 				{
-					isConnected=value;
-					NetworkConnected(this, new NetworkEventArgs(value));
+					isConnected=value&&systemIsConnected;
+					NetworkConnected(this, new NetworkEventArgs(isConnected));
 				}
 			}
 		}

@@ -135,6 +135,7 @@ namespace Garrevik.Handy.Security
 				throw new System.NullReferenceException("key not selected");
 			}
 			ks.setKey(keyInfo, ks.getKey(keyInfo.key_alias, keyPass), newPass);
+			keyPass = newPass == null ? null : (char[])newPass.Clone();
 		}
 		public  void saveKeystore(char[] ksPass)
 		{

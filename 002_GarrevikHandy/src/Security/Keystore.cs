@@ -54,6 +54,11 @@ namespace Garrevik.Handy.Security
 			system.setAttribute("name", keyInfo.system_name);
 			key.addChild(system);
 
+			XMLElement crypto = new XMLElement(true);
+			crypto.setName("Crypto");
+			crypto.setAttribute("type", keyInfo.crypto_type);
+			key.addChild(crypto);
+
 			XMLElement records = new XMLElement(true);
 			records.setName("Key");
 			records.setAttribute("id", keyInfo.key_id);

@@ -83,9 +83,12 @@ namespace Garrevik.Handy.Service
 		public Response Get(Request requ)
 		{
 			String key = makeKey(requ);
-			if (repository.ContainsKey(key))
+			lock (repository)
 			{
-				return repository.Get(key);
+				if (repository.ContainsKey(key))
+				{
+					return repository.Get(key);
+				}
 			}
 			return null;
 		}

@@ -47,7 +47,7 @@ namespace Garrevik.Handy.Service
             }
             get
             {
-                return (int)cache.MaxSize / 1024 / 1024;
+                return (int)(cache.MaxSize / 1024 / 1024);
             }
         }
 

@@ -77,7 +77,7 @@ namespace Garrevik.Handy.Text
 
             if (lengthFloatPart > 0)
             {
-                if ((str.Length > length) && (index != -1) && (lengthFloatPart == str.Length - index - 1))
+                if ((str.Length > length) && (index != -1) && (index > lengthIntegerPart))
                 {
                     return false;
                 }

@@ -54,6 +54,8 @@ namespace Garrevik.Handy.Entity
                         o = readImage(res);
                         break;
                     case ResourceType.JAVA_CLASS:
+                        skip(res);
+                        break;
                     case ResourceType.LISP_DEBUG:
                         o = readLispDebugInfo(res);
                         debugInfo[sourceFile] = o;
@@ -128,6 +130,7 @@ namespace Garrevik.Handy.Entity
             } while (cnt > 0);
 
             buffer.Flush();
+            buffer.Position = 0;
             Bitmap bitmap = new Bitmap(buffer);
             return bitmap;
         }

@@ -71,8 +71,10 @@ namespace Garrevik.Handy.Lisp
                 for (int i = 0; i < counters.Count; i++)
                 {
                     Counter o = (Counter)counters[i];
-                    value = interp.evaluateSExp(o.inсrementExpression, context);
-                    context.addValue(o.name.getName(), value);
+                    if (o.inсrementExpression != null)
+                    {
+                        context.addValue(o.name.getName(), interp.evaluateSExp(o.inсrementExpression, context));
+                    }
                 }
                 counter = (bool)interp.evaluateSExp(booleanExpression, context);
             }

@@ -22,18 +22,15 @@ namespace Garrevik.Handy.Lisp
 				if (form is ArrayList)
 				{
 					ArrayList list = (ArrayList) sexp [i];
-					if (list.Count == 2 && list [0] is LispObject)
+					if (list.Count == 2 && list [0] is LispObject && "import-module" == ((LispObject) list [0]).getName ())
 					{
-						if ("import-module" == ((LispObject) list [0]).getName ())
+						if (list [1] is LispObject)
 						{
-							if (list [1] is LispObject)
-							{
-								module.importModule (((LispObject) list [1]).getName ());
-							}
-							else
-							{
-								module.importModule ((System.String) list [1]);
-							}
+							module.importModule (((LispObject) list [1]).getName ());
+						}
+						else
+						{
+							module.importModule ((System.String) list [1]);
 						}
 					}
 					else

@@ -51,11 +51,14 @@ namespace Garrevik.Handy.Lisp
 					offsets[i]  = offset + prevOffset;
 					prevOffset = offsets[i];
 				}
-				Is.Close();
 			}
 			catch (IOException e)
 			{
 				Logger.Error(e);
+			}
+			finally
+			{
+				Is.Close();
 			}
 		}
 
@@ -100,7 +103,7 @@ namespace Garrevik.Handy.Lisp
 		{
 			try			
 			{
-				if ( key > offsets[offsets.Length-1])
+				if ( key >= offsets[offsets.Length-1])
 				{
 					return lines[lines.Length-1];
 				}

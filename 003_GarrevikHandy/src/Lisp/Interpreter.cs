@@ -360,10 +360,15 @@ namespace Garrevik.Handy.Lisp
 					}
 					break;
 				case DOUBLE:
-				case FLOAT:
 					if (source is decimal)
 					{
 						return decimal.ToDouble((decimal) source);
+					}
+					break;
+				case FLOAT:
+					if (source is decimal)
+					{
+						return decimal.ToSingle((decimal) source);
 					}
 					break;
 				case BOOLEAN:

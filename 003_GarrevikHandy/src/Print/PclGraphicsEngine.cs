@@ -39,13 +39,14 @@ namespace Garrevik.Handy.Print
 
 		MemoryStream stream;
 		StreamWriter pclOut;
+		Bitmap bitmap = new Bitmap(1, 1);
 		Graphics graphics = null;
 		Font font;
 		int fontSize = 12;
 
 		private PclGraphicsEngine() 
 		{
-			graphics = Graphics.FromImage(new Bitmap(1, 1));
+			graphics = Graphics.FromImage(bitmap);
 			font = new Font("Times New Roman", 12.0f, FontStyle.Regular);
 			stream = new MemoryStream();
 			pclOut = new StreamWriter(stream, Encoding.GetEncoding(866));
@@ -81,6 +82,7 @@ namespace Garrevik.Handy.Print
 			pclOut.Flush();
 			pclOut = null;
 			graphics.Dispose();
+			bitmap.Dispose();
 			return stream;
 		}
 
@@ -182,6 +184,7 @@ namespace Garrevik.Handy.Print
 			}
 			
 			Write(PclCommands.Typeface(id));
+			font.Dispose();
 			font = new Font(name, fontSize, (FontStyle)styleNumber);
 		}
 
@@ -235,7 +238,7 @@ namespace Garrevik.Handy.Print
 			if (strToWrap.Length == 0)
 				return strings;
 			int charWidth = GetStringLen(strToWrap) / strToWrap.Length;
-			int max = lineWidth / charWidth; //-- грубый оценочный максимум
+			int max = Math.Max(1, lineWidth / charWidth); //-- грубый оценочный максимум, не меньше знака
 			while (strToWrap.Length > 0)
 			{
 				int sub;
@@ -244,7 +247,7 @@ namespace Garrevik.Handy.Print
 				else
 					sub = max;
 				string str = strToWrap.Substring(0, sub);
-				while (GetStringLen(str) > lineWidth && sub > 0)
+				while (GetStringLen(str) > lineWidth && sub > 1)
 				{
 					sub--;
 					str = strToWrap.Substring(0, sub);

@@ -133,7 +133,7 @@ namespace Garrevik.Handy.Wrappers
 						else if (sexp.Count == 3)
 						{
 							int to = decimal.ToInt32((decimal) sexp[2]);
-							return text.Substring(from, to);
+							return text.Substring(from, to - from);
 						}
 					}
 					break;

@@ -283,7 +283,8 @@ namespace Garrevik.Handy.Net.Protocol
 		
 		public void stopRequest()
 		{
-			input.Close();
+			if (input != null)
+				input.Close();
 			disconnect();
 			WasCanceled=true;
 		}

@@ -130,7 +130,7 @@ namespace Garrevik.Handy.Net.Protocol
 				if (c == '\n')
 					break;
 
-				if (c == delim)
+				if (c == delim && colonPosition == -1)
 				{
 					colonPosition = lineBuffer.Length;
 				}
