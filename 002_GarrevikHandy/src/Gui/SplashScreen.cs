@@ -51,6 +51,12 @@ namespace Garrevik.Handy.Gui {
 		}
 
 		protected override void Dispose(bool disposing) {
+			if (disposing) {
+				backGraphics.Dispose();
+				backBuffer.Dispose();
+				foreach (Bitmap image in images)
+					image.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 
