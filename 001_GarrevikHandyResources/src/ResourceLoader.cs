@@ -18,8 +18,7 @@ namespace Garrevik.Handy.Resources {
 		}
 
 		public static ArrayList GetResNames() {
-			String[] arr = Assembly.GetExecutingAssembly().GetManifestResourceNames();
-			return new ArrayList(arr);
+			return new ArrayList(Assembly.GetExecutingAssembly().GetManifestResourceNames());
 		}
 
 		public static bool ContainsResource(String name) {
@@ -28,7 +27,7 @@ namespace Garrevik.Handy.Resources {
 			// or the names run out.
 			for (IEnumerator enumer = GetResNames().GetEnumerator();
 				(enumer.MoveNext() && !res);
-				res = name.Equals((String)enumer.Current));
+				res = name.Equals(enumer.Current));
 
 			return res;
 		}
