@@ -6,7 +6,7 @@ using System.Text;
 using Garrevik.Handy.Core;
 using Garrevik.Handy.Security;
 using Garrevik.Handy.Security.Gost;
-using Garrevik.Handy.Util.Zip;
+using ICSharpCode.SharpZipLib.GZip;
 
 namespace Garrevik.Handy.Service
 {

@@ -9,7 +9,7 @@ using Garrevik.Handy.Security;
 using Garrevik.Handy.Security.RSA;
 using Garrevik.Handy.Util;
 using Garrevik.Handy.Util.Xml;
-using Garrevik.Handy.Util.Zip;
+using ICSharpCode.SharpZipLib.GZip;
 
 namespace Garrevik.Handy.Service 
 {

@@ -12,7 +12,7 @@ using Garrevik.Handy.Security.RSA;
 using Garrevik.Handy.Core;
 using Garrevik.Handy.Util;
 using Garrevik.Handy.Util.Xml;
-using Garrevik.Handy.Util.Zip;
+using ICSharpCode.SharpZipLib.GZip;
 using Garrevik.Handy.Gui;
 using Garrevik.Handy.Net;
 using Garrevik.Handy.Gui.Comp;

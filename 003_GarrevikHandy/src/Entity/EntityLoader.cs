@@ -7,7 +7,7 @@ using Garrevik.Handy.Resources;
 using Garrevik.Handy.Service;
 using Garrevik.Handy.Thesaurus;
 using Garrevik.Handy.Util;
-using Garrevik.Handy.Util.Zip;
+using ICSharpCode.SharpZipLib.GZip;
 using Garrevik.Handy.Util.Xml;
 
 
