@@ -110,21 +110,21 @@ namespace Garrevik.Handy.Text
                 // spoken word.
                 if (group == 0)
                 {
-                    // lowOrderDigit holds the tens digit and highOrderDigit the units digit. For
+                    // The case follows the last two digits. For
                     // 112 the tens digit is 1, so the case is genitive whatever the units digit
                     // is. For 23 the tens digit is 2 and the units digit is 3, so the case is
                     // accusative.
-                    int lowOrderDigit = (groupValue % 100) / 10;
+                    int tensDigit = (groupValue % 100) / 10;
 
-                    int highOrderDigit = groupValue % 10;
+                    int unitsDigit = groupValue % 10;
 
-                    if (lowOrderDigit == 1)
+                    if (tensDigit == 1)
                     {
                         this.entityCase = GENITIVE_CASE;
                     }
                     else
                     {
-                        switch (highOrderDigit)
+                        switch (unitsDigit)
                         {
                             case 1:
                                 this.entityCase = NOMINITIVE_CASE;
@@ -188,13 +188,13 @@ namespace Garrevik.Handy.Text
 
             StringBuilder sb = new StringBuilder(32);
 
-            // lowOrderDigit first holds the hundreds digit. Later steps reuse it for the tens
+            // digit first holds the hundreds digit. Later steps reuse it for the tens
             // digit and then the units digit.
-            int lowOrderDigit = value / 100;
+            int digit = value / 100;
 
             string str = "";
 
-            switch (lowOrderDigit)
+            switch (digit)
             {
                 case 1:
                     str = "сто ";
@@ -240,9 +240,9 @@ namespace Garrevik.Handy.Text
 
             // Tens digit. A tens digit of 1 has no entry here because teens are spelled as one
             // word further down, and 0 adds nothing.
-            lowOrderDigit = (value % 100) / 10;
+            digit = (value % 100) / 10;
 
-            switch (lowOrderDigit)
+            switch (digit)
             {
                 case 2:
                     str = "двадцать ";
@@ -282,21 +282,19 @@ namespace Garrevik.Handy.Text
 
             str = "";
 
-            // high keeps the tens digit, which decides both the teen branch and the form of the
+            // tensDigit keeps the tens digit, which decides both the teen branch and the form of the
             // scale word.
-            int high = lowOrderDigit;
+            int tensDigit = digit;
 
-            int value2 = value;
+            // From here on, digit is the units digit.
+            digit = value % 10;
 
-            // From here on, lowOrderDigit is the units digit.
-            lowOrderDigit = value2 % 10;
-
-            switch (high)
+            switch (tensDigit)
             {
                 // With a tens digit of 1, the units digit picks one teen word. For example, 14
                 // gives "четырнадцать ".
                 case 1:
-                    switch (lowOrderDigit)
+                    switch (digit)
                     {
                         case 0:
                             str = "десять ";
@@ -343,7 +341,7 @@ namespace Garrevik.Handy.Text
                     break;
 
                 default:
-                    switch (lowOrderDigit)
+                    switch (digit)
                     {
                         // The gender of "one" and "two" depends on the group. Group 0 follows
                         // sort, group 1 is feminine to agree with "тысяча", and groups 2 and above
@@ -447,13 +445,13 @@ namespace Garrevik.Handy.Text
             switch (group)
             {
                 case 1:
-                    if (high == 1)
+                    if (tensDigit == 1)
                     {
                         str = "тысяч ";
                     }
                     else
                     {
-                        switch (lowOrderDigit)
+                        switch (digit)
                         {
                             case 1:
                                 str = "тысяча ";
@@ -474,13 +472,13 @@ namespace Garrevik.Handy.Text
 
                     break;
                 case 2:
-                    if (high == 1)
+                    if (tensDigit == 1)
                     {
                         str = "миллионов ";
                     }
                     else
                     {
-                        switch (lowOrderDigit)
+                        switch (digit)
                         {
                             case 1:
                                 str = "миллион ";
@@ -501,13 +499,13 @@ namespace Garrevik.Handy.Text
 
                     break;
                 case 3:
-                    if (high == 1)
+                    if (tensDigit == 1)
                     {
                         str = "миллиардов ";
                     }
                     else
                     {
-                        switch (lowOrderDigit)
+                        switch (digit)
                         {
                             case 1:
                                 str = "миллиард ";
@@ -528,13 +526,13 @@ namespace Garrevik.Handy.Text
 
                     break;
                 case 4:
-                    if (high == 1)
+                    if (tensDigit == 1)
                     {
                         str = "триллионов ";
                     }
                     else
                     {
-                        switch (lowOrderDigit)
+                        switch (digit)
                         {
                             case 1:
                                 str = "триллион ";
