@@ -43,11 +43,11 @@ namespace Garrevik.Handy.Service
             this.proxyLogin = proxyLogin;
             this.proxyPass = proxyPass;
 
-            SAT = new Hashtable();
-            DAT = new Hashtable();
+            serviceUrls = new Hashtable();
+            serviceDescriptions = new Hashtable();
 
-            SAT["SEND_EXT_AUTH_SMS"] = "protected/SendExtAuthSms";
-            DAT["SEND_EXT_AUTH_SMS"] = "Отправка СМС с одноразовым паролем";
+            serviceUrls["SEND_EXT_AUTH_SMS"] = "protected/SendExtAuthSms";
+            serviceDescriptions["SEND_EXT_AUTH_SMS"] = "Отправка СМС с одноразовым паролем";
 
             isOnline = NetworkManager.getInstance().IsConnected;
             NetworkManager.getInstance().addListener(this);

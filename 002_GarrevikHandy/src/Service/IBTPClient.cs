@@ -27,7 +27,7 @@ namespace Garrevik.Handy.Service
         protected int serverPort;
         protected string serverRoot;
 
-        protected Hashtable SAT, DAT;
+        protected Hashtable serviceUrls, serviceDescriptions;
 
         protected string proxyAddr;
         protected int proxyPort;
@@ -107,10 +107,10 @@ namespace Garrevik.Handy.Service
             this.proxyLogin = proxyLogin;
             this.proxyPass = proxyPass;
             
-            SAT = new Hashtable();
-            DAT = new Hashtable();
-            SAT["GET_SERVICES"] = "ServiceList";
-            DAT["GET_SERVICES"] = "Список служб";
+            serviceUrls = new Hashtable();
+            serviceDescriptions = new Hashtable();
+            serviceUrls["GET_SERVICES"] = "ServiceList";
+            serviceDescriptions["GET_SERVICES"] = "Список служб";
 
             isOnline = NetworkManager.getInstance().IsConnected;
             NetworkManager.getInstance().addListener(this);
@@ -131,8 +131,8 @@ namespace Garrevik.Handy.Service
                 string id = element.getStringAttribute("id");
                 string urlPattern = element.getStringAttribute("url-pattern");
                 string desc = element.getStringAttribute("desc");
-                SAT[id] = urlPattern;
-                DAT[id] = desc;
+                serviceUrls[id] = urlPattern;
+                serviceDescriptions[id] = desc;
                 if ("off".Equals(element.getStringAttribute("cache")))
                 {
                     excludedFromCache[id] = id;
@@ -236,7 +236,7 @@ namespace Garrevik.Handy.Service
 
         protected string constructServicePath(string uid)
         {
-            string url = (string)SAT[uid];
+            string url = (string)serviceUrls[uid];
             if (url == null)
             {
                 throw new ArgumentException("Service with id=" + uid + " not found!");
@@ -313,17 +313,16 @@ namespace Garrevik.Handy.Service
 
                 switch (responseCode)
                 {
-                    case 3:
+                    case IBTPConnection.IBTP_PASSWORD_EXPIRED:
                         // необходимо выполнить процедуру логона
                         CryptoHelper ch = CryptoHelper.getInstance();
                         ch.resetSessionPassword();
                         disconnect();
-                        Response retval = doRequest(req);
-                        return retval;
-                    case 407:
+                        return doRequest(req);
+                    case IBTPConnection.IBTP_PROXY_AUTH_REQUIRED:
                         throw new IOException("Неправильный пароль или логин для прокси-сервера.");
 
-					case 9:
+					case IBTPConnection.IBTP_EXT_AUTHENTICATION_REQUIRED:
 						string otpt = responseHeaders.get("OTPT");
 						string sid = responseHeaders.get("ESID");
 
@@ -344,7 +343,7 @@ namespace Garrevik.Handy.Service
                         string errorMessage = connection.getResponseMessage();
                         throw new Exception(errorMessage);
 
-                    case 0:
+                    case IBTPConnection.IBTP_OK:
                         string contentType = connection.getContentType();
                         string format = connection.getResponseProperty("Format");
                         string warnMsg = connection.getResponseProperty("WARN");
@@ -360,7 +359,7 @@ namespace Garrevik.Handy.Service
                         {
                             input = new GZipInputStream(input);
                         }
-                        object _data = null;
+                        object responseData = null;
                         if (!excludedFromCache.ContainsKey(req.uid))
                         {
                             byte[] data;
@@ -379,17 +378,17 @@ namespace Garrevik.Handy.Service
                             }
                             using (MemoryStream ms = new MemoryStream(data))
                             {
-                                _data = ContentTypeFactory.objectFromStream(contentType, ms, connection);
+                                responseData = ContentTypeFactory.objectFromStream(contentType, ms, connection);
                             }
                         }
                         else
                         {
-                            _data = ContentTypeFactory.objectFromStream(contentType, input, connection);
+                            responseData = ContentTypeFactory.objectFromStream(contentType, input, connection);
                         }
                         input.Close();
                         input = null;
 
-                        resp = new Response(uid, _data, contentType != null ? contentType : "", responseCode.ToString(), warnMsg);
+                        resp = new Response(uid, responseData, contentType != null ? contentType : "", responseCode.ToString(), warnMsg);
                         return resp;
                 }
 
@@ -399,7 +398,7 @@ namespace Garrevik.Handy.Service
                 string msg = e.Message;
                 if (connection != null && connection.WasCanceled)
                 {
-                    responseCode = 1001;
+                    responseCode = IBTPConnection.IBTP_CONNECTION_CANCELED;
                 }
                 else
                     if (e is IOException)
