@@ -92,12 +92,12 @@ namespace Garrevik.Handy.Core
 					else
 					if(xmlitem.getName()=="ClientCards")
 				{
-					cards=addCards(xmlitem);
+					cards=makeCards(xmlitem);
 				}
 					else
 					if(xmlitem.getName()=="ClientRights")
 				{
-					rights=setRights(xmlitem);
+					rights=makeRights(xmlitem);
 				}
 			}
 		}
@@ -154,7 +154,7 @@ namespace Garrevik.Handy.Core
 		/// of NUMBER, and MASKED_NUMBER. Every card needs a number attribute, because the masking
 		/// routine reads its length.
 		/// </summary>
-		private ArrayList addCards(XMLElement xml)
+		private ArrayList makeCards(XMLElement xml)
 		{
 			ArrayList crds = new ArrayList();
 			System.Collections.IEnumerator i = xml.getNodes("Card").GetEnumerator();
@@ -217,7 +217,7 @@ namespace Garrevik.Handy.Core
 		/// Each module child becomes a table of its upper-cased attributes; CheckRights matches on
 		/// its NAME key.
 		/// </summary>
-		private ArrayList setRights(XMLElement xml)
+		private ArrayList makeRights(XMLElement xml)
 		{
 			ArrayList rights = new ArrayList();
 			System.Collections.IEnumerator i = xml.getNodes("module").GetEnumerator();
@@ -252,9 +252,9 @@ namespace Garrevik.Handy.Core
 		/// </summary>
 		private Hashtable makeBank(XMLElement xml)
 		{
-			Hashtable banks = new Hashtable();
+			Hashtable bank = new Hashtable();
 			
-			addProperties(xml,banks);
+			addProperties(xml,bank);
 			
 			ArrayList accs=new ArrayList();
 			
@@ -265,12 +265,12 @@ namespace Garrevik.Handy.Core
 				XMLElement node=(XMLElement)ie.Current;
 				if(node.getName().Equals("attr"))
 				{
-					addAttribute(node,banks);
+					addAttribute(node,bank);
 				}
 				else
 					if(node.getName().Equals("ContactInfo"))
 				{
-					banks["ContactInfo"] = makeContactInfo(node);
+					bank["ContactInfo"] = makeContactInfo(node);
 				}
 					else
 					if(node.getName()=="ClientAccounts")
@@ -286,16 +286,16 @@ namespace Garrevik.Handy.Core
 						// A local BIC also exposes its correspondent account as BIC_ACC. Every BIC
 						// element needs a type attribute, because ToString is called on that
 						// attribute.
-						banks["BIC_CODE"] = node.getAttribute("code");
-						banks["BIC_ACC"] = node.getAttribute("acc");
+						bank["BIC_CODE"] = node.getAttribute("code");
+						bank["BIC_ACC"] = node.getAttribute("acc");
 					} 
 					else if ((node.getAttribute("type")).ToString() == "SWIFT") 
 					{
-						banks["SWIFT_CODE"] = node.getAttribute("code");
+						bank["SWIFT_CODE"] = node.getAttribute("code");
 					}
 					else if ((node.getAttribute("type")).ToString() == "IBANK") 
 					{
-						banks["IBANK_CODE"] = node.getAttribute("code");
+						bank["IBANK_CODE"] = node.getAttribute("code");
 					}
 					// бик кладем в банки по ключу (кодБИК+тип бика=таблица) 
 					// сейчас есть тип "BIC" - локальный бик, "SWIFT" - свифт и "IBANK"
@@ -303,11 +303,11 @@ namespace Garrevik.Handy.Core
 					// For example, code X and type SWIFT give the key XSWIFT. getBank finds a bank
 					// by probing exactly this concatenation, so callers must spell the type as the
 					// server sends it.
-					banks[bic["CODE"]+((String)bic["TYPE"])]=bic;
+					bank[bic["CODE"]+((String)bic["TYPE"])]=bic;
 				}
 			}
-			banks["Accounts"]=accs;
-			return banks;
+			bank["Accounts"]=accs;
+			return bank;
 		}
 		
 		private Hashtable makeBIC(XMLElement xml)
@@ -324,8 +324,8 @@ namespace Garrevik.Handy.Core
 		private string getAccountState(string id)
 		{
 			ThesaurusManager tmgr = ThesaurusManager.getInstance();
-			Topic atype = tmgr.getTopic("resources:main:ref/account_state");
-			return (string)atype.getTopicItem("*[ID="+id+"]", "VALUE");
+			Topic states = tmgr.getTopic("resources:main:ref/account_state");
+			return (string)states.getTopicItem("*[ID="+id+"]", "VALUE");
 		}
 
 		/// <summary>
@@ -335,8 +335,8 @@ namespace Garrevik.Handy.Core
 		private string getAccountType(string id)
 		{
 			ThesaurusManager tmgr = ThesaurusManager.getInstance();
-			Topic atype = tmgr.getTopic("resources:main:ref/account_type");
-			Topic type=atype.getTopic("*[ID="+id+"]");
+			Topic types = tmgr.getTopic("resources:main:ref/account_type");
+			Topic type=types.getTopic("*[ID="+id+"]");
 			if(type==null) return null;
 			return (string)type.getItem("VALUE");
 		}
@@ -429,9 +429,9 @@ namespace Garrevik.Handy.Core
 				
 				StringTokenizer st = new StringTokenizer(filter, ";");
 
-				string tstr = "";
-				string curstr = "";
-				bool tacc_type_not = false;
+				string typeFilter = "";
+				string curFilter = "";
+				bool type_not = false;
 				bool cur_not = false;
 				while(st.hasMoreTokens())
 				{
@@ -441,22 +441,22 @@ namespace Garrevik.Handy.Core
 					if (str.StartsWith("TYPE=")) 
 					{
 						pos = str.IndexOf("=");
-						tstr = (pos!=-1) ? str.Substring(pos+1) : "";
-						if (!tstr.Equals(""))
+						typeFilter = (pos!=-1) ? str.Substring(pos+1) : "";
+						if (!typeFilter.Equals(""))
 						{
-							tacc_type_not = tstr.StartsWith("!");
-							if (tacc_type_not) tstr = tstr.Substring(1);
+							type_not = typeFilter.StartsWith("!");
+							if (type_not) typeFilter = typeFilter.Substring(1);
 						}
 					} 
 					else
 						if (str.StartsWith("CUR="))
 					{
 						pos = str.IndexOf("=");
-						curstr = (pos!=-1) ? str.Substring(pos+1) : "";
-						if (!curstr.Equals("")) 
+						curFilter = (pos!=-1) ? str.Substring(pos+1) : "";
+						if (!curFilter.Equals("")) 
 						{
-							cur_not = curstr.StartsWith("!");
-							if (cur_not) curstr = curstr.Substring(1);
+							cur_not = curFilter.StartsWith("!");
+							if (cur_not) curFilter = curFilter.Substring(1);
 						}
 					}
 				}
@@ -464,15 +464,15 @@ namespace Garrevik.Handy.Core
 				
 				for (int i = 0; i < accs.Count; i++) 
 				{
-					Hashtable test = ((Hashtable)(accs[i]));
-					String tstd=getAccountType((String) test["TYPE"]);
+					Hashtable account = ((Hashtable)(accs[i]));
+					String typeText=getAccountType((String) account["TYPE"]);
 					// Accounts whose TYPE has no thesaurus entry are skipped whenever the filter
 					// is non-empty. This holds even when the filter has only a CUR part or a
 					// negated TYPE.
-					if(tstd==null) continue;
+					if(typeText==null) continue;
 					
-					String acc_state_id =  (String)(test["STATE"]);
-					String acc_state_it = getAccountState(acc_state_id);
+					String acc_state_id =  (String)(account["STATE"]);
+					String stateText = getAccountState(acc_state_id);
 					// A type entry without a state in parentheses is matched against the thesaurus
 					// text for state id 2, or against the literal fallback if that lookup yields
 					// null.
@@ -484,10 +484,10 @@ namespace Garrevik.Handy.Core
 					// with the thesaurus texts of the account's TYPE and STATE, not with the raw
 					// codes. For example, TYPE=T1(S1)#T2 lists an account whose type text is T1
 					// and state text is S1, or whose type text is T2 in the default state.
-					StringTokenizer st_acc_types = new StringTokenizer(tstr,";#&");
+					StringTokenizer st_acc_types = new StringTokenizer(typeFilter,";#&");
 					
 					bool acc_type_is_listed=false;
-					if (!tstr.Equals(""))
+					if (!typeFilter.Equals(""))
 					{
 						while(st_acc_types.hasMoreTokens())
 						{
@@ -504,7 +504,7 @@ namespace Garrevik.Handy.Core
 							{
 								acc_state=default_state;
 							}
-							if (nextstr.Equals(tstd)&&acc_state.Equals(acc_state_it))
+							if (nextstr.Equals(typeText)&&acc_state.Equals(stateText))
 							{
 								acc_type_is_listed=true;
 								break;
@@ -514,14 +514,14 @@ namespace Garrevik.Handy.Core
 					
 					// With no TYPE part every account passes this check; with '!' only unlisted
 					// accounts pass.
-					bool tacc=(tstr.Equals(""))?true:(tacc_type_not)?!acc_type_is_listed:acc_type_is_listed;
+					bool typeMatches=(typeFilter.Equals(""))?true:(type_not)?!acc_type_is_listed:acc_type_is_listed;
 					
 					// CURRENCY is compared by exact string equality. When a CUR part is given,
 					// every account needs a CURRENCY value, because Equals is called on it.
-					bool curcheck=(curstr.Equals(""))? true:(cur_not)? !((test["CURRENCY"].Equals(curstr))):((test["CURRENCY"].Equals(curstr)));
-					if (tacc&&curcheck)
+					bool curcheck=(curFilter.Equals(""))? true:(cur_not)? !((account["CURRENCY"].Equals(curFilter))):((account["CURRENCY"].Equals(curFilter)));
+					if (typeMatches&&curcheck)
 					{
-						allaccs.Add(test);
+						allaccs.Add(account);
 					}
 					
 				}
@@ -540,21 +540,21 @@ namespace Garrevik.Handy.Core
 			// Projects each filtered account into a fixed shape: ID and NUM both hold NUMBER,
 			// NAME_CUR is always empty, and TYPE is replaced by its thesaurus text. Missing
 			// attributes become null values, not missing keys.
-			ArrayList allaccs1 = getAccounts(id,code_type,filter);
+			ArrayList accounts = getAccounts(id,code_type,filter);
 			ArrayList allaccs = new ArrayList();
-			for (int i =0; i < allaccs1.Count; i++) 
+			for (int i =0; i < accounts.Count; i++) 
 			{
-				Hashtable t = new Hashtable();
-				Hashtable acc1 = ((Hashtable)(((Hashtable)(allaccs1[i]))));
-				t.Add("ID",acc1["NUMBER"]);
-				t.Add("NUM",acc1["NUMBER"]);
-				t.Add("CODE_CUR",acc1["CURRENCY"]);
-				t.Add("REMAINDER",acc1["REMAINDER"]);
-				t.Add("CONTRACT_NUM",acc1["CONTRACT_NUM"]);
-				t.Add("NAME_CUR","");
-				t.Add("DEPOSIT_TYPE", ((Hashtable)(((Hashtable)(allaccs1[i])))["DEPOSIT_TYPE"]));
-				t.Add("TYPE",getAccountType((string)acc1["TYPE"]));
-				allaccs.Add(t);
+				Hashtable info = new Hashtable();
+				Hashtable account = (Hashtable)accounts[i];
+				info.Add("ID",account["NUMBER"]);
+				info.Add("NUM",account["NUMBER"]);
+				info.Add("CODE_CUR",account["CURRENCY"]);
+				info.Add("REMAINDER",account["REMAINDER"]);
+				info.Add("CONTRACT_NUM",account["CONTRACT_NUM"]);
+				info.Add("NAME_CUR","");
+				info.Add("DEPOSIT_TYPE", account["DEPOSIT_TYPE"]);
+				info.Add("TYPE",getAccountType((string)account["TYPE"]));
+				allaccs.Add(info);
 			}
 			return allaccs;
 		}
@@ -592,13 +592,13 @@ namespace Garrevik.Handy.Core
 			System.Collections.IEnumerator enumerator = this.banks.GetEnumerator();
 			while (enumerator.MoveNext())
 			{
-				Hashtable t = new Hashtable();
-				Hashtable bank1 = (Hashtable)enumerator.Current;
-				t.Add("ID", (string)bank1["BIC_CODE"]);
-				t.Add("BIC", (string)bank1["BIC_CODE"]);
-				t.Add("ACC", (string)bank1["BIC_ACC"]);
-				t.Add("NAME", (string)bank1["NAME"]);
-				v.Add(t);
+				Hashtable info = new Hashtable();
+				Hashtable bank = (Hashtable)enumerator.Current;
+				info.Add("ID", (string)bank["BIC_CODE"]);
+				info.Add("BIC", (string)bank["BIC_CODE"]);
+				info.Add("ACC", (string)bank["BIC_ACC"]);
+				info.Add("NAME", (string)bank["NAME"]);
+				v.Add(info);
 			}
 			return v;
 		}
@@ -662,12 +662,12 @@ namespace Garrevik.Handy.Core
 			
 			StringTokenizer st = new StringTokenizer(filter, ";");
 
-			string tstr = "";
-			string curstr = "";
-			string tstate = "";
-			bool tacc_type_not = false;
+			string typeFilter = "";
+			string curFilter = "";
+			string stateFilter = "";
+			bool type_not = false;
 			bool cur_not = false;
-			bool tstate_not = false;
+			bool state_not = false;
 			while(st.hasMoreTokens())
 			{
 				string str = st.nextToken();
@@ -676,33 +676,33 @@ namespace Garrevik.Handy.Core
 				if (str.StartsWith("TYPE=")) 
 				{
 					pos = str.IndexOf("=");
-					tstr = (pos!=-1) ? str.Substring(pos+1) : "";
-					if (!tstr.Equals(""))
+					typeFilter = (pos!=-1) ? str.Substring(pos+1) : "";
+					if (!typeFilter.Equals(""))
 					{
-						tacc_type_not = tstr.StartsWith("!");
-						if (tacc_type_not) tstr = tstr.Substring(1);
+						type_not = typeFilter.StartsWith("!");
+						if (type_not) typeFilter = typeFilter.Substring(1);
 					}
 				} 
 				else
 					if (str.StartsWith("CUR="))
 				{
 					pos = str.IndexOf("=");
-					curstr = (pos!=-1) ? str.Substring(pos+1) : "";
-					if (!curstr.Equals("")) 
+					curFilter = (pos!=-1) ? str.Substring(pos+1) : "";
+					if (!curFilter.Equals("")) 
 					{
-						cur_not = curstr.StartsWith("!");
-						if (cur_not) curstr = curstr.Substring(1);
+						cur_not = curFilter.StartsWith("!");
+						if (cur_not) curFilter = curFilter.Substring(1);
 					}
 				}
 				else
 					if (str.StartsWith("STATE=")) 
 				{
 					pos = str.IndexOf("=");
-					tstate = (pos!=-1) ? str.Substring(pos+1) : "";
-					if (!tstate.Equals(""))
+					stateFilter = (pos!=-1) ? str.Substring(pos+1) : "";
+					if (!stateFilter.Equals(""))
 					{
-						tstate_not = tstate.StartsWith("!");
-						if (tstate_not) tstate = tstate.Substring(1);
+						state_not = stateFilter.StartsWith("!");
+						if (state_not) stateFilter = stateFilter.Substring(1);
 					}
 				} 				
 			}
@@ -711,42 +711,42 @@ namespace Garrevik.Handy.Core
 			
 			for (int i = 0; i < to; i++) 
 			{
-				Hashtable test = (Hashtable)(cards[i]);
-				String tstd=(String) test["TYPE"];
+				Hashtable card = (Hashtable)(cards[i]);
+				String cardType=(String) card["TYPE"];
 				
 				// Type matching is a substring test on the raw TYPE code. With TYPE=1,3 a card of
 				// type 3 passes, because "3" occurs in "1,3". Once a TYPE part is given, every
 				// card needs a TYPE value.
-				bool typecheck = (tstr.Equals(""))  ? true:(tacc_type_not)?!(tstr.IndexOf(tstd)!=-1):(tstr.IndexOf(tstd)!=-1);
+				bool typecheck = (typeFilter.Equals(""))  ? true:(type_not)?!(typeFilter.IndexOf(cardType)!=-1):(typeFilter.IndexOf(cardType)!=-1);
 				
 				// Cards keep their currency under CUR, while accounts use CURRENCY.
-				bool curcheck = (curstr.Equals(""))? true:(cur_not)? !((test["CUR"].Equals(curstr))):((test["CUR"].Equals(curstr)));
+				bool curcheck = (curFilter.Equals(""))? true:(cur_not)? !((card["CUR"].Equals(curFilter))):((card["CUR"].Equals(curFilter)));
 
-				String acc_state =  (String)(test["STATE"]);
+				String card_state =  (String)(card["STATE"]);
 				// States are raw STATE codes separated by '#' or '&' and compared exactly, with no
 				// thesaurus lookup. For example, STATE=!0#1 keeps the cards whose STATE is neither
 				// 0 nor 1.
-				StringTokenizer st_acc_types = new StringTokenizer(tstate,";#&");
+				StringTokenizer st_states = new StringTokenizer(stateFilter,";#&");
 				
-				bool acc_state_is_listed=false;
-				if (!tstate.Equals(""))
+				bool state_is_listed=false;
+				if (!stateFilter.Equals(""))
 				{
-					while(st_acc_types.hasMoreTokens())
+					while(st_states.hasMoreTokens())
 					{
-						String nextstr=st_acc_types.nextToken();
-						if (nextstr.Equals(acc_state))
+						String nextstr=st_states.nextToken();
+						if (nextstr.Equals(card_state))
 						{
-							acc_state_is_listed=true;
+							state_is_listed=true;
 							break;
 						}
 					}
 				}
 				
-				bool stcheck = (tstate.Equals(""))?true:(tstate_not)?!acc_state_is_listed:acc_state_is_listed;
+				bool stcheck = (stateFilter.Equals(""))?true:(state_not)?!state_is_listed:state_is_listed;
 				
 				if (typecheck&&curcheck&&stcheck)
 				{
-					allCards.Add(test);
+					allCards.Add(card);
 				}
 				
 			}
