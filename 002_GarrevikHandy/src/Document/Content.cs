@@ -286,7 +286,7 @@ namespace Garrevik.Handy.Document
 				if("list".Equals(item.getFormatter()))
 				{				
 					string id=item.getId();
-					DocumentContentTable  dct=getDocumentContentTableByIdx(id);
+					DocumentContentTable  dct=getDocumentContentTableById(id);
 					sb.Append(dct.ToString(withExcluded));	
 				}
 				else if(withExcluded || !item.isExclude())
@@ -295,7 +295,7 @@ namespace Garrevik.Handy.Document
 					sb.Append(prefix)
 						.Append(name)
 						.Append('=')
-						.Append(value==null ? "": value.ToString())
+						.Append(value==null ? "": value)
 						.Append('\n');
 				}
 			}
@@ -324,7 +324,7 @@ namespace Garrevik.Handy.Document
 				if("list".Equals(item.getFormatter()))
 				{				
 					string id=item.getId();
-					DocumentContentTable  dct=getDocumentContentTableByIdx(id);
+					DocumentContentTable  dct=getDocumentContentTableById(id);
 					int[] keys=dct.Keys();
 					for(j = 0;j<keys.Length;j++)
 					{
@@ -416,13 +416,13 @@ namespace Garrevik.Handy.Document
 						// field id keeps any further dots. A key with only one dot, such as 5.2,
 						// makes Substring(0,-1) throw ArgumentOutOfRangeException.
 						int j=name.IndexOf('.');
-						string idx=name.Substring(0,j);
+						string listId=name.Substring(0,j);
 						name = name.Substring(j+1);						
 						j=name.IndexOf('.');
 						string recordIdx=name.Substring(0,j);						
 						string recordField=name.Substring(j+1);
 						string recordValue=line.Substring(i+1);
-						setById(idx,recordIdx,recordField,recordValue);
+						setById(listId,recordIdx,recordField,recordValue);
 					}
 					else 
 					{
@@ -481,16 +481,16 @@ namespace Garrevik.Handy.Document
 		/// Creates and stores an empty record the first time an index is used, so record lines can
 		/// arrive in any order.
 		/// </summary>
-		public void setById(string idx,string recordIdx,string recordFieldIdx,string recordValue)  
+		public void setById(string listId,string recordIdx,string recordFieldId,string recordValue)  
 		{
-			DocumentContentTable dct=getDocumentContentTableByIdx(idx);		
+			DocumentContentTable dct=getDocumentContentTableById(listId);		
 			Content dc=dct.Get(recordIdx);
 			if(dc==null)
 			{
 				dc=dct.createRecord();
 				dct.Set(recordIdx,dc);
 			}
-			dc.setById(recordFieldIdx,recordValue);
+			dc.setById(recordFieldId,recordValue);
 		}
 
 		public void Set(string name,string recordIdx,string recordField,string recordValue)
@@ -523,7 +523,7 @@ namespace Garrevik.Handy.Document
 
 		/// <summary>
 		/// Throws ArgumentException when the name is unknown or the field has no table;
-		/// getDocumentContentTableByIdx does the same lookup by id.
+		/// getDocumentContentTableById does the same lookup by id.
 		/// </summary>
 		private DocumentContentTable getDocumentContentTable(string name)
 		{
@@ -536,14 +536,14 @@ namespace Garrevik.Handy.Document
 			return dct;
 		}
 		
-		private DocumentContentTable getDocumentContentTableByIdx(string idx)
+		private DocumentContentTable getDocumentContentTableById(string id)
 		{
-			ContentItem item=(ContentItem)idContent[idx];
+			ContentItem item=(ContentItem)idContent[id];
 			if(item==null)
-				throw new ArgumentException("Field with id "+idx+" not found!");
+				throw new ArgumentException("Field with id "+id+" not found!");
 			DocumentContentTable dct=item.getList();	
 			if(dct==null)
-				throw new ArgumentException("Type of field "+idx+" is not \" list\"!");
+				throw new ArgumentException("Type of field "+id+" is not \" list\"!");
 			return dct;
 		}
 
@@ -844,9 +844,8 @@ namespace Garrevik.Handy.Document
 					prefix.Append('.');
 					prefix.Append(key);
 					prefix.Append('.');
-					string _prefix=prefix.ToString();
 					Content item=Get(key);
-					sb.Append(item.ToString(_prefix,withExcluded));
+					sb.Append(item.ToString(prefix.ToString(),withExcluded));
 				}
 				return sb.ToString();
 			}

@@ -117,19 +117,19 @@ namespace Garrevik.Handy.Document
 		/// <summary>
 		/// Stores the list reference itself, so later changes made by the caller show through.
 		/// </summary>
-		public void setSigners(ArrayList v) 
+		public void setSigners(ArrayList signers) 
 		{
-			signers = v;
+			this.signers = signers;
 		}
   
 		public ArrayList getAttachments() 
 		{
-			return atts;
+			return attachments;
 		}
 
-		public void setAttachments(ArrayList v)
+		public void setAttachments(ArrayList attachments)
 		{
-			atts = v;
+			this.attachments = attachments;
 		}
 		
 		public Hashtable getValidators() 
@@ -169,6 +169,6 @@ namespace Garrevik.Handy.Document
 		private string comment;
 		private ArrayList history;
 		private ArrayList signers;
-		private ArrayList atts; 
+		private ArrayList attachments; 
 	}
 }
