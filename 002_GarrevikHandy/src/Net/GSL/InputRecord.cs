@@ -35,7 +35,7 @@ namespace Garrevik.Handy.Net.GSL
 
 		public void setDecryptKey(byte[] key)
 		{
-			cipher.init(1, key, Handshaker.CIPHER_SYNC);
+			cipher.init(Cipher.DECRYPT_MODE, key, Handshaker.CIPHER_SYNC);
 		}
 		
 		public void setHashKey(byte[] key)
@@ -71,34 +71,34 @@ namespace Garrevik.Handy.Net.GSL
 			int length = buf[0] & 0xFF;
 			length = (length << 8) | (buf[1] & 0xFF);
 			
-			if (length < 0  ||  length > Record.BUFFER_SIZE-Record.MAC_SIZE-2) 
+			if (length < 0  ||  length > Record.DATA_SIZE) 
 				throw new GSLException("Error in message length.");
-			int idx2 = 2;
-			int val2 = 0;
+			int offset = Record.LENGTH_SIZE;
+			int count = 0;
 			
-			int length2 = length + Record.MAC_SIZE;
-			while (length2 > 0)
+			int remaining = length + Record.MAC_SIZE;
+			while (remaining > 0)
 			{
-				val2 = stream.Read(buf, idx2, length2);
-				idx2 += val2;
-				if (val2 == 0)
+				count = stream.Read(buf, offset, remaining);
+				offset += count;
+				if (count == 0)
 				{
 					Close();
 					throw new IOException("GSL host closed connection.");
 				}
-				length2 -= val2;
+				remaining -= count;
 			}
 			
 			
-			cipher.crypt(buf, 2, buf, 2, length);
+			cipher.crypt(buf, Record.LENGTH_SIZE, buf, Record.LENGTH_SIZE, length);
 			
-			mac.update(buf, 0, 2+length);
-			byte[] _mac = mac.doFinal();
+			mac.update(buf, 0, Record.LENGTH_SIZE+length);
+			byte[] computedMac = mac.doFinal();
 			
-			if (!Garrevik.Handy.Util.Utils.equalsBlock(_mac, 0, buf, 2 + length, Record.MAC_SIZE)) 
+			if (!Garrevik.Handy.Util.Utils.equalsBlock(computedMac, 0, buf, Record.LENGTH_SIZE + length, Record.MAC_SIZE)) 
 				throw new GSLException("Received data is altered.");
 			
-			ms = new MemoryStream(buf, 2, length, false, true);
+			ms = new MemoryStream(buf, Record.LENGTH_SIZE, length, false, true);
 		}
 		
 		public override void Close()

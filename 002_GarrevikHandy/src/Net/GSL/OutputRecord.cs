@@ -14,7 +14,7 @@ namespace Garrevik.Handy.Net.GSL
 		Garrevik.Handy.Security.Gost.Cipher cipher;
 		Garrevik.Handy.Security.Gost.Mac mac;
 
-		public OutputRecord(SocketOutputStream Os)
+		public OutputRecord(SocketOutputStream stream)
 		{
 			buf = new byte[Record.BUFFER_SIZE];
 			reset();
@@ -24,34 +24,34 @@ namespace Garrevik.Handy.Net.GSL
 			cipher = cryptoFactory.getCipherOFB();
 			mac    = cryptoFactory.getMacEngine();
 
-			this.stream = Os;
+			this.stream = stream;
 		}
 		
 		public override void Write(byte[] b, int off, int len)
 		{
-			int i = len;
-			int j = off;
+			int remaining = len;
+			int from = off;
 			do
 			{
-				int k = Math.Min(Record.BUFFER_SIZE-Record.MAC_SIZE-2 - count,i);
+				int chunk = Math.Min(Record.DATA_SIZE - count,remaining);
 
-				Array.Copy(b,j,buf,offset,k);
+				Array.Copy(b,from,buf,offset,chunk);
 				
-				j += k;
-				i -= k;
+				from += chunk;
+				remaining -= chunk;
 
-				offset += k;
-				count += k;
+				offset += chunk;
+				count += chunk;
 
-				if (count == Record.BUFFER_SIZE-Record.MAC_SIZE-2)
+				if (count == Record.DATA_SIZE)
 					writeMessage();
 			} 
-			while (i > 0);
+			while (remaining > 0);
 		}
 		
 		public void reset()
 		{
-			offset = 2;
+			offset = Record.LENGTH_SIZE;
 			count  = 0;
 		}
 		
@@ -63,7 +63,7 @@ namespace Garrevik.Handy.Net.GSL
 		
 		public void setEncryptKey(byte[] key)
 		{
-			cipher.init(0, key, Handshaker.CIPHER_SYNC); 					
+			cipher.init(Cipher.ENCRYPT_MODE, key, Handshaker.CIPHER_SYNC); 					
 		}
 		
 		
@@ -78,12 +78,12 @@ namespace Garrevik.Handy.Net.GSL
 			{
 				buf[0] = (byte)(count >> 8);
 				buf[1] = (byte)(count);
-				mac.update(buf, 0, 2+count);
-				byte[] _mac = mac.doFinal();
-				cipher.crypt(buf, 2, buf, 2, count);
+				mac.update(buf, 0, Record.LENGTH_SIZE+count);
+				byte[] computedMac = mac.doFinal();
+				cipher.crypt(buf, Record.LENGTH_SIZE, buf, Record.LENGTH_SIZE, count);
 				 
-				stream.Write(buf, 0, 2+count);
-				stream.Write(_mac, 0, Record.MAC_SIZE);
+				stream.Write(buf, 0, Record.LENGTH_SIZE+count);
+				stream.Write(computedMac, 0, Record.MAC_SIZE);
 				reset();
 			}
 		}
