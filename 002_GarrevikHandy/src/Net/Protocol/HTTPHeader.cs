@@ -49,8 +49,8 @@ namespace Garrevik.Handy.Net.Protocol
 					sb.Append(values[i]==null ? "" : ": " + values[i]);
 					sb.Append("\r\n");
 
-					byte[] bytesb = Utils.GetBytes(sb.ToString());
-					os.Write(bytesb, 0, bytesb.Length);
+					byte[] bytes = Utils.GetBytes(sb.ToString());
+					os.Write(bytes, 0, bytes.Length);
 				}
 			}
 			
@@ -65,16 +65,16 @@ namespace Garrevik.Handy.Net.Protocol
 			if (Is == null)
 				return;
 			
-			char[] convertedmsg = new char[16];
+			char[] line = new char[16];
 			
 			int ch = Is.ReadByte();
 			
 			while (ch != '\r' && ch != '\n' && ch >= 0) 
 			{
 				int index = 0;
-				int key = -1;
+				int colon = -1;
 				bool first_ws = ch > ' ';
-				convertedmsg[index++] = (char)ch;
+				line[index++] = (char)ch;
 
 				int c;
 				bool lineDone = false;
@@ -115,7 +115,7 @@ namespace Garrevik.Handy.Net.Protocol
 						// ascii ':'
 						case 58:
 							if (first_ws && index > 0)
-								key = index;
+								colon = index;
 							first_ws = false;
 							break;
 
@@ -126,49 +126,49 @@ namespace Garrevik.Handy.Net.Protocol
 					if (lineDone)
 						break;
 					
-					if (index >= convertedmsg.Length)
+					if (index >= line.Length)
 					{
-						char[] newmsg = new char[convertedmsg.Length * 2];
-						Array.Copy(convertedmsg,0,newmsg,0,index);
-						convertedmsg = newmsg;
+						char[] bigger = new char[line.Length * 2];
+						Array.Copy(line,0,bigger,0,index);
+						line = bigger;
 					}
 					
-					convertedmsg[index++] = (char)c;
+					line[index++] = (char)c;
 				}
 				
 				if (!lineDone)
 					ch = -1;
 				
-				while (index > 0 && convertedmsg[index - 1] <= ' ')
+				while (index > 0 && line[index - 1] <= ' ')
 					index--;
 				
-				string ksub;
-				if (key <= 0)
+				string name;
+				if (colon <= 0)
 				{
-					ksub = null;
-					key = 0;
+					name = null;
+					colon = 0;
 				}
 				else 
 				{
-					ksub = new String(convertedmsg, 0, key);
-					if (key < index && convertedmsg[key] == ':')
-						key++;
+					name = new String(line, 0, colon);
+					if (colon < index && line[colon] == ':')
+						colon++;
 					
-					while (key < index &&  convertedmsg[key] <= ' ')
-						key++;
+					while (colon < index &&  line[colon] <= ' ')
+						colon++;
 				}
 
-				string vsub;
-				if (key >= index)
+				string value;
+				if (colon >= index)
 				{
-					vsub = "";
+					value = "";
 				}
 				else
 				{
-					vsub = new String(convertedmsg, key, index - key);
+					value = new String(line, colon, index - colon);
 				}
 				
-				add(ksub,vsub);
+				add(name,value);
 			}
 		}
 		
@@ -176,21 +176,21 @@ namespace Garrevik.Handy.Net.Protocol
 		{
 			if (keys == null || numKeys >= keys.Length)
 			{
-				string[] _keys = new string[numKeys + 8];
-				string[] _values = new string[numKeys + 8];
+				string[] newKeys = new string[numKeys + 8];
+				string[] newValues = new string[numKeys + 8];
 
 				if (keys != null)
 				{
-					Array.Copy(keys, 0, _keys, 0, numKeys);
+					Array.Copy(keys, 0, newKeys, 0, numKeys);
 				}
 				
 				if (values != null)
 				{
-					Array.Copy(values, 0, _values, 0, numKeys);
+					Array.Copy(values, 0, newValues, 0, numKeys);
 				}
 				
-				keys = _keys;
-				values = _values;
+				keys = newKeys;
+				values = newValues;
 			}
 		}
 

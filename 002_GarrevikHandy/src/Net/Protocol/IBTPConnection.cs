@@ -129,12 +129,12 @@ namespace Garrevik.Handy.Net.Protocol
 			}
 		}
 
-		public static string IPerrmessage = "Невозможно подключиться к серверу. Нет доступа к сети";
+		public static string NoNetworkMessage = "Невозможно подключиться к серверу. Нет доступа к сети";
 		public static bool hasIP()
 		{
-			IPAddress res=GetIpAddress();
-			if (res == null)
-				throw new Exception(IPerrmessage);
+			IPAddress address=GetIpAddress();
+			if (address == null)
+				throw new Exception(NoNetworkMessage);
 			string ip = GetIpAddress().ToString();
 			return ip != IPAddress.Parse("127.0.0.1").ToString();
 		}
@@ -146,7 +146,7 @@ namespace Garrevik.Handy.Net.Protocol
 			bool exists = hasIP();
 			if (!exists)
 			{
-				throw new Exception(IPerrmessage);
+				throw new Exception(NoNetworkMessage);
 			}
 			if (connected)
 				return;
@@ -327,27 +327,27 @@ namespace Garrevik.Handy.Net.Protocol
 
 		private GSLSocket openServer(string host, int port, string proxyHost, int proxyPort, string username, char[] password)
 		{
-			HTTPHeader headerRest = new HTTPHeader();
+			HTTPHeader proxyHeader = new HTTPHeader();
 
 			StringBuilder sb = new StringBuilder();
 
 			sb.Append(username).Append(':').Append(password);
 
-			string unpw = sb.ToString();
+			string credentials = sb.ToString();
 
 			sb.Length = 0;
 
-			MemoryStream author = new MemoryStream();
-			StreamWriter w = new StreamWriter(author);
+			MemoryStream credentialBytes = new MemoryStream();
+			StreamWriter w = new StreamWriter(credentialBytes);
 
-			w.Write(unpw);
+			w.Write(credentials);
 			w.Flush();
 
-			sb.Append("Basic ").Append(BASE64.encode(author.ToArray()));
+			sb.Append("Basic ").Append(BASE64.encode(credentialBytes.ToArray()));
 
-			headerRest.add("Proxy-authorization", sb.ToString());
+			proxyHeader.add("Proxy-authorization", sb.ToString());
 
-			return openServer(host, port, proxyHost, proxyPort, headerRest);
+			return openServer(host, port, proxyHost, proxyPort, proxyHeader);
 		}
 
 		private GSLSocket openServer(string host, int port, string proxyHost, int proxyPort, HTTPHeader header)
@@ -364,8 +364,8 @@ namespace Garrevik.Handy.Net.Protocol
 
 			sb.Append("CONNECT ").Append(host).Append(":").Append(port).Append(" HTTP/1.0\r\n");
 
-			byte[] tmp = Utils.GetBytes(sb.ToString());
-			os.Write(tmp, 0, tmp.Length);
+			byte[] connectLine = Utils.GetBytes(sb.ToString());
+			os.Write(connectLine, 0, connectLine.Length);
 
 			if (header != null)
 				header.writeTo(os);
@@ -374,11 +374,11 @@ namespace Garrevik.Handy.Net.Protocol
 
 			os.Flush();
 
-			HTTPHeader h = new HTTPHeader();
+			HTTPHeader reply = new HTTPHeader();
 
-			h.parseFrom(sock.getInputStream());
+			reply.parseFrom(sock.getInputStream());
 
-			string line = h.getValue(0);
+			string line = reply.getValue(0);
 
 			int start = line.IndexOf(' ');
 
@@ -401,7 +401,7 @@ namespace Garrevik.Handy.Net.Protocol
 
 		private GSLSocket doConnect(string host, int port)
 		{
-			return (GSLSocket)GSLSocketFactory.getDefaultFactory().createSocket(host, port);
+			return GSLSocketFactory.getDefaultFactory().createSocket(host, port);
 		}
 	}
 }

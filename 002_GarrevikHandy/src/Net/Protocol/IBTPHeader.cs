@@ -82,9 +82,9 @@ namespace Garrevik.Handy.Net.Protocol
 		public void parseFrom(Stream Is)
 		{
 			// firstly, read the encoding name and more info
-			byte[] Line = readLine(Is);
+			byte[] line = readLine(Is);
 
-			setEncoding(Encoding.GetEncoding(encoding).GetString(Line, 0, Line.Length));
+			setEncoding(Encoding.GetEncoding(encoding).GetString(line, 0, line.Length));
 
 			parseExtensions(Is);
 
@@ -93,19 +93,19 @@ namespace Garrevik.Handy.Net.Protocol
 			while (true)
 			{
 				lineBuffer = new MemoryStream();
-				int i = readLine(Is, lineBuffer, ':');
+				int colon = readLine(Is, lineBuffer, ':');
 
-				Line = lineBuffer.ToArray();
+				line = lineBuffer.ToArray();
 
-				if (i == -1) 
+				if (colon == -1) 
 				{
 					return;
 				}
 
-				int j = i + 1;
+				int valueStart = colon + 1;
 
-				string key = Encoding.GetEncoding(encoding).GetString(Line, 0, i);
-				string value = Encoding.GetEncoding(encoding).GetString(Line, j, Line.Length - j);
+				string key = Encoding.GetEncoding(encoding).GetString(line, 0, colon);
+				string value = Encoding.GetEncoding(encoding).GetString(line, valueStart, line.Length - valueStart);
 				this.set(key, value);
 			}
 		}

@@ -48,12 +48,12 @@ namespace Garrevik.Handy.Net.Protocol
 
 		protected override void parseExtensions(Stream Is)
 		{
-			byte[] Line = readLine(Is);
+			byte[] line = readLine(Is);
 			System.Text.Encoding cdc = System.Text.Encoding.GetEncoding(getEncoding());
-			serviceName = cdc.GetString(Line, 0, Line.Length);
+			serviceName = cdc.GetString(line, 0, line.Length);
 			
-			Line = readLine(Is);
-			contentLength = Convert.ToInt32(cdc.GetString(Line, 0, Line.Length));
+			line = readLine(Is);
+			contentLength = Convert.ToInt32(cdc.GetString(line, 0, line.Length));
 		}
 	}
 }

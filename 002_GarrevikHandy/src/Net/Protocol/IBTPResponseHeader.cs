@@ -48,11 +48,11 @@ namespace Garrevik.Handy.Net.Protocol
 
 		protected override void parseExtensions(Stream Is)
 		{
-			byte[] Line = readLine(Is);
-			string st = System.Text.Encoding.GetEncoding(getEncoding()).GetString(Line, 0, Line.Length);
+			byte[] line = readLine(Is);
+			string st = System.Text.Encoding.GetEncoding(getEncoding()).GetString(line, 0, line.Length);
 			responseCode = Convert.ToInt32(st);
-			Line = readLine(Is);
-			responseMessage = System.Text.Encoding.GetEncoding(getEncoding()).GetString(Line, 0, Line.Length);
+			line = readLine(Is);
+			responseMessage = System.Text.Encoding.GetEncoding(getEncoding()).GetString(line, 0, line.Length);
 		}
 	}
 }
