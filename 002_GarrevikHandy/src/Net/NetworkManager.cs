@@ -15,13 +15,13 @@ namespace Garrevik.Handy.Net
 		public const int WM_CHANGE_STATUS  = 6025;
 		
 		private IPAddress			_ipAddress;
-		private System.Threading.Thread	_t;
+		private System.Threading.Thread	_thread;
 
 		private bool				userIsConnected;
 		private bool				systemIsConnected;
 		private bool				isConnected;
 
-		private void _initclass()
+		private void initState()
 		{
 			userIsConnected=true;
 			systemIsConnected=SystemIsConnected();
@@ -59,7 +59,7 @@ namespace Garrevik.Handy.Net
 		
 		private NetworkManager(bool enableEvents, int interval)
 		{
-			_initclass();
+			initState();
 			this.Interval = interval;
 			this.EnableRaisingEvents = enableEvents;
 		}
@@ -168,8 +168,8 @@ namespace Garrevik.Handy.Net
 		{
 			if (!_isRunning)
 			{
-				_t = new System.Threading.Thread(new System.Threading.ThreadStart(StartBackground));
-				_t.Start();
+				_thread = new System.Threading.Thread(new System.Threading.ThreadStart(StartBackground));
+				_thread.Start();
 			}
 		}
 
@@ -209,22 +209,22 @@ namespace Garrevik.Handy.Net
 
 		private static void manager_NetworkConnected(object sender, EventArgs e)
 		{
-			NetworkEventArgs nea=(NetworkEventArgs)e;
+			NetworkEventArgs args=(NetworkEventArgs)e;
 			NetworkManager manager=(NetworkManager)sender;
-			bool Connected=nea.Connected;
+			bool connected=args.Connected;
 			foreach (INetworkStatusListener listener in manager.listeners)
 			{
 				MessageWindow window=listener.GetMessageWindow();
 				
 				if (window==null)
 				{
-					listener.ChangeState(Connected);
+					listener.ChangeState(connected);
 				}
 				else
 				{
 					IntPtr hwnd = window.Hwnd; 
 					int flag=0;
-					if (Connected)
+					if (connected)
 						flag=1;
 					SendMessage(hwnd, WM_CHANGE_STATUS, flag, 0);
 				}
