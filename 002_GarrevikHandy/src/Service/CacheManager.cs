@@ -68,21 +68,21 @@ namespace Garrevik.Handy.Service
 
 		#region Own Code
 
-		public void Add(Request requ, Response res)
+		public void Add(Request request, Response response)
 		{
 			for (int i = 0; i < CONTENTS_TO_CACHE.Length; i++)
 			{
-				if (CONTENTS_TO_CACHE[i].Equals(res.ContentType))
+				if (CONTENTS_TO_CACHE[i].Equals(response.ContentType))
 				{
-					addToCache(makeKey(requ), res);
+					addToCache(makeKey(request), response);
 					return;
 				}
 			}
 		}
 
-		public Response Get(Request requ)
+		public Response Get(Request request)
 		{
-			String key = makeKey(requ);
+			String key = makeKey(request);
 			lock (repository)
 			{
 				if (repository.ContainsKey(key))
@@ -101,9 +101,9 @@ namespace Garrevik.Handy.Service
 			}
 		}
 
-		public void Remove(Request requ)
+		public void Remove(Request request)
 		{
-			String key = makeKey(requ);
+			String key = makeKey(request);
 			lock (repository)
 			{
 				if (repository.ContainsKey(key))
@@ -116,33 +116,33 @@ namespace Garrevik.Handy.Service
 
 		#region Implementation
 
-		private void addToCache(String key, Response res)
+		private void addToCache(String key, Response response)
 		{
 			lock (repository)
 			{
-				repository.Put(key, res);
+				repository.Put(key, response);
 			}
 		}
 
-		private String makeKey(Request requ)
+		private String makeKey(Request request)
 		{
 			String serverRoot = IBTPClient.getInstance().ServerRoot;
 			Digest md = CryptoFactory.getInstance().getDigestEngine();
 			
 			md.init(new byte[32]);
 
-			String uid = requ.uid;
+			String uid = request.uid;
 			StringBuilder key = new StringBuilder(uid);
 
 			key.Append("#");
 			key.Append(serverRoot);
 
-			Hashtable req = (Hashtable)requ.param;
+			Hashtable param = request.param;
 
-			if (req != null)
+			if (param != null)
 			{
 				ArrayList keys = new ArrayList();
-				IDictionaryEnumerator reqKeys = req.GetEnumerator();
+				IDictionaryEnumerator reqKeys = param.GetEnumerator();
 				while(reqKeys.MoveNext())
 				{
 					keys.Add(reqKeys.Key);
@@ -155,7 +155,7 @@ namespace Garrevik.Handy.Service
 				{
 					if (!isExcluded(uid, name))
 					{
-						key.Append(name).Append("=").Append((String)req[name]);
+						key.Append(name).Append("=").Append((String)param[name]);
 						key.Append(",");
 					}
 				}

@@ -79,7 +79,7 @@ namespace Garrevik.Handy.Service
 
 		public void Put(String key, Response resp)
 		{
-			String fileName = makeFileName(key.ToString());
+			String fileName = makeFileName(key);
 
 			FileInfo file = cache.Get(fileName);
 			if (file == null)
@@ -129,7 +129,7 @@ namespace Garrevik.Handy.Service
 		{
 			Response resp = null;
 
-			String fileName = makeFileName(key.ToString());
+			String fileName = makeFileName(key);
 
 
 			FileInfo file = cache.Get(fileName);
@@ -246,9 +246,7 @@ namespace Garrevik.Handy.Service
 				respData = ContentTypeFactory.objectFromReader(type, sr);
 			}
 
-			Response retobj = new Response(uid, respData, type, code, msg);
-
-			return retobj;
+			return new Response(uid, respData, type, code, msg);
 		}
 
         private byte[] decode(byte[] bytes)
@@ -269,8 +267,7 @@ namespace Garrevik.Handy.Service
             byte[] data = new byte[bytes.Length - secret.Length];
             Array.Copy(bytes, secret.Length, data, 0, data.Length);
 
-            byte[] decoded = cipher.crypt(data);
-            return decoded;
+            return cipher.crypt(data);
         }
 
         private byte[] encode(byte[] bytes)

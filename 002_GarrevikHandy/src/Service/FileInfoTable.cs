@@ -13,8 +13,7 @@ namespace Garrevik.Handy.Service {
 
         public FileInfoItem this[string key] {
             get {
-                FileInfoItem item = (FileInfoItem) table[key];
-                return item;
+                return (FileInfoItem) table[key];
             }
             set {
                 FileInfoItem itemOld = (FileInfoItem) table[key];
