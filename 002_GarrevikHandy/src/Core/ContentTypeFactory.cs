@@ -113,9 +113,9 @@ namespace Garrevik.Handy.Core
         private static object docFromStream(StreamReader In)
         {
             Hashtable h = ContentUtils.readContent(In);
-            String ctype = (String)h["CT"];
-            Topic dtype = ThesaurusManager.getInstance().getTopic("resources:" + ctype.Substring(4));
-            XMLElement xml = (XMLElement)dtype.getItem(ctype);
+            String contentType = (String)h["CT"];
+            Topic topic = ThesaurusManager.getInstance().getTopic("resources:" + contentType.Substring(4));
+            XMLElement xml = (XMLElement)topic.getItem(contentType);
 
             Document.Document d = new Document.Document(xml);
             d.setId((String)h["ID"]);
@@ -139,9 +139,9 @@ namespace Garrevik.Handy.Core
                 ArrayList attachList = new ArrayList();
                 // Attachment blocks are collected until an empty block. The header read just
                 // before this loop is consumed even when it is not an attachment header.
-                for ( Hashtable h1 = ContentUtils.readContent(In); h1.Count != 0; h1 = ContentUtils.readContent(In) ) 
+                for ( Hashtable attach = ContentUtils.readContent(In); attach.Count != 0; attach = ContentUtils.readContent(In) ) 
                 {
-                    attachList.Add(h1);
+                    attachList.Add(attach);
                 }
                 d.setAttachments(attachList);
             }
@@ -160,17 +160,17 @@ namespace Garrevik.Handy.Core
         /// </summary>
         private static Hashtable readMultiResponse(StreamReader reader)
         {
-            Hashtable ctx = ContentUtils.readContent(reader);
-            if (((String)ctx["code"]) != "0")
+            Hashtable status = ContentUtils.readContent(reader);
+            if (((String)status["code"]) != "0")
             {
-                throw new Exception(((String)ctx["msg"]));
+                throw new Exception(((String)status["msg"]));
             }
-            Hashtable ret = ContentUtils.readContent(reader);
-            if (ret["SGS"] != null)
+            Hashtable result = ContentUtils.readContent(reader);
+            if (result["SGS"] != null)
             {
-                ret["SGS"] = ContentUtils.parseSigners((String)ret["SGS"]);
+                result["SGS"] = ContentUtils.parseSigners((String)result["SGS"]);
             }
-            return ret;
+            return result;
         }
 #endregion
 
@@ -252,8 +252,8 @@ namespace Garrevik.Handy.Core
         private static object refListFromStream(StreamReader reader)
         {
             Hashtable list = new Hashtable();
-            Hashtable h1 = ContentUtils.readContent(reader);
-            if (h1.Count == 0)
+            Hashtable first = ContentUtils.readContent(reader);
+            if (first.Count == 0)
             {
                 return list; // вернем пустой список документов, если ни одного документа не пришло
             }
@@ -275,8 +275,8 @@ namespace Garrevik.Handy.Core
         private static object rawDocFromStream(String contentType, Stream stream)
         {
             StreamReader reader = new StreamReader(stream, System.Text.Encoding.GetEncoding(1251), false);
-            Topic dtype = ThesaurusManager.getInstance().getTopic("resources:" + contentType.Substring(4));
-            XMLElement xml = (XMLElement)dtype.getItem(contentType);
+            Topic topic = ThesaurusManager.getInstance().getTopic("resources:" + contentType.Substring(4));
+            XMLElement xml = (XMLElement)topic.getItem(contentType);
             Content c = new Content(xml);
             c.parseFrom(reader);
             return c;
@@ -327,15 +327,15 @@ namespace Garrevik.Handy.Core
             {
                 int size = 256;
                 byte[] buff = new byte[size];
-                using (FileStream fis = new FileStream(conn.getRequestProperty("FILE"), FileMode.Create))
+                using (FileStream file = new FileStream(conn.getRequestProperty("FILE"), FileMode.Create))
                 {
                     int count;
                     while ((count = stream.Read(buff, 0, buff.Length)) > 0)
                     {
-                        fis.Write(buff, 0, count);
+                        file.Write(buff, 0, count);
                         // Flushes after every chunk, so bytes already received are written to the
                         // file before the next read.
-                        fis.Flush();
+                        file.Flush();
                     }
                 }
                 return new FileInfo(conn.getRequestProperty("FILE"));

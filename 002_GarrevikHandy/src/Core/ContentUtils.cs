@@ -22,7 +22,7 @@ namespace Garrevik.Handy.Core
 		/// </summary>
 		static public Hashtable readContent(StreamReader r)
 		{
-			Hashtable t=new Hashtable();
+			Hashtable content=new Hashtable();
 			char[] cb=new char[80];
 			int count;
 			int c=r.Read();
@@ -77,10 +77,10 @@ namespace Garrevik.Handy.Core
 				{
 					string key  =line.Substring(0,i);
 					string value=line.Substring(i+1);
-					t[key]=value;
+					content[key]=value;
 				}
 			}
-			return t;
+			return content;
 		}
 
 		/// <summary>
@@ -191,7 +191,7 @@ namespace Garrevik.Handy.Core
 		/// </summary>
 		static public Hashtable readContent(Stream stream)
 		{
-			Hashtable t=new Hashtable();
+			Hashtable content=new Hashtable();
 			char[] cb=new char[80];
 			int count;
 			int c=stream.ReadByte();
@@ -241,10 +241,10 @@ namespace Garrevik.Handy.Core
 				{
 					string key  =line.Substring(0,i);
 					string value=line.Substring(i+1);
-					t[key]=value;
+					content[key]=value;
 				}
 			}
-			return t;
+			return content;
 		}
 	}
 }
