@@ -86,13 +86,13 @@ namespace Garrevik.Handy.Thesaurus
             while (st.hasMoreTokens())
             {
                 String token = st.nextToken();
-                Topic temp = currentTopic.getChild(token);
-                if (temp == null)
+                Topic child = currentTopic.getChild(token);
+                if (child == null)
                 {
-                    temp = new Topic(token);
-                    currentTopic.addTopic(temp);
+                    child = new Topic(token);
+                    currentTopic.addTopic(child);
                 }
-                currentTopic = temp;
+                currentTopic = child;
             }
             currentTopic.addTopic(topic);
         }
@@ -105,19 +105,19 @@ namespace Garrevik.Handy.Thesaurus
         {
             StringTokenizer st = new StringTokenizer(path, ":");
             Topic currentTopic = root;
-            Topic temp = null;
+            Topic child = null;
             while (st.hasMoreTokens())
             {
                 String token = st.nextToken();
-                temp = currentTopic.getChild(token);
-                if (temp == null)
+                child = currentTopic.getChild(token);
+                if (child == null)
                 {
-                    temp = new Topic(token);
-                    currentTopic.addTopic(temp);
+                    child = new Topic(token);
+                    currentTopic.addTopic(child);
                 }
-                currentTopic = temp;
+                currentTopic = child;
             }
-            return temp;
+            return child;
         }
 
         /// <summary>

@@ -85,17 +85,17 @@ namespace Garrevik.Handy.Thesaurus
             XMLElement xml = new XMLElement();
             xml.setName(name);
 
-            Object tempItem;
+            Object item;
             foreach (Object key in content.Keys)
             {
-                tempItem = content[key];
-                if (tempItem is Topic)
+                item = content[key];
+                if (item is Topic)
                 {
-                    xml.addChild(((Topic)tempItem).toXMLElement());
+                    xml.addChild(((Topic)item).toXMLElement());
                 }
                 else
                 {
-                    xml.setAttribute(key.ToString(), tempItem);
+                    xml.setAttribute(key.ToString(), item);
                 }
             }
 
@@ -332,12 +332,12 @@ namespace Garrevik.Handy.Thesaurus
                 {
                     if (o is Topic)
                     {
-                        Topic tmp = (Topic)o;
+                        Topic child = (Topic)o;
                         // Every child topic checked must have the column, or ToString on the null
                         // value throws.
-                        if (value == tmp.getItem(column).ToString())
+                        if (value == child.getItem(column).ToString())
                         {
-                            result.Add(tmp);
+                            result.Add(child);
                         }
                     }
                 }
@@ -377,10 +377,10 @@ namespace Garrevik.Handy.Thesaurus
                     {
                         if (o is Topic)
                         {
-                            Topic tmp = (Topic)o;
-                            if (value == tmp.getItem(column).ToString())
+                            Topic child = (Topic)o;
+                            if (value == child.getItem(column).ToString())
                             {
-                                return tmp;
+                                return child;
                             }
                         }
                     }
@@ -390,10 +390,7 @@ namespace Garrevik.Handy.Thesaurus
                 {
                     // If the key names a plain attribute rather than a topic, the cast throws
                     // InvalidCastException.
-                    Topic tmp = (Topic)getItem(key);
-                    if (tmp == null)
-                        return null;
-                    return tmp;
+                    return (Topic)getItem(key);
                 }
             }
         }
@@ -468,8 +465,8 @@ namespace Garrevik.Handy.Thesaurus
         /// </summary>
         public ArrayList getSortedTopicItemsList(String path, String fieldsMask, String field, bool descending)
         {
-            ArrayList temp = getSortedTopicList(path, field, descending);
-            return getTopicItemsList(temp, fieldsMask);
+            ArrayList sorted = getSortedTopicList(path, field, descending);
+            return getTopicItemsList(sorted, fieldsMask);
         }
     }
 }
