@@ -324,9 +324,9 @@ namespace Garrevik.Handy.Text
             }
             if (name.Equals("FIXED-TEXT"))
             {
-                TextValidator value = new TextValidator(rule);
-                value.setFixed(true);
-                return value;
+                TextValidator validator = new TextValidator(rule);
+                validator.setFixed(true);
+                return validator;
             }
             if (name.Equals("LIST"))
             {
