@@ -36,7 +36,7 @@ namespace Garrevik.Handy.Service
                 path = Config.GetBaseDir() + "\\cache";
             }
 
-            int maxSize = -1;
+            int maxSize = CacheRepository.NOT_SIZE;
 
             if (size != null && size.Trim().Length > 0)
             {

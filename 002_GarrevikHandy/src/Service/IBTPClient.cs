@@ -406,7 +406,7 @@ namespace Garrevik.Handy.Service
                         msg = "Ошибка при подключении к банковскому серверу : " + msg;
                     }
 
-                if (responseCode == 0 || responseCode == -1)
+                if (responseCode == IBTPConnection.IBTP_OK || responseCode == -1)
                 {
                     responseCode = 999;
                 }

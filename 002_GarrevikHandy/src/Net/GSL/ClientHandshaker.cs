@@ -165,18 +165,18 @@ namespace Garrevik.Handy.Net.GSL
 					// encKey) and must match reply bytes 0 to 3; the second covers bytes 64 to 127
 					// and must match bytes 4 to 7. A mismatch closes the socket before throwing.
 					mac.update(this.keys, 0, 64);
-					byte[] test = mac.doFinal();
+					byte[] computedMac = mac.doFinal();
 
-					if(!Utils.equalsBlock(test, 0, buffer, 0, 4))
+					if(!Utils.equalsBlock(computedMac, 0, buffer, 0, Record.MAC_SIZE))
 					{
 						socket.Close();
 						throw new GSLException("FINISH: Bad MAC1 received");
 					}
 
 					mac.update(this.keys, 64, 64);
-					test = mac.doFinal();
+					computedMac = mac.doFinal();
 
-					if(!Utils.equalsBlock(test, 0, buffer, 4, 4))
+					if(!Utils.equalsBlock(computedMac, 0, buffer, Record.MAC_SIZE, Record.MAC_SIZE))
 					{
 						socket.Close();
 						throw new GSLException("FINISH: Bad MAC2 received");
