@@ -40,8 +40,7 @@ namespace Garrevik.Handy.Lisp
                     Object o = evalExpressions[i];
                     buf.Append(o != null ? o.ToString() : "");
                 }
-                string stringifiedResult = buf.ToString();
-                return stringifiedResult;
+                return buf.ToString();
             }
 
             decimal accumulator = 0;

@@ -14,9 +14,7 @@ namespace Garrevik.Handy.Lisp
 
         public override object evaluate(Interpreter interp, ArrayList sexp, EvalContext context)
         {
-            Hashtable hash = new Hashtable();
-
-            return hash;
+            return new Hashtable();
         }
 
         public override void verifyArguments(ArrayList sexp)

@@ -18,7 +18,7 @@ namespace Garrevik.Handy.Lisp
 			interp.addModule (module);
 			for (int i = 1; i < sexp.Count; i++) 
 			{
-				System.Object form = (System.Object) sexp [i];
+				System.Object form = sexp [i];
 				if (form is ArrayList)
 				{
 					ArrayList list = (ArrayList) sexp [i];

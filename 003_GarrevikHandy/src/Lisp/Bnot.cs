@@ -12,7 +12,7 @@ namespace Garrevik.Handy.Lisp
 		
 		public override System.Object evaluate(Interpreter interp,ArrayList sexp, EvalContext context)
 		{
-			return (System.Object) !((bool) interp.evaluateSExp
+			return !((bool) interp.evaluateSExp
 					(sexp [0] , context));
 		}
 

@@ -14,7 +14,7 @@ namespace Garrevik.Handy.Lisp
 
 		public override System.Object evaluate(Interpreter interp,ArrayList sexp, EvalContext context)
 		{
-			return (System.Object) !((bool)  f.evaluate(interp,sexp, context)) ;
+			return !((bool)  f.evaluate(interp,sexp, context)) ;
 		}
 
 		public override void verifyArguments(ArrayList sexp)

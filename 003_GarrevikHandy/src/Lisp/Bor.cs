@@ -15,10 +15,10 @@ namespace Garrevik.Handy.Lisp
 			bool v1 = (bool) interp.evaluateSExp(sexp[0],context);
 			if (v1)
 			{
-				return (System.Object) true;
+				return true;
 			}
 			bool v2 = (bool) interp.evaluateSExp(sexp[1],context);
-			return (System.Object) (v2 || v1);
+			return v2 || v1;
 		}
 
 		public override int numArguments()

@@ -26,7 +26,7 @@ namespace Garrevik.Handy.Lisp
 
 		public override System.Object getValue(ArrayList args, EvalContext context)
 		{
-			return (System.Object) evaluate(Interpreter.getInstance(),args,context);
+			return evaluate(Interpreter.getInstance(),args,context);
 		}
 
 		public override void verifyArguments(ArrayList sexp)

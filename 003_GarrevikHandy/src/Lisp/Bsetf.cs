@@ -15,8 +15,8 @@ namespace Garrevik.Handy.Lisp
 			System.Object result = null;
 			for (int i = 0; i < sexp.Count; i+=2)
 			{
-				System.Object name = (System.Object) sexp[i];
-				result = (System.Object) interp.evaluateSExp(
+				System.Object name = sexp[i];
+				result = interp.evaluateSExp(
 					sexp[i+1],context);
 				if (name is LispObject)
 				{
@@ -53,7 +53,7 @@ namespace Garrevik.Handy.Lisp
 		
 		public override System.Object getValue(ArrayList args, EvalContext context)
 		{
-			return (System.Object) evaluate(Interpreter.getInstance(),args,context);
+			return evaluate(Interpreter.getInstance(),args,context);
 		}
 
 		public override void verifyArguments(ArrayList sexp)

@@ -65,16 +65,16 @@ namespace Garrevik.Handy.Lisp
 
 		public Object getValue(String name) 
 		{
-			Object o = (System.Object) content[name];
+			Object o = content[name];
 			if (o != null)
 			{
-				return (System.Object) o;
+				return o;
 			}
 			if (parent == null)
 			{
 				return null;
 			}
-			return (System.Object) parent.getValue(name);
+			return parent.getValue(name);
 		}
 
 		public void addValue(String key, System.Object value) 
