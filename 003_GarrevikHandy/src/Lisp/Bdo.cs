@@ -12,7 +12,7 @@ namespace Garrevik.Handy.Lisp
         {
             public LispObject name;
             public object initial;
-            public ArrayList inсrementExpression;
+            public ArrayList incrementExpression;
         }
 
         public Bdo()
@@ -24,27 +24,27 @@ namespace Garrevik.Handy.Lisp
         public override object evaluate(Interpreter interp, ArrayList sexp, EvalContext context)
         {
             ArrayList counters = new ArrayList();
-            ArrayList lst1 = (ArrayList)sexp[0];
-            for (int i = 0; i < lst1.Count; i++)
+            ArrayList clause = (ArrayList)sexp[0];
+            for (int i = 0; i < clause.Count; i++)
             {
-                ArrayList lst2 = (ArrayList)lst1[i];
-                if (lst2.Count < 1) { throw new RunTimeException("Need at least 1 arg to define counter"); }
+                ArrayList counterSpec = (ArrayList)clause[i];
+                if (counterSpec.Count < 1) { throw new RunTimeException("Need at least 1 arg to define counter"); }
                 Counter o = new Counter();
-                o.name = (LispObject)lst2[0];
-                if (lst2.Count > 1)
+                o.name = (LispObject)counterSpec[0];
+                if (counterSpec.Count > 1)
                 {
-                    o.initial = lst2[1];
+                    o.initial = counterSpec[1];
                 }
-                if (lst2.Count > 2)
+                if (counterSpec.Count > 2)
                 {
-                    o.inсrementExpression = (ArrayList)lst2[2];
+                    o.incrementExpression = (ArrayList)counterSpec[2];
                 }
                 counters.Add(o);
             }
 
-            lst1 = (ArrayList)sexp[1];
-            if (lst1.Count < 1) { throw new RunTimeException("Need at least 1 arg to define logical value"); }
-            object booleanExpression = lst1[0];
+            clause = (ArrayList)sexp[1];
+            if (clause.Count < 1) { throw new RunTimeException("Need at least 1 arg to define logical value"); }
+            object booleanExpression = clause[0];
             object outcomeExpression = null;
             if (sexp.Count > 2) { outcomeExpression = sexp[2]; }
 
@@ -58,10 +58,10 @@ namespace Garrevik.Handy.Lisp
                     context.addValue(o.name.getName(), value);
                 }
             }
-            bool counter = (bool)interp.evaluateSExp(booleanExpression, context);
+            bool running = (bool)interp.evaluateSExp(booleanExpression, context);
 
             value = null;
-            while (counter)
+            while (running)
             {
                 if (outcomeExpression != null)
                 {
@@ -71,12 +71,12 @@ namespace Garrevik.Handy.Lisp
                 for (int i = 0; i < counters.Count; i++)
                 {
                     Counter o = (Counter)counters[i];
-                    if (o.inсrementExpression != null)
+                    if (o.incrementExpression != null)
                     {
-                        context.addValue(o.name.getName(), interp.evaluateSExp(o.inсrementExpression, context));
+                        context.addValue(o.name.getName(), interp.evaluateSExp(o.incrementExpression, context));
                     }
                 }
-                counter = (bool)interp.evaluateSExp(booleanExpression, context);
+                running = (bool)interp.evaluateSExp(booleanExpression, context);
             }
             return value;
         }

@@ -19,14 +19,14 @@ namespace Garrevik.Handy.Lisp
 
             ArrayList paramsList = (ArrayList)sexp[0];
             object controlVariable = paramsList[0];
-            string conttolVariableName = ((LispObject)controlVariable).getName();
+            string controlVariableName = ((LispObject)controlVariable).getName();
             ArrayList list = (ArrayList)interp.evaluateSExp(paramsList[1], context);
             object body = sexp[1];
 
             object result = null;
             for (int i = 0; i < list.Count; i++)
             {
-                context.addValue(conttolVariableName, list[i]);
+                context.addValue(controlVariableName, list[i]);
                 result = interp.evaluateSExp(body, context);
             }
             return result;

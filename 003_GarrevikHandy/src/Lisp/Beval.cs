@@ -29,10 +29,10 @@ namespace Garrevik.Handy.Lisp
                 }
                 else
                 {
-                    String moduleTemp = funcStr.Substring(0, fnIndex);
+                    String moduleName = funcStr.Substring(0, fnIndex);
                     funcStr = funcStr.Substring(fnIndex + 2);
                     fnObj = new LispObject(funcStr);
-                    fnObj.setModule(moduleTemp);
+                    fnObj.setModule(moduleName);
                 }
                 sexpToBeEvaluated[0] = fnObj;
             }

@@ -18,20 +18,20 @@ namespace Garrevik.Handy.Lisp
 			try {
                 IDispatcher target = (IDispatcher)interp.evaluateSExp(sexp[0], ctx);
 				
-				ArrayList list = (ArrayList)interp.evaluateSExp(sexp[1], ctx);
-				String[] events = new String[list.Count];
-				list.CopyTo(events);
+				ArrayList eventList = (ArrayList)interp.evaluateSExp(sexp[1], ctx);
+				String[] events = new String[eventList.Count];
+				eventList.CopyTo(events);
 
-				ArrayList list2 =(ArrayList)interp.evaluateSExp(sexp[2], ctx);
-				String[] phases = new String[list2.Count];
-				list2.CopyTo(phases);
+				ArrayList sourceList =(ArrayList)interp.evaluateSExp(sexp[2], ctx);
+				String[] sources = new String[sourceList.Count];
+				sourceList.CopyTo(sources);
 
-                ArrayList lcall = (ArrayList)interp.evaluateSExp(sexp[3], ctx);
+                ArrayList functions = (ArrayList)interp.evaluateSExp(sexp[3], ctx);
 
-                HandyEventHandler t = new LispEventHandler(events, phases, lcall, ctx);
+                HandyEventHandler handler = new LispEventHandler(events, sources, functions, ctx);
 				
-				target.registerEventHandler(t);
-                return t;
+				target.registerEventHandler(handler);
+                return handler;
 			}
 			catch (System.InvalidCastException e) {
 				throw new RunTimeException("Invalid param",e);

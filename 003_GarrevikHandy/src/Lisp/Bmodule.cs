@@ -13,8 +13,8 @@ namespace Garrevik.Handy.Lisp
 		public override System.Object evaluate(Interpreter interp,ArrayList sexp, EvalContext context) 
 		{
 			System.Object modName    = sexp [0];
-			String ModuleName = ((modName is LispObject) ? ((LispObject) modName).getName () : ((String) modName));
-			Module module = new Module (ModuleName);
+			String moduleName = ((modName is LispObject) ? ((LispObject) modName).getName () : ((String) modName));
+			Module module = new Module (moduleName);
 			interp.addModule (module);
 			for (int i = 1; i < sexp.Count; i++) 
 			{
@@ -38,7 +38,7 @@ namespace Garrevik.Handy.Lisp
 						System.Object result = interp.evaluateSExp (sexp [i], module);
 						if (result is Function) 
 						{
-							((Function) result).module = ModuleName;
+							((Function) result).module = moduleName;
 						}
 					}
 				} 

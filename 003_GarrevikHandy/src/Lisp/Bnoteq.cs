@@ -5,7 +5,7 @@ namespace Garrevik.Handy.Lisp
 {
 	public class Bnoteq : Function
 	{
-		private Function f  = new Beq();
+		private Function eq  = new Beq();
 
 		public Bnoteq()
 		{
@@ -14,7 +14,7 @@ namespace Garrevik.Handy.Lisp
 
 		public override System.Object evaluate(Interpreter interp,ArrayList sexp, EvalContext context)
 		{
-			return !((bool)  f.evaluate(interp,sexp, context)) ;
+			return !((bool)  eq.evaluate(interp,sexp, context)) ;
 		}
 
 		public override void verifyArguments(ArrayList sexp)

@@ -31,9 +31,9 @@ namespace Garrevik.Handy.Lisp
 				{
 					result = interp.evaluateSExp( code, context ); 
 				}
-				catch (Exception no)
+				catch (Exception e)
 				{
-					result = no;
+					result = e;
 				}
 				finally
 				{

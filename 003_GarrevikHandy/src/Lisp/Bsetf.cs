@@ -15,18 +15,18 @@ namespace Garrevik.Handy.Lisp
 			System.Object result = null;
 			for (int i = 0; i < sexp.Count; i+=2)
 			{
-				System.Object name = sexp[i];
+				System.Object place = sexp[i];
 				result = interp.evaluateSExp(
 					sexp[i+1],context);
-				if (name is LispObject)
+				if (place is LispObject)
 				{
-					LispObject lhs = (LispObject) name;
+					LispObject lhs = (LispObject) place;
 					String keyName = lhs.getName();
 					context.addValue(keyName,result);
 				}
-				else if (name is ArrayList)
+				else if (place is ArrayList)
 				{
-					ArrayList list = (ArrayList) name;
+					ArrayList list = (ArrayList) place;
 					LispObject function = (LispObject) list[0];
 					String functionName = function.getName();
 					if (functionName != "gethash")
@@ -34,14 +34,14 @@ namespace Garrevik.Handy.Lisp
 						throw new RunTimeException
 							("Unsupported accessor in setf:" + functionName);
 					}
-					Bgethash bc = new Bgethash();
+					Bgethash gethash = new Bgethash();
 					ArrayList args = new ArrayList();
 					for (int j = 1; j < list.Count; j++)
 					{
 						args.Add( interp.evaluateSExp(list[j],context));
 					}
 					args.Add(result);
-					bc.setValue(args,context);
+					gethash.setValue(args,context);
 				}
 				else
 				{

@@ -17,10 +17,10 @@ namespace Garrevik.Handy.Lisp
 				ArrayList list = (ArrayList) interp.evaluateSExp(sexp[0],context);
 				System.Object order = interp.evaluateSExp(sexp[1],context);
 				SortComparator comparator = new SortComparator(order,context);
-				ArrayList nlist = (ArrayList) list.Clone();
+				ArrayList sorted = (ArrayList) list.Clone();
 
-				nlist.Sort(comparator);
-				val = nlist;
+				sorted.Sort(comparator);
+				val = sorted;
 
 			} 
 			catch

@@ -44,9 +44,9 @@ namespace Garrevik.Handy.Lisp
 				{
 					result = parent.interp.evaluateSExp( code, parent.context ); 
 				}
-				catch (Exception no)
+				catch (Exception e)
 				{
-					result = no;
+					result = e;
 				}
 				finally
 				{
