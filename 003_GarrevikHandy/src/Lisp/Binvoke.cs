@@ -39,8 +39,8 @@ namespace Garrevik.Handy.Lisp
 				for (; i < values.Length; i++)
 				{
 					Type type = parameters[i].ParameterType;
-					if (interp.isJavaPrimitive(type) && interp.isJavaPrimitiveCastable(args[i], type))
-						values[i] = interp.castToJavaPrimitive(args[i], type);
+					if (interp.isPrimitive(type) && interp.isPrimitiveCastable(args[i], type))
+						values[i] = interp.castToPrimitive(args[i], type);
 					else if (args[i] == null ? !type.IsValueType : type.IsInstanceOfType(args[i]))
 						values[i] = args[i];
 					else

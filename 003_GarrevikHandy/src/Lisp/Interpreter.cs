@@ -103,31 +103,30 @@ namespace Garrevik.Handy.Lisp
 
 		public System.Object eval(System.String str,EvalContext context)
 		{
-			System.IO.StringReader In = new System.IO.StringReader(str);
-			Parser parser = new Parser(In,"unknown.lisp");
+			System.IO.StringReader reader = new System.IO.StringReader(str);
+			Parser parser = new Parser(reader,"unknown.lisp");
 			return interpret(parser.parse(),context);
 		}
 
-		public System.Object evalFunction(System.String func, System.Collections.ArrayList Params, EvalContext context) 
+		public System.Object evalFunction(System.String func, System.Collections.ArrayList args, EvalContext context) 
 		{
-			System.Collections.ArrayList form = new System.Collections.ArrayList(Params == null ? 1 : Params.Count + 1);
+			System.Collections.ArrayList form = new System.Collections.ArrayList(args == null ? 1 : args.Count + 1);
 			LispObject lo = new LispObject(func);
 			form.Add(lo);
-			if (Params != null) 
+			if (args != null) 
 			{
-				for (int i = 0; i < Params.Count; i++) 
+				for (int i = 0; i < args.Count; i++) 
 				{
-					form.Add(Params[i]);
+					form.Add(args[i]);
 				}
 			}
 			return evaluateCall(form,context);
 		}
 
-		public EvalContext loadLibrary(System.String source, System.IO.StreamReader In)
+		public EvalContext loadLibrary(System.String source, System.IO.StreamReader reader)
 		{
-			Parser parser = new Parser(In,source);
-			Module lib = (Module) interpret(parser.parse(),null);
-			return lib;
+			Parser parser = new Parser(reader,source);
+			return (Module) interpret(parser.parse(),null);
 		}
 
 		public System.Object evaluateSExp(System.Object sexp, EvalContext context)
@@ -155,7 +154,7 @@ namespace Garrevik.Handy.Lisp
 			return result;
 		}
 
-		public static String escapeQuota(String str) 
+		public static String escapeQuotes(String str) 
 		{
 			int n = str.Length;
 			StringBuilder sb = new StringBuilder();
@@ -180,14 +179,14 @@ namespace Garrevik.Handy.Lisp
 			return m;
 		}
 
-		public void importModule(String s, Module m1)
+		public void importModule(String s, Module module)
 		{
-			Module m2 = (Module) MODULES[s];
-			if (m2 == null)
+			Module imported = (Module) MODULES[s];
+			if (imported == null)
 			{
 				throw new RunTimeException("Module " + s + " not found!");
 			}
-			m1.importModule(m2.getName());
+			module.importModule(imported.getName());
 		}
 
 		public void addModule(EvalContext m) 
@@ -203,7 +202,7 @@ namespace Garrevik.Handy.Lisp
 				LispObject lo = (LispObject) sexp[0];
 				String funName      = lo.getName();
 				String moduleName  = lo.getModule();		
-				EvalContext effect;
+				EvalContext callContext;
 
 				Object fun = BUILTINS[funName];
 				if (fun != null)
@@ -223,14 +222,14 @@ namespace Garrevik.Handy.Lisp
 					{
 						throw new System.Exception("Reference to undefined function: " + moduleName + "::" + funName );
 					}
-					effect = new EvalContext(module);
+					callContext = new EvalContext(module);
 				}
 				else
 				{
 					f = (Function) context.getValue(funName);
 					if (f != null)
 					{
-						effect = new EvalContext(getModule(context.getName()));
+						callContext = new EvalContext(getModule(context.getName()));
 					}
 					else
 					{
@@ -240,7 +239,7 @@ namespace Garrevik.Handy.Lisp
 							throw new System.Exception("Reference to undefined function: " + funName);
 						}
 						f = (Function)  objs[0];
-						effect  = new EvalContext((Module) objs[1]);
+						callContext  = new EvalContext((Module) objs[1]);
 					}
 				}
 				ArrayList funArgs = new ArrayList(sexp.Count - 1);
@@ -249,7 +248,7 @@ namespace Garrevik.Handy.Lisp
 					funArgs.Add(this.evaluateSExp(sexp[i],context));
 				}
 				f.verifyArguments(funArgs);
-				return f.getValue(funArgs,effect);
+				return f.getValue(funArgs,callContext);
 
 			}
 			catch (RunTimeException re)
@@ -277,24 +276,23 @@ namespace Garrevik.Handy.Lisp
 
 		private Object[] findImportedFunction(String name,Module module)
 		{
-			Module m = module;
-			foreach(String n in m.modules.Keys)
+			foreach(String n in module.modules.Keys)
 			{
-				Module n1 = getModule(n);
-				Function f = (Function) n1.getValue(name);
+				Module imported = getModule(n);
+				Function f = (Function) imported.getValue(name);
 				if (f != null)
 				{
-					return new Object[]{f,n1};
+					return new Object[]{f,imported};
 				}
 			}
 			return null;
 		}
 
-		private int getPrimitiveClass(Type cls)
+		private int getPrimitiveIndex(Type type)
 		{
 			for (int i = 0; i < primitiveClasses.Length; i++)
 			{
-				if (cls == primitiveClasses[i])
+				if (type == primitiveClasses[i])
 				{
 					return i;
 				}
@@ -302,38 +300,38 @@ namespace Garrevik.Handy.Lisp
 			return -1;
 		}
 
-		public bool isJavaPrimitive(Type cls)
+		public bool isPrimitive(Type type)
 		{
-			return getPrimitiveClass(cls) != -1;
+			return getPrimitiveIndex(type) != -1;
 		}
 
-		public System.Type getJavaPrimitiveClass(Type cls)
+		public System.Type getPrimitiveType(Type type)
 		{
-			 int cn = getPrimitiveClass(cls);
-			return primitiveClasses[cn];
+			 int index = getPrimitiveIndex(type);
+			return primitiveClasses[index];
 		}
 
-		public bool isJavaPrimitiveCastable(object source,Type javaClass)
+		public bool isPrimitiveCastable(object source,Type type)
 		{
-			int pc = getPrimitiveClass(javaClass);
-			if ((pc >= BYTE && pc <= FLOAT) && (source is decimal))
+			int index = getPrimitiveIndex(type);
+			if ((index >= BYTE && index <= FLOAT) && (source is decimal))
 			{
 				return true;
 			}
-			if (pc == BOOLEAN && source is bool)
+			if (index == BOOLEAN && source is bool)
 			{
 				return true;
 			}
-			if (pc == CHAR && source is String)
+			if (index == CHAR && source is String)
 			{
 				return true;
 			}
 			return false;
 		}
 
-		public object castToJavaPrimitive(object source, Type javaClass)
+		public object castToPrimitive(object source, Type type)
 		{
-			switch (getPrimitiveClass(javaClass))
+			switch (getPrimitiveIndex(type))
 			{
 				case BYTE:
 					if (source is decimal)
