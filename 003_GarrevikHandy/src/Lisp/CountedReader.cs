@@ -9,8 +9,8 @@ namespace Garrevik.Handy.Lisp
 	public class CountedReader
 	{
 		private TextReader baseReader;
-		private int firstPosition = 1;
-		private int secondPosition = 1;
+		private int tokenPosition = 1;
+		private int readPosition = 1;
 private bool pushedBack = false;
 		public CountedReader (TextReader stream)
 		{
@@ -19,13 +19,13 @@ private bool pushedBack = false;
 
 		public int read ()
 		{
-			secondPosition++;
+			readPosition++;
 			return baseReader.Read ();
 		}
 
 		public int getCurrentPosition ()
 		{
-			return firstPosition;
+			return tokenPosition;
 		}
 		public void Close ()
 		{
@@ -39,7 +39,7 @@ private bool pushedBack = false;
 				pushedBack = false;
 				return;
 			}
-			firstPosition = secondPosition;
+			tokenPosition = readPosition;
 		}
 
 		public void pushBack ()

@@ -18,12 +18,12 @@ namespace Garrevik.Handy.Lisp
 		/// <summary>
 		/// Loads the contents of the supplied input stream as a new debug info structure
 		/// </summary>
-		private void load( Stream Is )
+		private void load( Stream stream )
 		{
 			try
 			{
-				int hi = Is.ReadByte();
-				int lo = Is.ReadByte();
+				int hi = stream.ReadByte();
+				int lo = stream.ReadByte();
 				int size  = (hi << 8) | lo;
 				if (size <= 0 )
 				{
@@ -37,8 +37,8 @@ namespace Garrevik.Handy.Lisp
 
 				for ( int i = 0; i < size; ++i )
 				{
-					int lineNumber  = readLineNumber( Is );
-					int offset      = readOffset( Is );
+					int lineNumber  = readLineNumber( stream );
+					int offset      = readOffset( stream );
 
 					if ( lineNumber < 0 || offset < 0 )
 					{
@@ -58,7 +58,7 @@ namespace Garrevik.Handy.Lisp
 			}
 			finally
 			{
-				Is.Close();
+				stream.Close();
 			}
 		}
 
@@ -66,11 +66,11 @@ namespace Garrevik.Handy.Lisp
 		/// Reads the next line number from the supplied input stream.<br>
 		/// The result is ranged within [0, 254]
 		/// </summary>
-		private int readLineNumber( Stream Is )
+		private int readLineNumber( Stream stream )
 		{
 			try
 			{
-				int c = Is.ReadByte();
+				int c = stream.ReadByte();
 
 				return c == -1? -1: (c + 1) % 255;
 			}
@@ -84,12 +84,12 @@ namespace Garrevik.Handy.Lisp
 		/// Reads the next offset from the supplied input stream.<br>
 		/// The result is ranged within [0, 65534]
 		/// </summary>
-		private int readOffset( Stream Is )
+		private int readOffset( Stream stream )
 		{
 			try
 			{
-				int h = Is.ReadByte();
-				int l = Is.ReadByte();
+				int h = stream.ReadByte();
+				int l = stream.ReadByte();
 
 				return (h < 0 || l < 0 )? -1: ((h << 8) + l + 1) % 65535;
 			}
@@ -149,9 +149,8 @@ namespace Garrevik.Handy.Lisp
 
 		}
 		
-		public static DebugInfo readFromStream( Stream Is )
+		public static DebugInfo readFromStream( Stream stream )
 		{
-			DebugInfo di = new DebugInfo( Is );
-			return di;
+			return new DebugInfo( stream );
 		}	}
 }

@@ -40,7 +40,7 @@ namespace Garrevik.Handy.Lisp
 			map[name] = alias;
 		}
 
-		private String resolveMaping(String name)
+		private String resolveMapping(String name)
 		{
 			if (map != null)
 			{
@@ -54,12 +54,12 @@ namespace Garrevik.Handy.Lisp
 			{
 				return name;
 			}
-			return parent.resolveMaping(name);
+			return parent.resolveMapping(name);
 		}
 
 		public LispObject getLispObject(String name) 
 		{
-			name = resolveMaping(name);
+			name = resolveMapping(name);
 			return (LispObject) getValue(name);
 		}
 

@@ -12,9 +12,9 @@ namespace Garrevik.Handy.Lisp
 		
 		protected String description;
 		
-		public Function(String n) 
+		public Function(String name) 
 		{
-			name = n;
+			this.name = name;
 		}
 		
 		public Function()

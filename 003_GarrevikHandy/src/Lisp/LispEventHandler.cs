@@ -15,12 +15,12 @@ public class LispEventHandler : HandyEventHandler{
     private String[] funcs= null;
     private EvalContext context = null;
 
-    public LispEventHandler (String[] masks, String[] sources, ArrayList flist, EvalContext context)
+    public LispEventHandler (String[] masks, String[] sources, ArrayList functions, EvalContext context)
     :base("", masks, sources){
-    	funcs = new String[ flist.Count ];
-		for (int i = 0; i < flist.Count; i++)
+    	funcs = new String[ functions.Count ];
+		for (int i = 0; i < functions.Count; i++)
 		    {
-		    funcs[ i ] = ((LispObject) flist[ i ]).getName ();
+		    funcs[ i ] = ((LispObject) functions[ i ]).getName ();
     }
 
 	this.context = context;
@@ -38,13 +38,13 @@ public class LispEventHandler : HandyEventHandler{
     private Object execLispFunc (String function, Object[] data, EvalContext context)
     {
 		EvalContext mod = null;
-		Interpreter intp = Interpreter.getInstance ();
+		Interpreter interp = Interpreter.getInstance ();
 		// For example 'forms::onSave' looks up module 'forms' and calls 'onSave'; a name without
 		// '::' runs in the context given to the constructor.
 		int modDelim = function.IndexOf ("::");
 		if (modDelim != - 1)
 	{
-		    mod = intp.getModule (function.Substring (0, modDelim));
+		    mod = interp.getModule (function.Substring (0, modDelim));
 		    function = function.Substring (modDelim + 2);
 	}
 	else
@@ -55,7 +55,7 @@ public class LispEventHandler : HandyEventHandler{
 		foreach( Object o in data )
 		    args.Add (o);
 
-		return intp.evalFunction (function, args, mod);
+		return interp.evalFunction (function, args, mod);
     }
 }
 }

@@ -19,8 +19,8 @@ namespace Garrevik.Handy.Lisp
 			_token = token;
 		}
 
-		public ParseException (string arg0, int pos)
-			: base(arg0)
+		public ParseException (string msg, int pos)
+			: base(msg)
 		{
 			this.pos = pos;
 		}

@@ -29,9 +29,9 @@ namespace Garrevik.Handy.Lisp
         private Scanner scanner;
         private string sourceName;
 
-        public Parser (TextReader In, string sourceName)
+        public Parser (TextReader reader, string sourceName)
         {
-    	scanner = new Scanner (In);
+    	scanner = new Scanner (reader);
 	    this.sourceName = sourceName;
     }
 
@@ -109,15 +109,15 @@ namespace Garrevik.Handy.Lisp
 		{
 			string text = scanner.sval;
 			int offset = scanner.getOffset ();
-			int nextToken2 = scanner.nextToken ();
+			int following = scanner.nextToken ();
 			// A word followed by '::' is module-qualified: 'math::sin' yields a LispObject named
 			// 'sin' with module 'math', keeping the offset of 'math'.
-			if (nextToken2 == ':')
+			if (following == ':')
 			{
-			nextToken2 = scanner.nextToken ();
-			if (nextToken2 == ':')
+			following = scanner.nextToken ();
+			if (following == ':')
 			{
-			    nextToken2 = scanner.nextToken ();
+			    following = scanner.nextToken ();
 			    LispObject moduleRet = new LispObject (scanner.sval);
 			    moduleRet.setModule (text);
 			    moduleRet.setOffset (offset);
@@ -169,8 +169,8 @@ namespace Garrevik.Handy.Lisp
 	case '!':
     	{
 
-	    int offset = scanner.nextToken ();
-	    if (offset == '=')
+	    int following = scanner.nextToken ();
+	    if (following == '=')
 		{
 		    return new LispObject ("noteq");
 		}
@@ -213,8 +213,8 @@ namespace Garrevik.Handy.Lisp
 	}
 	case '<':{
 
-	    int nextToken3 = scanner.nextToken ();
-	    if (nextToken3 == '=')
+	    int following = scanner.nextToken ();
+	    if (following == '=')
 	    {
 		return new LispObject ("lte");
 
@@ -226,8 +226,8 @@ namespace Garrevik.Handy.Lisp
 	}
 	case '>':{
 	    {
-		int nextToken3 =scanner.nextToken();
-		if(nextToken3 =='=')
+		int following =scanner.nextToken();
+		if(following =='=')
 		{
 		    return new LispObject("gte");
 		}

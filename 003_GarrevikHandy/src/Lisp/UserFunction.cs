@@ -9,10 +9,10 @@ namespace Garrevik.Handy.Lisp
 	public class UserFunction : Function {
 		private string[] paramNames;
 		private ArrayList body;
-		public UserFunction(string aname, string[] paramNames, ArrayList sexps) {
-			this.name = aname;
+		public UserFunction(string name, string[] paramNames, ArrayList body) {
+			this.name = name;
 			this.paramNames = paramNames;
-			this.body = sexps;
+			this.body = body;
 		}
 
 		public override object evaluate(Interpreter interp, ArrayList sexp, EvalContext context) {
