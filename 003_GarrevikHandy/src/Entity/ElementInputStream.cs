@@ -8,12 +8,12 @@ namespace Garrevik.Handy.Entity
     {
         Stream stream;
         int limit;
-        int readed;
+        int bytesRead;
 
-        public ElementInputStream(Stream Is, int limit)
+        public ElementInputStream(Stream input, int limit)
         {
             this.limit = limit;
-            stream = Is;
+            stream = input;
         }
 
         public override void Close()
@@ -62,27 +62,27 @@ namespace Garrevik.Handy.Entity
         {
             get
             {
-                return readed;
+                return bytesRead;
             }
             set { throw new System.Exception("The method or operation is not implemented."); }
         }
 
         public override int Read(byte[] b, int off, int len)
         {
-            if (readed == limit)
+            if (bytesRead == limit)
                 return 0;
-            if (readed + len > limit)
+            if (bytesRead + len > limit)
             {
-                len = limit - readed;
+                len = limit - bytesRead;
             }
 
-            int status = stream.Read(b, off, len);
-            if (status == 0)
+            int count = stream.Read(b, off, len);
+            if (count == 0)
             {
                 throw new System.Exception("EOF!");
             }
-            readed += status;
-            return status;
+            bytesRead += count;
+            return count;
         }
 
         public override long Seek(long offset, SeekOrigin origin)

@@ -112,8 +112,7 @@ namespace Garrevik.Handy.Entity
             {
                 XMLElement xml = new XMLElement();
                 xml.parseFromReader(input);
-                Topic topic = new Topic(xml);
-                return topic;
+                return new Topic(xml);
             }
         }
 
@@ -131,8 +130,7 @@ namespace Garrevik.Handy.Entity
 
             buffer.Flush();
             buffer.Position = 0;
-            Bitmap bitmap = new Bitmap(buffer);
-            return bitmap;
+            return new Bitmap(buffer);
         }
 
         public static int readInt(Stream stream)
@@ -143,8 +141,7 @@ namespace Garrevik.Handy.Entity
             int ch4 = stream.ReadByte();
             if ((ch1 | ch2 | ch3 | ch4) < 0)
                 throw new IOException();
-            int rv = ((ch1 << 24) + (ch2 << 16) + (ch3 << 8) + (ch4 << 0));
-            return rv;
+            return ((ch1 << 24) + (ch2 << 16) + (ch3 << 8) + (ch4 << 0));
 
         }
 
