@@ -18,11 +18,11 @@ namespace Garrevik.Handy.Print
 		static PclGraphicsEngine() 
 		{
 			fontMap = new Hashtable();
-			fontMap["Monospaced"] = "4099";
-			fontMap["Courier"] = "4099";
-			fontMap["Arial"] = "16602";
-			fontMap["Helvetica"] = "4148";
-			fontMap["SansSerif"] = "4148";
+			fontMap["Monospaced"] = PclCommands.TYPEFACE_COURIER;
+			fontMap["Courier"] = PclCommands.TYPEFACE_COURIER;
+			fontMap["Arial"] = PclCommands.TYPEFACE_ARIAL;
+			fontMap["Helvetica"] = PclCommands.TYPEFACE_UNIVERSE;
+			fontMap["SansSerif"] = PclCommands.TYPEFACE_UNIVERSE;
 		}
 
 		static PclGraphicsEngine instance;
@@ -51,20 +51,20 @@ namespace Garrevik.Handy.Print
 			stream = new MemoryStream();
 			pclOut = new StreamWriter(stream, Encoding.GetEncoding(866));
 
-			pclOut.Write("\u001B%-12345X");
-			pclOut.Write("\u001BE");
-			pclOut.Write("\u001B%0A");
-			pclOut.Write("\u001B&l26A");
+			pclOut.Write(PclCommands.UEL);
+			pclOut.Write(PclCommands.RESET);
+			pclOut.Write(PclCommands.PCL);
+			pclOut.Write(PclCommands.SET_A4);
 			pclOut.Write(PclCommands.Unit("144"));
-			pclOut.Write("\u001B&l0O");
-			pclOut.Write("\u001B9");
-			pclOut.Write(PclCommands.SymbolSet("3R"));
-			pclOut.Write("\u001B(s1P");
-			pclOut.Write("\u001B(s0S");
+			pclOut.Write(PclCommands.SET_PORTRAIT);
+			pclOut.Write(PclCommands.CLEAR_HMARGINS);
+			pclOut.Write(PclCommands.SymbolSet(PclCommands.SYMBOLSET_CYR));
+			pclOut.Write(PclCommands.SET_PROPORTIONAL);
+			pclOut.Write(PclCommands.SET_UPRIGHT);
 
 			//-- hpgl2 commands
 
-			pclOut.Write("\u001B%0B");
+			pclOut.Write(PclCommands.HPGL);
 			pclOut.Write("IN;SP1;PW0;"
 				//new text mode
 				+ "SC0,14.1111,0,-14.1111,2;IR0,100,0,100;PU;PA0,0"
@@ -72,13 +72,13 @@ namespace Garrevik.Handy.Print
 				//charsize 72dpi
 				// ;positions in logical units instead of inches
 				+ "");
-			pclOut.Write("\u001B%0A");
+			pclOut.Write(PclCommands.PCL);
 		}
 
 		public MemoryStream Finish() 
 		{
-			Write("\u001BE");
-			Write("\u001B%-12345X");
+			Write(PclCommands.RESET);
+			Write(PclCommands.UEL);
 			pclOut.Flush();
 			pclOut = null;
 			graphics.Dispose();
@@ -107,11 +107,11 @@ namespace Garrevik.Handy.Print
 
 		public void Line(int x1, int y1, int x2, int y2)
 		{
-			Write("\u001B%0B");
+			Write(PclCommands.HPGL);
 			Write("PA;PU"+x1+","+y1
 				+";PD"+x2+","+y2
 				+";PU");
-			Write("\u001B%0A");
+			Write(PclCommands.PCL);
 		}
 
 		public void DrawLine(int x1, int y1, int x2, int y2) 
@@ -121,9 +121,9 @@ namespace Garrevik.Handy.Print
 
 		public void Rect(int x, int y, int width, int height)
 		{
-			Write("\u001B%0B");
+			Write(PclCommands.HPGL);
 			Write("PA"+x+","+y+";ER"+width+","+height+";PU");
-			Write("\u001B%0A");
+			Write(PclCommands.PCL);
 		}
 
 		public void DrawRect(int x, int y, int width, int height)
@@ -131,12 +131,12 @@ namespace Garrevik.Handy.Print
 			Rect(x, y, width, height);
 		}
 
-		public void Circle(int nx, int ny, int nr) 
+		public void Circle(int x, int y, int radius) 
 		{
-			Write("\u001B%0B");
-			Write("PA"+nx+","+ny+";CI"+nr+";PU");
+			Write(PclCommands.HPGL);
+			Write("PA"+x+","+y+";CI"+radius+";PU");
 
-			Write("\u001B%0A");
+			Write(PclCommands.PCL);
 		}
 
 		public void Font(string name, int styleNumber, int sizeNumber)
@@ -144,16 +144,16 @@ namespace Garrevik.Handy.Print
 			string id = (string) fontMap[name];
 			if (id == null) 
 			{
-				id = "4101";
+				id = PclCommands.TYPEFACE_TIMES;
 			}
-			bool monospaced = id.Equals("4099");
+			bool monospaced = id.Equals(PclCommands.TYPEFACE_COURIER);
 			if (monospaced) 
 			{
-				Write("\u001B(s0P");
+				Write(PclCommands.SET_FIXED);
 			}
 			else 
 			{
-				Write("\u001B(s1P");
+				Write(PclCommands.SET_PROPORTIONAL);
 			}
 			fontSize = sizeNumber;
 			if (monospaced) 
@@ -166,11 +166,11 @@ namespace Garrevik.Handy.Print
 			bool italic = (styleNumber & (int)FontStyle.Italic) == (int)FontStyle.Italic;
 			if (italic)
 			{
-				Write("\u001B(s1S");
+				Write(PclCommands.SET_ITALIC);
 			}
 			else 
 			{
-				Write("\u001B(s0S");
+				Write(PclCommands.SET_UPRIGHT);
 			}
 			
 			bool bold = (styleNumber & (int)FontStyle.Bold) == (int)FontStyle.Bold;
@@ -198,7 +198,6 @@ namespace Garrevik.Handy.Print
 			int step = (int)font.Size; 
 			ArrayList lines = FormatString(text, width);
 			int curY = y;
-			int align2 = align;
 			int spaceLen = GetStringLen(" ");
 			for (int i = 0; i < lines.Count; i++)
 			{
@@ -210,7 +209,7 @@ namespace Garrevik.Handy.Print
 				{
 					lineLen += spaceLen;
 				}
-				switch (align2)
+				switch (align)
 				{
 					case 1 :
 						curX += (width - lineLen) / 2;
