@@ -46,8 +46,8 @@ namespace Garrevik.Handy.Wrappers
 					return null;
 				case LOAD_PROPERTIES_FROM_STR:
 				    String source = (String) sexp[0];
-				    MemoryStream mis = new MemoryStream(Utils.GetBytes(source));
-				    return Properties.Load(mis);
+				    MemoryStream stream = new MemoryStream(Utils.GetBytes(source));
+				    return Properties.Load(stream);
 				case GET_PROGRAM_DIR:
                     return Path.GetDirectoryName(new Uri(Assembly.GetCallingAssembly().GetName().CodeBase).LocalPath);
 				case LOAD_LISP:
@@ -155,7 +155,7 @@ namespace Garrevik.Handy.Wrappers
 							string subunits = text.Substring(subunitsPosition + 1);
 							text = text.Substring(0, subunitsPosition);
 							VerbalNumber verbalNumber = new VerbalNumber(subunits);
-							subunitsText.Append(verbalNumber.ToString(1));
+							subunitsText.Append(verbalNumber.ToString(VerbalNumber.FEMALE_SORT));
 							switch (verbalNumber.getCase())
 							{
 								case 0:
@@ -174,7 +174,7 @@ namespace Garrevik.Handy.Wrappers
 
 					    StringBuilder result = new StringBuilder();
 						VerbalNumber number = new VerbalNumber(text);
-						result.Append(number.ToString(getNumberMale(fn)));
+						result.Append(number.ToString(getNumberSort(fn)));
 						result.Append(getCurrencyName(fn, number.getCase()));
 						result.Append(subunitsText.ToString());
 
@@ -363,7 +363,7 @@ namespace Garrevik.Handy.Wrappers
 			int index = ADMISSIBLE_SYMBOLS.IndexOf(letter);
 			if (index != -1)
 			{
-				shown[5] = (char) ('0' + index%SUBSTRING);
+				shown[5] = (char) ('0' + index%10);
 			}
 
 			shown.Insert(0, addition);
@@ -377,11 +377,11 @@ namespace Garrevik.Handy.Wrappers
 					return false;
 				}
 
-				result += (digit * WEIGHT[i] % SUBSTRING);
+				result += (digit * WEIGHT[i] % 10);
 			}
 
-			result = result % SUBSTRING;
-			result = result * 3 % SUBSTRING;
+			result = result % 10;
+			result = result * 3 % 10;
 
 			if (result != controlDigit)
 			{
@@ -423,17 +423,17 @@ namespace Garrevik.Handy.Wrappers
 					}
 			}
 		}
-		private int getNumberMale(int function)
+		private int getNumberSort(int function)
 		{
 			if (fn == RUR_SUM_TO_VERBAL)
 			{
-				return 0;
+				return VerbalNumber.MALE_SORT;
 			}
 			else if (fn == UAH_SUM_TO_VERBAL)
 			{
-				return 1;
+				return VerbalNumber.FEMALE_SORT;
 			}
-			return 0;
+			return VerbalNumber.MALE_SORT;
 		}
 		
 		private string normalize(string s)
@@ -545,17 +545,17 @@ namespace Garrevik.Handy.Wrappers
 			addValue("last-index-of@3", new UtilsAccessor(UtilsAccessor.LAST_INDEX_OF));
 			addValue("string-compare-to@2", new UtilsAccessor(UtilsAccessor.COMPARE_TO));
 			addValue("has-local-settings@0",
-				new ConnectionSettingsAccessor(4));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.HAS_LOCAL));
 			addValue("get-connection-properties@0",
-				new ConnectionSettingsAccessor(6));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.GET_ALL));
 			addValue("get-connection-property@1",
-				new ConnectionSettingsAccessor(2));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.GET));
 			addValue("set-connection-property@2",
-				new ConnectionSettingsAccessor(3));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.SET));
 			addValue("save-connection-properties@0",
-				new ConnectionSettingsAccessor(1));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.SAVE));
 			addValue("load-ibank2ru-settings@1",
-				new ConnectionSettingsAccessor(5));
+				new ConnectionSettingsAccessor(ConnectionSettingsAccessor.LOAD_BANK));
 			addValue("get-yesterday@0", new UtilsAccessor(UtilsAccessor.YESTERDAY));
 			addValue("cons@2", new UtilsAccessor(UtilsAccessor.CONS));
 			addValue("get-client-property@1", new UtilsAccessor(UtilsAccessor.GET_CLIENT_PROPERTY));
@@ -633,8 +633,7 @@ namespace Garrevik.Handy.Wrappers
 						Object value = sexp[0];
 						if (value is Content)
 						{
-							XMLElement element = ((Content) value).toXMLElement();
-							return element;
+							return ((Content) value).toXMLElement();
 						}
 						throw new ArgumentException("Unsupported argument type:" + value);
 					}
