@@ -50,7 +50,7 @@ namespace Garrevik.Handy.Wrappers
 			this.fn = fn;
 		}
 
-		static int n(ArrayList sexp, int i)
+		static int intArg(ArrayList sexp, int i)
 		{
 			return Convert.ToInt32(sexp[i]);
 		}
@@ -64,23 +64,23 @@ namespace Garrevik.Handy.Wrappers
 					engine.NewPage();
 					break;
 				case DRAW_STRING:
-					engine.DrawString(sexp[0] == null ? null : sexp[0].ToString(), n(sexp, 1), n(sexp, 2));
+					engine.DrawString(sexp[0] == null ? null : sexp[0].ToString(), intArg(sexp, 1), intArg(sexp, 2));
 					break;
 				case DRAW_LINE:
-					engine.DrawLine(n(sexp, 0), n(sexp, 1), n(sexp, 2), n(sexp, 3));
+					engine.DrawLine(intArg(sexp, 0), intArg(sexp, 1), intArg(sexp, 2), intArg(sexp, 3));
 					break;
 				case DRAW_RECT:
-					engine.DrawRect(n(sexp, 0), n(sexp, 1), n(sexp, 2), n(sexp, 3));
+					engine.DrawRect(intArg(sexp, 0), intArg(sexp, 1), intArg(sexp, 2), intArg(sexp, 3));
 					break;
 				case DRAW_CIRCLE:
-					engine.Circle(n(sexp, 0), n(sexp, 1), n(sexp, 2));
+					engine.Circle(intArg(sexp, 0), intArg(sexp, 1), intArg(sexp, 2));
 					break;
 				case SET_FONT:
-					engine.SetFont((string) sexp[0], n(sexp, 1), n(sexp, 2));
+					engine.SetFont((string) sexp[0], intArg(sexp, 1), intArg(sexp, 2));
 					break;
 				case TEXT_BOX:
-					return (decimal) engine.Textbox(n(sexp, 0), n(sexp, 1), n(sexp, 2), n(sexp, 3),
-						sexp[4] == null ? "" : sexp[4].ToString(), n(sexp, 5));
+					return (decimal) engine.Textbox(intArg(sexp, 0), intArg(sexp, 1), intArg(sexp, 2), intArg(sexp, 3),
+						sexp[4] == null ? "" : sexp[4].ToString(), intArg(sexp, 5));
 				case FINISH_JOB:
 				{
 					string file = ClientProperties.Instance.getProperty(PRINTER_FILE, Path.Combine(Config.GetBaseDir(), "printer.pcl"));
