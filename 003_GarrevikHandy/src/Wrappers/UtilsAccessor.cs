@@ -357,17 +357,17 @@ namespace Garrevik.Handy.Wrappers
 				addition = bic.Substring(6, 3);
 			}
 			
-			StringBuilder shown = new StringBuilder(clientAccount);
-			shown[8] = '0';
-			char letter = Char.ToUpper(shown[5]);
+			StringBuilder digits = new StringBuilder(clientAccount);
+			digits[8] = '0';
+			char letter = Char.ToUpper(digits[5]);
 			int index = ADMISSIBLE_SYMBOLS.IndexOf(letter);
 			if (index != -1)
 			{
-				shown[5] = (char) ('0' + index%10);
+				digits[5] = (char) ('0' + index%10);
 			}
 
-			shown.Insert(0, addition);
-			string text = shown.ToString();
+			digits.Insert(0, addition);
+			string text = digits.ToString();
 			int result = 0;
 			for (int i = 0; i < WEIGHT.Length; i++)
 			{
