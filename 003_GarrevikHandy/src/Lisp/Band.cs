@@ -21,7 +21,7 @@ namespace Garrevik.Handy.Lisp
             }
 
             bool evaluatedSecond = (bool)interp.evaluateSExp(sexp[sexp.Count - 1], context);
-            return evaluatedSecond && evaluatedFirst ? true : false;
+            return evaluatedSecond && evaluatedFirst;
         }
 
         public override int numArguments()

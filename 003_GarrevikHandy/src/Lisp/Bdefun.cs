@@ -26,7 +26,7 @@ namespace Garrevik.Handy.Lisp
 				}
 				argNames[x]=((LispObject)o).getName();
 			}
-			UserFunction func=new UserFunction(""+functionName+"@"+count+"",argNames,Interpreter.ccdr(sexp));
+			UserFunction func=new UserFunction(functionName+"@"+count,argNames,Interpreter.ccdr(sexp));
 			return func;
 		}
 

@@ -41,7 +41,7 @@ namespace Garrevik.Handy.Lisp
 		try
 		{
 			Object o;
-			while( (o = parseSExp()) != ( Object ) END_OF_FILE )
+			while( (o = parseSExp()) != END_OF_FILE )
 			    list.Add(o);
 		    return list;
 		}

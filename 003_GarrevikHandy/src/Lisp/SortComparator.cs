@@ -10,21 +10,21 @@ namespace Garrevik.Handy.Lisp
 	public class SortComparator : IComparer
 	{
 		private EvalContext context;
-		ArrayList function = new ArrayList(3);
+		ArrayList call = new ArrayList(3);
 		public SortComparator (object compareFunc, EvalContext context)
 		{
-			function.Add (((ArrayList) compareFunc)[0]);
-			function.Add (null);
-			function.Add (null);
+			call.Add (((ArrayList) compareFunc)[0]);
+			call.Add (null);
+			call.Add (null);
 			this.context = context;
 		}
 
 		public int Compare (object arg1, object arg2)
 		{
 			Interpreter interpreter = Interpreter.getInstance ();
-			function[1] = arg1;
-			function[2] = arg2;
-			object o = interpreter.evaluateCall(function, context);
+			call[1] = arg1;
+			call[2] = arg2;
+			object o = interpreter.evaluateCall(call, context);
 			return System.Math.Sign(System.Convert.ToDecimal(o));
 		}
 	}
