@@ -40,7 +40,7 @@ namespace Garrevik.Handy.Lisp
 			map[name] = alias;
 		}
 
-		private String resolveMaping(String name)
+		private String resolveMapping(String name)
 		{
 			if (map != null)
 			{
@@ -54,27 +54,27 @@ namespace Garrevik.Handy.Lisp
 			{
 				return name;
 			}
-			return parent.resolveMaping(name);
+			return parent.resolveMapping(name);
 		}
 
 		public LispObject getLispObject(String name) 
 		{
-			name = resolveMaping(name);
+			name = resolveMapping(name);
 			return (LispObject) getValue(name);
 		}
 
 		public Object getValue(String name) 
 		{
-			Object o = (System.Object) content[name];
+			Object o = content[name];
 			if (o != null)
 			{
-				return (System.Object) o;
+				return o;
 			}
 			if (parent == null)
 			{
 				return null;
 			}
-			return (System.Object) parent.getValue(name);
+			return parent.getValue(name);
 		}
 
 		public void addValue(String key, System.Object value) 
