@@ -48,11 +48,11 @@ namespace Garrevik.Handy.Security
 			BinaryReader br = new BinaryReader(stream);
 
 			byte[] buf = br.ReadBytes(8);
-			byte[] xbuff = new byte[108];
+			byte[] header = new byte[108];
 			int cnt;
 			int idx;
-			int readed;
-			int kstype;
+			int bytesRead;
+			int storeVersion;
 
 
 			if (buf[0] == 'i' &&
@@ -64,7 +64,7 @@ namespace Garrevik.Handy.Security
 				buf[6] == 6 &&
 				buf[7] == 0
 			) { // v.2.6; OFB, no header
-				kstype = VER_2_0_6;
+				storeVersion = VER_2_0_6;
 			} else if (buf[0] == 'i' &&
 				buf[1] == 'B' &&
 				buf[2] == 'K' &&
@@ -74,17 +74,17 @@ namespace Garrevik.Handy.Security
 				buf[6] == 19 &&
 				buf[7] == 0
 			) { // v.2.13; OFB, no header
-				kstype = VER_2_0_13;
+				storeVersion = VER_2_0_13;
 			} else {
 				// учитываем, что может быть считан меньший объем вместо оставшегося
 
-				Array.Copy(buf, 0, xbuff, 0, 8);
+				Array.Copy(buf, 0, header, 0, 8);
 				cnt = 0;
 
 				idx = 8;
-				while (idx < xbuff.Length)
+				while (idx < header.Length)
 				{
-					cnt = br.Read(xbuff, idx, xbuff.Length - idx);
+					cnt = br.Read(header, idx, header.Length - idx);
 					if (cnt <= 0)
 					{
 						break;
@@ -92,9 +92,9 @@ namespace Garrevik.Handy.Security
 					idx += cnt;
 				}
 
-				if (FileKeystoreShielder.checkHeader(xbuff, password))
+				if (FileKeystoreShielder.checkHeader(header, password))
 				{
-					kstype = VER_2_0_19;
+					storeVersion = VER_2_0_19;
 				}
 				else
 				{
@@ -104,24 +104,24 @@ namespace Garrevik.Handy.Security
 			}
 
 			byte[] rest = new byte[1024];
-			MemoryStream byteStrem = new MemoryStream();
+			MemoryStream content = new MemoryStream();
 
-			if (kstype == VER_2_0_19)
+			if (storeVersion == VER_2_0_19)
 			{
-				byteStrem.Write(xbuff, 0, 108);
+				content.Write(header, 0, 108);
 			}
 
-			readed = 0;
-			while((readed = br.Read(rest, 0, 1024)) > 0)
+			bytesRead = 0;
+			while((bytesRead = br.Read(rest, 0, 1024)) > 0)
 			{
-				byteStrem.Write(rest, 0, readed);
+				content.Write(rest, 0, bytesRead);
 			}
 
-			byte[] decode = byteStrem.ToArray();
+			byte[] decode = content.ToArray();
 			byte[] secretKey;
 			STDCipherOFB cipher;
 
-			if (kstype == VER_2_0_19) 
+			if (storeVersion == VER_2_0_19) 
 			{
 				decode = FileKeystoreShielder.decodeKeystore(decode, password);
 			}
@@ -135,7 +135,7 @@ namespace Garrevik.Handy.Security
 
 			KeyStore ks = parseKeyStore(new StreamReader(new MemoryStream(decode)));
 
-			ks.version = kstype;
+			ks.version = storeVersion;
 
 			return ks;
 
@@ -159,21 +159,21 @@ namespace Garrevik.Handy.Security
 				throw new NullReferenceException("crypto type");
 			}
 
-			KeyInfo nfo = info.copy();
+			KeyInfo infoCopy = info.copy();
 
-			byte[] buf = makeSecretKey(nfo.key_id, keyPass);	
+			byte[] secretKey = makeSecretKey(infoCopy.key_id, keyPass);	
 
-			Cipher cipher = getCipherOFB(buf);
+			Cipher cipher = getCipherOFB(secretKey);
 
 			byte[] encryptedKey = cipher.crypt(plainKey.GetEncoded());
 
 			KeyRecord record = new KeyRecord(
-				nfo, 
+				infoCopy, 
 				encryptedKey,
 				plainKey.GetAlgParams()
 			);
 
-			entries[nfo.key_alias] = record;
+			entries[infoCopy.key_alias] = record;
 
 		}
 
@@ -184,11 +184,11 @@ namespace Garrevik.Handy.Security
 			KeyInfo info = record.getKeyInfo();
 
 			byte[] encryptedKey = record.getKey();
-			int kversion = record.getVersion();
+			int keyVersion = record.getVersion();
 
-			if (kversion < VER_2_0_6)
+			if (keyVersion < VER_2_0_6)
 			{
-				throw new Exception(version + "." + kversion);
+				throw new Exception(version + "." + keyVersion);
 			}
 
 			byte[] secretKey = makeSecretKey(info.key_id, keyPass);	
@@ -197,13 +197,9 @@ namespace Garrevik.Handy.Security
 
 			encryptedKey = cipher.crypt(encryptedKey);
 
-			PrivateKey plainKey;
-
             AlgParamSpec param = record.getKeyParam();
 
-            plainKey = KeyFactory.createPrivateKey(param, encryptedKey);
-				
-			return plainKey;
+            return KeyFactory.createPrivateKey(param, encryptedKey);
 
 		}
 
@@ -287,10 +283,10 @@ namespace Garrevik.Handy.Security
 			}
 		} 
 
-		static private byte[] makeSecretKey(String str, char[] c)
+		static private byte[] makeSecretKey(String keyId, char[] password)
 		{
 			Digest md = CryptoFactory.getInstance().getDigestEngine();
-			return makeSecretKey(str, c, md);
+			return makeSecretKey(keyId, password, md);
 		}
 
 		static Cipher getCipherOFB(byte[] key)
@@ -304,40 +300,40 @@ namespace Garrevik.Handy.Security
 
 		}
 
-		static private byte[] makeSecretKey(String str, char[] c, Digest md)
+		static private byte[] makeSecretKey(String keyId, char[] password, Digest md)
 		{
-			char[] cstr; 
+			char[] idChars; 
 
-			if (str == null)
+			if (keyId == null)
 			{
-				cstr = new char[0]; 
+				idChars = new char[0]; 
 			}
 			else
 			{
-				cstr = str.ToCharArray();
+				idChars = keyId.ToCharArray();
 			}
 
-			char[] ccc;
+			char[] passChars;
 
-			if (c == null)
+			if (password == null)
 			{
-				ccc = new char[0];
+				passChars = new char[0];
 			}
 			else
 			{
-				ccc = c;
+				passChars = password;
 			}
 
-			char[] all = new char[cstr.Length + ccc.Length];
+			char[] all = new char[idChars.Length + passChars.Length];
 
-			for (int i = 0; i < cstr.Length; i++)
+			for (int i = 0; i < idChars.Length; i++)
 			{
-				all[i] = cstr[i];
+				all[i] = idChars[i];
 			}
 
-			for (int i = 0; i < ccc.Length; i++)
+			for (int i = 0; i < passChars.Length; i++)
 			{
-				all[i + cstr.Length] = ccc[i];
+				all[i + idChars.Length] = passChars[i];
 			}
 
 			md.init(new byte[32]);
@@ -353,14 +349,14 @@ namespace Garrevik.Handy.Security
 			XMLElement node = new XMLElement(true);
 			node.parseFromReader(reader);
 
-			KeyStore rs = new KeyStore();
+			KeyStore keyStore = new KeyStore();
 			foreach (XMLElement e in node.children)
 			{
 				KeyRecord kr = KeyRecord.parseFrom(e);
                 KeyInfo info = kr.getKeyInfo();
-				rs.entries[info.key_alias] = kr;
+				keyStore.entries[info.key_alias] = kr;
 			}
-			return rs;
+			return keyStore;
 		}
 
 
