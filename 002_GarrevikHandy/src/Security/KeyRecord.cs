@@ -12,7 +12,7 @@ namespace Garrevik.Handy.Security
 		private byte[] cryptedKey;
 		private DateTime created;
 		private AlgParamSpec algParams;
-		private int version = 206;
+		private int version = KeyStore.VER_2_0_6;
 		private KeyRecord()
 		{
 		}
@@ -41,39 +41,39 @@ namespace Garrevik.Handy.Security
 		}
 		public  XMLElement toXML()
 		{
-			XMLElement key = new XMLElement(true);
+			XMLElement entry = new XMLElement(true);
 
-			key.setName("Entry");
-			key.setIntAttribute("version", version);
-			key.setAttribute("alias", keyInfo.key_alias);
-			key.setAttribute("created", created.ToString("dd.MM.yyyy HH:mm"));
+			entry.setName("Entry");
+			entry.setIntAttribute("version", version);
+			entry.setAttribute("alias", keyInfo.key_alias);
+			entry.setAttribute("created", created.ToString("dd.MM.yyyy HH:mm"));
 
 			XMLElement system = new XMLElement(true);
 			system.setName("System");
 			system.setIntAttribute("id", keyInfo.system_id);
 			system.setAttribute("name", keyInfo.system_name);
-			key.addChild(system);
+			entry.addChild(system);
 
 			XMLElement crypto = new XMLElement(true);
 			crypto.setName("Crypto");
 			crypto.setAttribute("type", keyInfo.crypto_type);
-			key.addChild(crypto);
+			entry.addChild(crypto);
 
-			XMLElement records = new XMLElement(true);
-			records.setName("Key");
-			records.setAttribute("id", keyInfo.key_id);
-			records.setAttribute("encoded", Utils.bytesToHex(cryptedKey));
+			XMLElement key = new XMLElement(true);
+			key.setName("Key");
+			key.setAttribute("id", keyInfo.key_id);
+			key.setAttribute("encoded", Utils.bytesToHex(cryptedKey));
 			
 			XMLElement algorithm = AlgParamsFormat.getInstance(algParams).format();
-			records.addChild(algorithm);
+			key.addChild(algorithm);
 
-			key.addChild(records);
-			return key;
+			entry.addChild(key);
+			return entry;
 		}
 		public static KeyRecord parseFrom(XMLElement xml)
 		{
 			KeyRecord record = new KeyRecord();
-			record.version = xml.getIntAttribute("version", 201);
+			record.version = xml.getIntAttribute("version", KeyStore.VER_2_0_1);
 			KeyInfo info = new KeyInfo();
 			record.keyInfo = info;
 			info.key_alias = xml.getStringAttribute("alias");
@@ -84,10 +84,10 @@ namespace Garrevik.Handy.Security
 			record.created = System.DateTime.ParseExact(xml.getStringAttribute("created"), "F", provider);
 
 			XMLElement sys = xml.getSingleNode("System");
-			String val = sys.getStringAttribute("id", "-1");
+			String systemId = sys.getStringAttribute("id", "-1");
 			try
 			{
-				info.system_id = System.Convert.ToInt32(val);
+				info.system_id = System.Convert.ToInt32(systemId);
 			}
 			catch (System.FormatException e)
 			{
@@ -126,9 +126,9 @@ namespace Garrevik.Handy.Security
 			protected internal  XMLElement xml;
 			public  abstract AlgParamSpec parse();
 			public  abstract XMLElement format();
-			protected internal AlgParamsFormat(AlgParamSpec params_Renamed)
+			protected internal AlgParamsFormat(AlgParamSpec algParams)
 			{
-				cryptoParams = params_Renamed;
+				cryptoParams = algParams;
 			}
 			protected internal AlgParamsFormat(XMLElement xml)
 			{
@@ -185,7 +185,7 @@ namespace Garrevik.Handy.Security
 		/// </summary>
 		private class GOST3410ParamsFormat:AlgParamsFormat
 		{
-			public GOST3410ParamsFormat(GOST3410ParamsWrapper params_Renamed):base(params_Renamed)
+			public GOST3410ParamsFormat(GOST3410ParamsWrapper algParams):base(algParams)
 			{
 			}
 
@@ -195,8 +195,8 @@ namespace Garrevik.Handy.Security
 			/// <param name="xml">XML-описание параметров алгоритма</param>
 			public GOST3410ParamsFormat(XMLElement xml):base(xml)
 			{
-				String straName = xml.getStringAttribute("name");
-				if (!"GOST".Equals(straName) && !"GOST R 34.10-94".Equals(straName))
+				String algName = xml.getStringAttribute("name");
+				if (!"GOST".Equals(algName) && !"GOST R 34.10-94".Equals(algName))
 				{
 					throw new System.ArgumentException("" + xml);
 				}
@@ -251,8 +251,8 @@ namespace Garrevik.Handy.Security
 		/// </summary>
 		private class GOST3410ECParamsFormat:AlgParamsFormat
 		{
-			public GOST3410ECParamsFormat(GOST3410ECParamsWrapper params_Renamed)
-				: base(params_Renamed)
+			public GOST3410ECParamsFormat(GOST3410ECParamsWrapper algParams)
+				: base(algParams)
 			{
 			}
 
@@ -263,8 +263,8 @@ namespace Garrevik.Handy.Security
 			public GOST3410ECParamsFormat(XMLElement xml)
 				: base(xml)
 			{
-				String straName = xml.getStringAttribute("name");
-				if (!"GOST R 34.10-2001".Equals(straName))
+				String algName = xml.getStringAttribute("name");
+				if (!"GOST R 34.10-2001".Equals(algName))
 				{
 					throw new System.ArgumentException("" + xml);
 				}
