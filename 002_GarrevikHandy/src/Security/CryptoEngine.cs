@@ -41,7 +41,7 @@ namespace Garrevik.Handy.Security
 			{
 				throw new System.ArgumentException("null keystore file name");
 			}
-			this.ks = loadKeystore0(fileName, ksPass);
+			this.ks = readKeystore(fileName, ksPass);
 			this.keystoreFullPath = fileName;
 			if (ksPass != null)
 			{
@@ -55,7 +55,7 @@ namespace Garrevik.Handy.Security
 			this.keyInfo = null;
 			this.keyPass = null;
 		}
-		private  KeyStore loadKeystore0(System.String fileName, char[] ksPass)
+		private  KeyStore readKeystore(System.String fileName, char[] ksPass)
 		{
 			using(FileStream inputStream = new FileStream(fileName, FileMode.Open))
 			{
@@ -85,9 +85,9 @@ namespace Garrevik.Handy.Security
 				throw new System.NullReferenceException("keystore not loaded");
 			}
 
-			var prKey=ks.getKey(alias,keyPass);
+			var privateKey=ks.getKey(alias,keyPass);
 			bool isEC = false;
-			isEC = prKey.GetAlgParams() is GOST3410ECParamsWrapper;
+			isEC = privateKey.GetAlgParams() is GOST3410ECParamsWrapper;
 			if (isEC)
 			{
 				swapByteOrder = true;
@@ -161,7 +161,7 @@ namespace Garrevik.Handy.Security
 			{
 				throw new System.NullReferenceException("key not selected");
 			}
-			KeyStore tempKs = loadKeystore0(keystoreFullPath, ksPass);
+			KeyStore tempKs = readKeystore(keystoreFullPath, ksPass);
 			KeyInfo tempInfo = tempKs.getKeyInfo(keyInfo.key_alias);
 			if (tempInfo.key_id != keyInfo.key_id)
 			{
@@ -178,8 +178,7 @@ namespace Garrevik.Handy.Security
 				Utils.swapByteOrder(digestData, 0, digestData, 0, digestData.Length,digestData.Length);
 			}
 
-			byte[] sign = this.signEngine.sign(digestData);
-			return sign;
+			return this.signEngine.sign(digestData);
 		}
 		public void  getRandomBytes(byte[] bytes)
 		{
@@ -210,7 +209,7 @@ namespace Garrevik.Handy.Security
 				throw new System.NullReferenceException("key not selected");
 			}
 
-			KeyStore tempKs = loadKeystore0(keystoreFullPath, ksPass);
+			KeyStore tempKs = readKeystore(keystoreFullPath, ksPass);
 			KeyInfo tempInfo = tempKs.getKeyInfo(keyInfo.key_alias);
 			if (tempInfo.key_id != keyInfo.key_id)
 			{
@@ -219,12 +218,12 @@ namespace Garrevik.Handy.Security
 			PrivateKey privateKey = tempKs.getKey(tempInfo.key_alias, keyPass);
 
 
-			Digest digestEngine = CryptoFactory.getInstance().getDigestEngine();
-			digestEngine.init(new byte[32]);
+			Digest digest = CryptoFactory.getInstance().getDigestEngine();
+			digest.init(new byte[32]);
 			
-			digestEngine.update(randomBytes);
-			digestEngine.update(privateKey.GetEncoded());
-			return digestEngine.doFinal();
+			digest.update(randomBytes);
+			digest.update(privateKey.GetEncoded());
+			return digest.doFinal();
 		}
 	}
 }

@@ -90,16 +90,16 @@ namespace Garrevik.Handy.Security
 			byte[] salt=new byte[32];
 			rnd.nextBytes(salt);
 
-			CryptParam sp = new CryptParam(salt, password);
+			CryptParam headerParam = new CryptParam(salt, password);
 			CryptParam bodyParam = new CryptParam(rnd);
 
 			Stream output = stream.BaseStream;
 			writeBytes(output, salt);
 
-			byte[] b = bodyParam.getBytes();
+			byte[] header = bodyParam.getBytes();
 
-			writeBytes(output, crypt(b, 0, b.Length, ENCRYPT_MODE, sp));
-			writeBytes(output, mac(b, 0, b.Length, sp));
+			writeBytes(output, crypt(header, 0, header.Length, ENCRYPT_MODE, headerParam));
+			writeBytes(output, mac(header, 0, header.Length, headerParam));
 
 			writeBytes(output, crypt(body, 0, body.Length, ENCRYPT_MODE, bodyParam));
 			writeBytes(output, mac(body, 0, body.Length, bodyParam));
@@ -198,8 +198,8 @@ namespace Garrevik.Handy.Security
 				hash.init(DIGEST_IV);
 				byte[] pass = concatenateCopies(Utils.charsToBytes(password));
 				hash.update(pass, 0, pass.Length);
-				byte[] salt2 = concatenateCopies(salt);
-				hash.update(salt2, 0, salt2.Length);
+				byte[] saltCopies = concatenateCopies(salt);
+				hash.update(saltCopies, 0, saltCopies.Length);
 				hash.update(diversifier, 0, diversifier.Length);
 				byte[] hval = hash.doFinal();
 				for (int i = 0; i < ITERATION_COUNT; i++)
