@@ -47,7 +47,7 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (((System.Object) this) == obj)
+			if (this == obj)
 			{
 				return true;
 			}
@@ -59,12 +59,11 @@ namespace Garrevik.Handy.Security.Gost
 			
 			GOST3410ECPrivateKeyWrapper other = (GOST3410ECPrivateKeyWrapper) obj;
 			
-			GOST3410ECPrivateKey thisKey = other.GetKey();
-			GOST3410ECParams thisParams = thisKey.GetParams();
-			GOST3410ECParams thatParams = key.GetParams();
+			GOST3410ECPrivateKey otherKey = other.GetKey();
+			GOST3410ECParams otherParams = otherKey.GetParams();
+			GOST3410ECParams thisParams = key.GetParams();
 			
-			bool ret = thisParams.Equals(thatParams) && Utils.equalsBlock(thisKey.GetD(), key.GetD());
-			return ret;
+			return otherParams.Equals(thisParams) && Utils.equalsBlock(otherKey.GetD(), key.GetD());
 		}
 	}
 }

@@ -55,17 +55,17 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public byte[] GetEncoded()
 		{
-			byte[] QxTemp = key.GetQx();
-			byte[] QyTemp = key.GetQy();
-			byte[] buffer = new byte[QxTemp.Length + QyTemp.Length];
-			System.Array.Copy(QxTemp, 0, buffer, 0, QxTemp.Length);
-			System.Array.Copy(QyTemp, 0, buffer, QxTemp.Length, QyTemp.Length);
+			byte[] qx = key.GetQx();
+			byte[] qy = key.GetQy();
+			byte[] buffer = new byte[qx.Length + qy.Length];
+			System.Array.Copy(qx, 0, buffer, 0, qx.Length);
+			System.Array.Copy(qy, 0, buffer, qx.Length, qy.Length);
 			return buffer;
 		}
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (((System.Object) this) == obj)
+			if (this == obj)
 			{
 				return true;
 			}
@@ -77,12 +77,11 @@ namespace Garrevik.Handy.Security.Gost
 			
 			GOST3410ECPublicKeyWrapper other = (GOST3410ECPublicKeyWrapper) obj;
 			
-			GOST3410ECPublicKey thisKey = other.GetKey();
-			GOST3410ECParams thisParams = thisKey.GetParams();
-			GOST3410ECParams thatParams = key.GetParams();
+			GOST3410ECPublicKey otherKey = other.GetKey();
+			GOST3410ECParams otherParams = otherKey.GetParams();
+			GOST3410ECParams thisParams = key.GetParams();
 			
-			bool ret = thisParams.Equals(thatParams) && Utils.equalsBlock(thisKey.GetQx(), key.GetQx()) && Utils.equalsBlock(thisKey.GetQy(), key.GetQy());
-			return ret;
+			return otherParams.Equals(thisParams) && Utils.equalsBlock(otherKey.GetQx(), key.GetQx()) && Utils.equalsBlock(otherKey.GetQy(), key.GetQy());
 		}
 	}
 }

@@ -116,7 +116,7 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (((System.Object) this) == obj)
+			if (this == obj)
 			{
 				return true;
 			}

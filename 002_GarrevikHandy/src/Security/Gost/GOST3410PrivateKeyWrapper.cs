@@ -47,7 +47,7 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (((System.Object) this) == obj)
+			if (this == obj)
 			{
 				return true;
 			}
@@ -59,12 +59,11 @@ namespace Garrevik.Handy.Security.Gost
 			
 			GOST3410PrivateKeyWrapper other = (GOST3410PrivateKeyWrapper) obj;
 			
-			GOST3410PrivateKey thisKey = other.GetKey();
-			GOST3410Params thisParams = thisKey.GetParams();
-			GOST3410Params thatParams = key.GetParams();
+			GOST3410PrivateKey otherKey = other.GetKey();
+			GOST3410Params otherParams = otherKey.GetParams();
+			GOST3410Params thisParams = key.GetParams();
 			
-			bool ret = thisParams.Equals(thatParams) && Utils.equalsBlock(thisKey.GetX(), key.GetX());
-			return ret;
+			return otherParams.Equals(thisParams) && Utils.equalsBlock(otherKey.GetX(), key.GetX());
 		}
 	}
 }

@@ -45,7 +45,7 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override bool Equals(System.Object obj)
 		{
-			if (((System.Object) this) == obj)
+			if (this == obj)
 			{
 				return true;
 			}
@@ -57,12 +57,11 @@ namespace Garrevik.Handy.Security.Gost
 			
 			GOST3410PublicKeyWrapper other = (GOST3410PublicKeyWrapper) obj;
 			
-			GOST3410PublicKey thisKey = other.GetKey();
-			GOST3410Params thisParams = thisKey.GetParams();
-			GOST3410Params thatParams = key.GetParams();
+			GOST3410PublicKey otherKey = other.GetKey();
+			GOST3410Params otherParams = otherKey.GetParams();
+			GOST3410Params thisParams = key.GetParams();
 			
-			bool ret = thisParams.Equals(thatParams) && Utils.equalsBlock(thisKey.GetY(), key.GetY());
-			return ret;
+			return otherParams.Equals(thisParams) && Utils.equalsBlock(otherKey.GetY(), key.GetY());
 		}
 	}
 }
