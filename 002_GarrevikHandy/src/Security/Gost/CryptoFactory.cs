@@ -58,7 +58,7 @@ namespace Garrevik.Handy.Security.Gost
         }
 		
         public abstract RndGen getRndGenerator();
-        private static CryptoFactory cf = null;
+        private static CryptoFactory instance = null;
         private System.String type;
 		
 		protected CryptoFactory()
@@ -67,11 +67,11 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public static CryptoFactory getInstance()
 		{
-			if (null == cf)
+			if (null == instance)
 			{
 				useInstance(STANDARD);
 			}
-			return cf;
+			return instance;
 		}
 
 		public static System.String usePreferredInstance(System.String systemType)
@@ -110,15 +110,15 @@ namespace Garrevik.Handy.Security.Gost
 				useInstance(STANDARD);
 			}
 
-            return cf.type;
+            return instance.type;
 		}
 		
 		public static void  useInstance(System.String type)
 		{
 			try
 			{
-				cf = new STDCryptoFactory();
-				cf.type = STANDARD;
+				instance = new STDCryptoFactory();
+				instance.type = STANDARD;
 			}
 			catch (System.Exception e)
 			{

@@ -9,9 +9,9 @@ namespace Garrevik.Handy.Security.Gost
 	{
 		private GOST28147CipherECB engine;
 		
-		public STDCipherECB(GOST28147CipherParams params_Renamed):base()
+		public STDCipherECB(GOST28147CipherParams cipherParams):base()
 		{
-			engine = new GOST28147CipherECB(params_Renamed);
+			engine = new GOST28147CipherECB(cipherParams);
 		}
 
         public void init(int opmode, byte[] key)

@@ -9,9 +9,9 @@ namespace Garrevik.Handy.Security.Gost
 	{
 		protected internal GOST28147CipherCTR engine;
 		
-		public STDCipherOFB(GOST28147CipherParams params_Renamed):base()
+		public STDCipherOFB(GOST28147CipherParams cipherParams):base()
 		{
-			engine = new GOST28147CipherCTR(params_Renamed);
+			engine = new GOST28147CipherCTR(cipherParams);
 		}
 		
 		public virtual void init(byte[] key, byte[] sync)

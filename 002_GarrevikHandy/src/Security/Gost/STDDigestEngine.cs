@@ -14,9 +14,9 @@ namespace Garrevik.Handy.Security.Gost
 			engine = new GOST3411Digest(param);
 		}
 		
-		public override void init(byte[] s)
+		public override void init(byte[] sync)
 		{
-			engine.Init(s);
+			engine.Init(sync);
 		}
 		
 		public override void update(byte[] m, int offset, int len)

@@ -13,10 +13,10 @@ namespace Garrevik.Handy.Security.Gost
 		private PrivateKey privateKey = null;
 		private PublicKey publicKey = null;
 		
-		public STDECKeyGenerator(GOST3410ECParams params_Renamed)
+		public STDECKeyGenerator(GOST3410ECParams cryptoParams)
 		{
 			prng = new SecurePRNG();
-			engine = new GOST3410ECKeyPairGenerator(params_Renamed, prng);
+			engine = new GOST3410ECKeyPairGenerator(cryptoParams, prng);
 		}
 		
 		public override PrivateKey GetPrivate()
