@@ -52,13 +52,13 @@ namespace Garrevik.Handy.Util
 					using (FileStream stream = new FileStream(propsFilePath, FileMode.Open, FileAccess.Read))
 					{
 						byte[] buffer = new byte[1024];
-						MemoryStream mstrm = new MemoryStream(1024);
+						MemoryStream content = new MemoryStream(1024);
 						int len = 0;
 						while ((len = stream.Read(buffer, 0, 1024)) > 0)
 						{
-							mstrm.Write(buffer, 0, len);
+							content.Write(buffer, 0, len);
 						}
-						props = decode(mstrm.ToArray());
+						props = decode(content.ToArray());
 					}
 					mutex.ReleaseMutex();
 				}
@@ -155,7 +155,7 @@ namespace Garrevik.Handy.Util
 		private byte[] encode(Hashtable props)
 		{
 			Cipher cipher = CryptoFactory.getInstance().getCipherOFB();
-			cipher.init(0, getCryptoKey(), new byte[8]);
+			cipher.init(Cipher.ENCRYPT_MODE, getCryptoKey(), new byte[8]);
 			MemoryStream outputStream = new MemoryStream();
 			Properties.Save(props,outputStream);			
 			return cipher.crypt(outputStream.ToArray());
@@ -164,12 +164,10 @@ namespace Garrevik.Handy.Util
 		private Hashtable decode(byte[] encoded)
 		{
 			Cipher cipher = CryptoFactory.getInstance().getCipherOFB();
-			cipher.init(1, getCryptoKey(), new byte[8]);
+			cipher.init(Cipher.DECRYPT_MODE, getCryptoKey(), new byte[8]);
 			byte[] decoded = cipher.crypt(encoded);
-			MemoryStream byte_stream = new MemoryStream(decoded);
-			Hashtable result = new Hashtable();
-			result = Properties.Load(byte_stream);
-			return result;
+			MemoryStream stream = new MemoryStream(decoded);
+			return Properties.Load(stream);
 		}
 	}
 }
