@@ -40,7 +40,7 @@ namespace Garrevik.Handy.IO
 		{
 			FileSystemEventHandler handler = Changed;
 			if (handler != null)
-				handler(this, new FileSystemEventArgs((WatcherChangeTypes)(int)e.ChangeType,
+				handler(this, new FileSystemEventArgs((WatcherChangeTypes)e.ChangeType,
 					System.IO.Path.GetDirectoryName(e.FullPath), e.Name));
 		}
 	}

@@ -14,17 +14,17 @@ namespace Garrevik.Handy.Util
 
         public static Hashtable GetTickerUsers()
         {
-            Hashtable _users = new Hashtable();
+            Hashtable users = new Hashtable();
             if (!Config.HasTickerUsers())
             {
-                return _users;
+                return users;
             }
 
             using (FileStream stream = new FileStream(Config.GetBaseDir() + "\\users.txt", FileMode.Open))
             {
-                _users = Properties.Load(stream);
+                users = Properties.Load(stream);
             }
-            return _users;
+            return users;
         }
 
         public static string GetBaseDir()

@@ -115,19 +115,19 @@ namespace Garrevik.Handy.Util
 		}
 		private Hashtable load(string path)
 		{
-			Hashtable _props;
+			Hashtable props;
 			if (File.Exists(path))
 			{
 				using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
 				{
-					_props = Properties.Load(stream);
+					props = Properties.Load(stream);
 				}
 			}
 			else
 			{
 				return new Hashtable();
 			}
-			return _props;
+			return props;
 		}
 
 		public void store()

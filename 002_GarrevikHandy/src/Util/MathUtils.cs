@@ -11,9 +11,9 @@ namespace Garrevik.Handy.Util
 		{
 			byte[] aligned = new byte[size];
 			int srcPos = size - arr.Length < 0 ? arr.Length- size : 0;
-			int desPos = size - arr.Length < 0 ? 0 : size - arr.Length;
+			int destPos = size - arr.Length < 0 ? 0 : size - arr.Length;
 			int len = size - arr.Length < 0 ? size : arr.Length;
-			Array.Copy(arr, srcPos, aligned, desPos, len);
+			Array.Copy(arr, srcPos, aligned, destPos, len);
 			return aligned;
 		}
 

@@ -223,11 +223,11 @@ namespace Garrevik.Handy.Util
 			{
 				string val = (string) table[key];
 				StringBuilder sb = new StringBuilder();
-				string KEY = SaveConvert(key, true);
-				string VALUE = SaveConvert(val, false);
-				sb.Append(KEY);
+				string escapedKey = SaveConvert(key, true);
+				string escapedValue = SaveConvert(val, false);
+				sb.Append(escapedKey);
 				sb.Append("=");
-				sb.Append(VALUE);
+				sb.Append(escapedValue);
 				writer.WriteLine(sb.ToString());
 				writer.Flush();
 			}
