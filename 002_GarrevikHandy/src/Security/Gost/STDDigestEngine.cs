@@ -26,9 +26,9 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override byte[] doFinal()
 		{
-			byte[] tmp = engine.DoFinal();
-			Utils.swapByteOrder(tmp, 0, tmp, 0, tmp.Length, tmp.Length);
-			return tmp;
+			byte[] hash = engine.DoFinal();
+			Utils.swapByteOrder(hash, 0, hash, 0, hash.Length, hash.Length);
+			return hash;
 		}
 	}
 }
