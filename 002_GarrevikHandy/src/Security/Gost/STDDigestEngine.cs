@@ -14,9 +14,9 @@ namespace Garrevik.Handy.Security.Gost
 			engine = new GOST3411Digest(param);
 		}
 		
-		public override void init(byte[] s)
+		public override void init(byte[] sync)
 		{
-			engine.Init(s);
+			engine.Init(sync);
 		}
 		
 		public override void update(byte[] m, int offset, int len)
@@ -26,9 +26,9 @@ namespace Garrevik.Handy.Security.Gost
 		
 		public override byte[] doFinal()
 		{
-			byte[] tmp = engine.DoFinal();
-			Utils.swapByteOrder(tmp, 0, tmp, 0, tmp.Length, tmp.Length);
-			return tmp;
+			byte[] hash = engine.DoFinal();
+			Utils.swapByteOrder(hash, 0, hash, 0, hash.Length, hash.Length);
+			return hash;
 		}
 	}
 }
