@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
-using Garrevik.Handy.ClassGetter;
-using Garrevik.Handy.Console;
 using Garrevik.Handy.Core;
-using Garrevik.Handy.Data;
 using Garrevik.Handy.Entity;
 using Garrevik.Handy.Gui;
 using Garrevik.Handy.Lisp;

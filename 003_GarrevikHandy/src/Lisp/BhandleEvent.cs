@@ -3,7 +3,6 @@ using System.Collections;
 using System.Windows.Forms;
 
 using Garrevik.Handy.Gui;
-using Garrevik.Handy.ClassGetter;
 using Garrevik.Handy.Util;
 
 namespace Garrevik.Handy.Lisp
