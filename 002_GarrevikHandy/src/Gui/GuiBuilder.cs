@@ -238,8 +238,7 @@ namespace Garrevik.Handy.Gui
 		private static MainMenu CreateMainMenu( XmlTextReader reader, HandyForm form )
 		{
 			MainMenu menu = new MainMenu();
-			Menu childMenu = CreateMenuItems( reader, menu, form );
-			return (MainMenu)childMenu;
+			return (MainMenu)CreateMenuItems( reader, menu, form );
 		}
 		
 		private static Menu CreateMenuItems( XmlTextReader reader, Menu parent, HandyForm form )
@@ -338,30 +337,30 @@ namespace Garrevik.Handy.Gui
 			createControl( reader, container, form, ref c );
 		}
 		
-		private static Hashtable ce;
+		private static Hashtable controlTags;
 		private static void createControl( XmlTextReader reader, IContainer container, HandyForm form, ref Constraints c )
 		{
-			if( ce == null )
+			if( controlTags == null )
 			{
-				ce = new Hashtable( 36, 0.5f );
-				ce.Add( "CONSTRAINTS", 0 ) ;
-				ce.Add( "LAYOUT", 1 ) ;
-				ce.Add( "LABEL", 2 ) ;
-				ce.Add( "LINK", 3 ) ;
-				ce.Add( "TEXTAREA", 4 );
-				ce.Add( "TEXTFIELD", 5 );
-				ce.Add( "CHOICE", 6 );
-				ce.Add( "BUTTON", 7 );
-				ce.Add( "CHECKBOX", 8 );
-				ce.Add( "SEPARATOR", 9 );
-				ce.Add( "TABLE", 10 );
-				ce.Add( "LIST", 11 );
-				ce.Add( "IMG", 12 );
-				ce.Add( "TREE", 13 );
-				ce.Add( "PANEL", 14 );
-				ce.Add( "BUTTONBOX", 15 );
-				ce.Add( "UPDOWN", 16 );
-				ce.Add( "HTML", 17 );
+				controlTags = new Hashtable( 36, 0.5f );
+				controlTags.Add( "CONSTRAINTS", 0 ) ;
+				controlTags.Add( "LAYOUT", 1 ) ;
+				controlTags.Add( "LABEL", 2 ) ;
+				controlTags.Add( "LINK", 3 ) ;
+				controlTags.Add( "TEXTAREA", 4 );
+				controlTags.Add( "TEXTFIELD", 5 );
+				controlTags.Add( "CHOICE", 6 );
+				controlTags.Add( "BUTTON", 7 );
+				controlTags.Add( "CHECKBOX", 8 );
+				controlTags.Add( "SEPARATOR", 9 );
+				controlTags.Add( "TABLE", 10 );
+				controlTags.Add( "LIST", 11 );
+				controlTags.Add( "IMG", 12 );
+				controlTags.Add( "TREE", 13 );
+				controlTags.Add( "PANEL", 14 );
+				controlTags.Add( "BUTTONBOX", 15 );
+				controlTags.Add( "UPDOWN", 16 );
+				controlTags.Add( "HTML", 17 );
 			}
 			string tag;
 			TableLayout tl;
@@ -371,7 +370,7 @@ namespace Garrevik.Handy.Gui
 				{ 
 					case XmlNodeType.Element: 
 						tag = reader.Name.ToUpper();
-						object index = ce[tag];
+						object index = controlTags[tag];
 						if( index != null )
 						switch( (int)index )
 						{
@@ -441,15 +440,15 @@ namespace Garrevik.Handy.Gui
 		
 		private static NumericUpDown CreateUpDown( XmlTextReader reader, IContainer panel, HandyForm form )
 		{
-			NumericUpDown button = new NumericUpDown();
+			NumericUpDown upDown = new NumericUpDown();
 			while( reader.MoveToNextAttribute() )
 			{
 				if( reader.Name.ToUpper().Equals( "ID" ) )
-					form.AddId( reader.Value, button );
+					form.AddId( reader.Value, upDown );
 				if( reader.Name.ToUpper().Equals( "TEXT" ) )
-					button.Value = Convert.ToInt32( reader.Value );
+					upDown.Value = Convert.ToInt32( reader.Value );
 				if( reader.Name.ToUpper().Equals( "COLS" ) )
-					button.Width *= Convert.ToInt32( reader.Value );
+					upDown.Width *= Convert.ToInt32( reader.Value );
 			}
 			Constraints c = null;
 			while(reader.Read())
@@ -463,19 +462,19 @@ namespace Garrevik.Handy.Gui
 					break;
 				}
 			}
-			panel.Add( button, c );
-			return button;
+			panel.Add( upDown, c );
+			return upDown;
 		}
 
 		private static Garrevik.Handy.Windows.Forms.WebBrowser CreateWebBrowser( XmlTextReader reader, IContainer panel, HandyForm form )
 		{
-			Garrevik.Handy.Windows.Forms.WebBrowser button = new Garrevik.Handy.Windows.Forms.WebBrowser();
+			Garrevik.Handy.Windows.Forms.WebBrowser browser = new Garrevik.Handy.Windows.Forms.WebBrowser();
 			while( reader.MoveToNextAttribute() )
 			{
 				if( reader.Name.ToUpper().Equals( "ID" ) )
-					form.AddId( reader.Value, button );
+					form.AddId( reader.Value, browser );
 				if( reader.Name.ToUpper().Equals( "TEXT" ) )
-					button.DocumentText = reader.Value;
+					browser.DocumentText = reader.Value;
 			}
 			Constraints c = null;
 			while(reader.Read())
@@ -489,8 +488,8 @@ namespace Garrevik.Handy.Gui
 					break;
 				}
 			}
-			panel.Add( button, c );
-			return button;
+			panel.Add( browser, c );
+			return browser;
 		}
 
 		private static HandyButtonBox CreateButtonBox( XmlTextReader reader, IContainer panel, HandyForm form )
@@ -507,10 +506,10 @@ namespace Garrevik.Handy.Gui
 					switch( reader.Value )
 					{
 						case "LEFT":
-							box.Aling = 0;
+							box.Align = HandyButtonBox.LEFT;
 							break;
 						case "RIGHT":
-							box.Aling = 2;
+							box.Align = HandyButtonBox.RIGHT;
 							break;
 					}
 				}
@@ -572,13 +571,11 @@ namespace Garrevik.Handy.Gui
 				string attrName = reader.Name.ToUpper();
 				if( attrName.Equals( "TEXT" ) )
 				{
-					string text = reader.Value;
-					label.Text = text;
+					label.Text = reader.Value;
 				}
 				if( attrName.Equals( "COLOR" ) )
 				{
-					string s_color = reader.Value;
-					label.ForeColor = Color.FromArgb( int.Parse( s_color, System.Globalization.NumberStyles.HexNumber ) );
+					label.ForeColor = Color.FromArgb( int.Parse( reader.Value, System.Globalization.NumberStyles.HexNumber ) );
 				} else if( attrName.Equals( "ID" ) )
 				{
 					form.AddId( reader.Value, label);
@@ -615,8 +612,7 @@ namespace Garrevik.Handy.Gui
 				string attrName = reader.Name.ToUpper();
 				if( attrName.Equals( "TEXT" ) )
 				{
-					string text = reader.Value;
-					link.Text = text;
+					link.Text = reader.Value;
 				}
 				else if( attrName.Equals( "ID" ) )
 				{
@@ -862,7 +858,7 @@ namespace Garrevik.Handy.Gui
 		{
 			string text = null;
 			string id = null;
-			string ver = null;
+			string group = null;
 			while( reader.MoveToNextAttribute() )
 			{
 				string attrName = reader.Name.ToUpper();
@@ -875,13 +871,13 @@ namespace Garrevik.Handy.Gui
 						text = reader.Value;
 						break;
 					case "GROUP":
-						ver = reader.Value;
+						group = reader.Value;
 						break;
 				}
 			}
 			
 			Control cb;
-			if( ver == null )
+			if( group == null )
 			{
 				CheckBox check = new CheckBox();	
 				cb = check;
@@ -1128,8 +1124,8 @@ namespace Garrevik.Handy.Gui
 		
 		public static void CreateImage( XmlTextReader reader, IContainer panel, HandyForm form )
 		{
-			PictureBox pan = new PictureBox();
-			string text = null;
+			PictureBox picture = new PictureBox();
+			string src = null;
 			string id = null;
 			
 			while( reader.MoveToNextAttribute() )
@@ -1141,19 +1137,19 @@ namespace Garrevik.Handy.Gui
 				}
 				if( attrName.Equals( "SRC" ) )
 				{
-					text = reader.Value;
+					src = reader.Value;
 				}
 				if( id != null )
-					form.AddId( id, pan );
-				if( text != null )
+					form.AddId( id, picture );
+				if( src != null )
 				{
-					Bitmap image = ImageLoader.LoadBitmap( text );
+					Bitmap image = ImageLoader.LoadBitmap( src );
 					if( image != null )
 					{
-						pan.Image = image;
-						pan.ClientSize = image.Size;
-						pan.Size = image.Size;
-						pan.SizeMode = PictureBoxSizeMode.CenterImage;
+						picture.Image = image;
+						picture.ClientSize = image.Size;
+						picture.Size = image.Size;
+						picture.SizeMode = PictureBoxSizeMode.CenterImage;
 					}
 				}
 			} 
@@ -1170,7 +1166,7 @@ namespace Garrevik.Handy.Gui
 					break;
 				}
 			}
-			panel.Add( pan, con );	
+			panel.Add( picture, con );	
 		}
 	}
 }

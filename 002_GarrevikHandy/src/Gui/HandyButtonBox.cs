@@ -241,7 +241,7 @@ namespace Garrevik.Handy.Gui
 			}
 		}
 			
-		public int Aling 
+		public int Align 
 		{
 			set
 			{
