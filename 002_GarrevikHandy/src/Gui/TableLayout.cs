@@ -78,7 +78,7 @@ namespace Garrevik.Handy.Gui {
 		//=======================================
 
 		public void AddLayoutComponent(object comp, object constraint) {
-			// Rejected at once, because AssignPrefferedSizes and Arrange cast every stored
+			// Rejected at once, because AssignPreferredSizes and Arrange cast every stored
 			// constraint to Constraints.
 			if (constraint == null) {
 				throw new Exception("Constraint is null");
@@ -101,9 +101,9 @@ namespace Garrevik.Handy.Gui {
 		}
 
 		/// <summary>
-		/// Both ends of the span are included, so with the same sizes GetWidht(1, 2) = 90.
+		/// Both ends of the span are included, so with the same sizes GetWidth(1, 2) = 90.
 		/// </summary>
-		public int GetWidht(int colBegin, int colEnd) {
+		public int GetWidth(int colBegin, int colEnd) {
 			int width = 0;
 			int[] colSizes = cr[C];
 			for (int i = colBegin; i <= colSizes.Length && i <= colEnd; i++) {
@@ -132,7 +132,7 @@ namespace Garrevik.Handy.Gui {
 
 		/// <summary>
 		/// Totals all cell sizes, gaps included after LayoutContainer. A nested layout reports its
-		/// size to CalculatePrefferedSize through this, and it needs cr to be filled first.
+		/// size to CalculatePreferredSize through this, and it needs cr to be filled first.
 		/// </summary>
 		public Size GetOverallSize() {
 			Size size = new Size(0, 0);
@@ -159,20 +159,20 @@ namespace Garrevik.Handy.Gui {
 			int width = size.Width - cr[C].Length * hgap;
 			int height = size.Height - cr[R].Length * vgap;
 
-			// Controls are measured first because AssignPrefferedSizes reads their Size, and fixed
+			// Controls are measured first because AssignPreferredSizes reads their Size, and fixed
 			// and preferred cells must be set before AssignFillSize subtracts them. For example,
 			// with width 240, hgap 2, a fixed column of 60, a PREFERRED column whose widest
 			// control is 50 and a FILL column: 234 is available, and the columns get 58, 50 and
 			// 126. After the gaps are added they are 60, 52 and 128, totalling 240.
-			CalculateControlsPrefferedSizes();
-			AssignAbsoluteSizes(0, hgap);
-			AssignAbsoluteSizes(1, vgap);
-			AssignPrefferedSizes(0);
-			AssignPrefferedSizes(1);
-			AssignFillSize(0, width);
-			AssignFillSize(1, height);
-			CalculateOffset(0, hgap);
-			CalculateOffset(1, vgap);
+			CalculateControlsPreferredSizes();
+			AssignAbsoluteSizes(C, hgap);
+			AssignAbsoluteSizes(R, vgap);
+			AssignPreferredSizes(C);
+			AssignPreferredSizes(R);
+			AssignFillSize(C, width);
+			AssignFillSize(R, height);
+			CalculateOffset(C, hgap);
+			CalculateOffset(R, vgap);
 			Arrange();
 
 			GetOverallSize();
@@ -184,17 +184,17 @@ namespace Garrevik.Handy.Gui {
 			graphics = null;
 		}
 
-		private void CalculateControlsPrefferedSizes() {
+		private void CalculateControlsPreferredSizes() {
 			foreach (Control component in components) {
-				Size prefferedSize = CalculatePrefferedSize(component);
+				Size preferredSize = CalculatePreferredSize(component);
 				// Each control is first resized to its content; Arrange may later shrink or
 				// stretch it.
-				component.Width = prefferedSize.Width;
-				component.Height = prefferedSize.Height;
+				component.Width = preferredSize.Width;
+				component.Height = preferredSize.Height;
 			}
 		}
 
-		public Size CalculatePrefferedSize(Control control) {
+		public Size CalculatePreferredSize(Control control) {
 			// Controls of any other type keep their current size.
 			Size result = control.Size;
 			if (control is Label || control is HandyLink) {
@@ -244,7 +244,7 @@ namespace Garrevik.Handy.Gui {
 			}
 		}
 
-		private void AssignPrefferedSizes(int z) {//z - 0 - столбцы, 1 - строки
+		private void AssignPreferredSizes(int z) {//z - 0 - столбцы, 1 - строки
 			int[] initSizes = initCR[z];
 			for (int i = 0; i < initSizes.Length; i++) {
 				if (initSizes[i] == PREFERRED) {
@@ -267,27 +267,27 @@ namespace Garrevik.Handy.Gui {
 
 
 							//calculate size
-							int rowOrColNumber = 0;
+							int preferredCount = 0;
 							// Fixed cells in the span are subtracted from the control's size, and
 							// the PREFERRED cells are counted; a FILL cell anywhere in the span
 							// excludes the control. For example, width 100 spanning a fixed 20 and
 							// two PREFERRED columns gives (100 - 20) / 2 = 40 for each.
 							for (int j = p1; j <= p2; j++) {
-								int channel = initSizes[j];
-								if (channel == PREFERRED) {
-									rowOrColNumber++;
-								} else if (channel == FILL) {
+								int cellSize = initSizes[j];
+								if (cellSize == PREFERRED) {
+									preferredCount++;
+								} else if (cellSize == FILL) {
 									needStop = true;
 									break;
 								} else {
 									// This subtracts the specification value from initSizes, not
 									// the gap-reduced size held in cr.
-									size -= channel;
+									size -= cellSize;
 								}
 							}
 
 							if (!needStop) {
-								size = size / rowOrColNumber;
+								size = size / preferredCount;
 								if (maxSize < size) {
 									maxSize = size;
 								}
@@ -305,19 +305,19 @@ namespace Garrevik.Handy.Gui {
 		private void AssignFillSize(int z, int availableSize) {
 			// These early returns leave FILL cells at 0 when no space is left.
 			if (availableSize <= 0) return;
-			int emptys = 0;
+			int fillCount = 0;
 			for (int i = 0; i < initCR[z].Length; i++) {
 				if (initCR[z][i] == FILL) {
-					emptys++;
+					fillCount++;
 				} else {
 					availableSize -= cr[z][i];
 				}
 			}
 			if (availableSize <= 0) return;
-			if (emptys == 0) return;
+			if (fillCount == 0) return;
 			// Integer division drops the remainder; for example, 125 shared by two FILL cells
 			// gives 62 each.
-			int sizePerOne = availableSize / emptys;
+			int sizePerOne = availableSize / fillCount;
 
 			for (int i = 0; i < initCR[z].Length; i++) {
 				if (initCR[z][i] == FILL) {
@@ -345,7 +345,7 @@ namespace Garrevik.Handy.Gui {
 				component.Left = GetX(pos[0]) + hGap;
 
 
-				int maxWidth = GetWidht(pos[0], pos[2]) - hgap;
+				int maxWidth = GetWidth(pos[0], pos[2]) - hgap;
 				// The control is clamped to its span before alignment, so alignment offsets are
 				// never negative.
 				if (component.Width > maxWidth) {
@@ -428,7 +428,7 @@ namespace Garrevik.Handy.Gui {
 								if (reader.Name.ToUpper().Equals("NAME")) {
 									strParam = reader.Value.ToUpper();
 								} else if (reader.Name.ToUpper().Equals("VALUE")) {
-									strValue = reader.Value.ToUpper(); ;
+									strValue = reader.Value.ToUpper();
 								}
 							}
 							// Names and values are upper-cased, so <PARAM NAME="cols"
@@ -442,11 +442,11 @@ namespace Garrevik.Handy.Gui {
 								// Gaps are scaled by FitCoordinate in the same way as numeric cell
 								// sizes.
 								vgap = GuiBuilder.FitCoordinate(vgap);
-								result.vgap = Convert.ToInt32(vgap);
+								result.vgap = vgap;
 							} else if (strParam.Equals("HGAP")) {
 								int hgap = Convert.ToInt32(strValue);
 								hgap = GuiBuilder.FitCoordinate(hgap);
-								result.hgap = Convert.ToInt32(hgap);
+								result.hgap = hgap;
 							}
 						}
 						break;
@@ -462,7 +462,7 @@ namespace Garrevik.Handy.Gui {
 		/// </param>
 		public static int[] ReadParams(string vals) {
 			ArrayList result = new ArrayList();
-			string tmp;
+			string token;
 			int start = 0;
 			int end = 0;
 			vals = vals.ToUpper();
@@ -472,23 +472,23 @@ namespace Garrevik.Handy.Gui {
 				// after it.
 				end = vals.IndexOf(',', start);
 				if (end == -1) {
-					tmp = vals.Substring(start, vals.Length - start);
+					token = vals.Substring(start, vals.Length - start);
 				} else {
-					tmp = vals.Substring(start, end - start);
+					token = vals.Substring(start, end - start);
 					start = end + 1;
 				}
-				tmp = tmp.Trim();
+				token = token.Trim();
 				// Words other than PREFERRED or FILL are skipped, which shortens the array. An
 				// empty entry, as in "60,,FILL", has no first character and throws.
-				if (char.IsLetter(tmp[0])) {
-					if (tmp.Equals("PREFERRED")) {
+				if (char.IsLetter(token[0])) {
+					if (token.Equals("PREFERRED")) {
 						result.Add(PREFERRED);
-					} else if (tmp.Equals("FILL")) {
+					} else if (token.Equals("FILL")) {
 						result.Add(FILL);
 					}
 				} else {
 					// Numbers are scaled, so "60, fill" yields {FitCoordinate(60), FILL}.
-					int val = Convert.ToInt32(tmp);
+					int val = Convert.ToInt32(token);
 					val = GuiBuilder.FitCoordinate(val);
 					result.Add(val);
 				}
