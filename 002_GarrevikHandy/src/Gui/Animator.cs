@@ -14,7 +14,7 @@ namespace Garrevik.Handy.Gui
 		private int frames;
 		private Size frameSize;
 
-		private int animate;
+		private int frameIndex;
 		
 		private Brush brush;
 		private Timer timer;
@@ -26,19 +26,19 @@ namespace Garrevik.Handy.Gui
 			brush = new SolidBrush(Color.Black);
 		}
 		
-		public void nextFrame(Graphics g, Bitmap image, int LocalX, int LocalY, Color color)
+		public void nextFrame(Graphics g, Bitmap image, int destX, int destY, Color color)
 		{
-			int x = frameSize.Width*animate;
+			int x = frameSize.Width*frameIndex;
 
 			Rectangle srcRect = new Rectangle(x,0,frameSize.Width,frameSize.Height);
-			Rectangle destRect = new Rectangle( LocalX, LocalY, frameSize.Width, frameSize.Height );
+			Rectangle destRect = new Rectangle( destX, destY, frameSize.Width, frameSize.Height );
 
 			drawImageTransparency(g, image, destRect, srcRect, color);
 
-			animate++;
+			frameIndex++;
 
-			if ( animate == frames )
-				animate = 0;
+			if ( frameIndex == frames )
+				frameIndex = 0;
 		}
 		
 		public void drawImageTransparency(Graphics g, Bitmap image, Rectangle dest, Rectangle src, Color color)

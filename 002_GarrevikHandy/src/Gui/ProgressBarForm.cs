@@ -84,7 +84,7 @@ namespace Garrevik.Handy.Gui {
 			base.ShowDialog();
 		}
 
-		private void ProgressBarStep(object myObject, EventArgs myEventArgs) {
+		private void ProgressBarStep(object sender, EventArgs e) {
 			if (AsyncClosed) {
 				timer.Enabled = false;
 				Close();

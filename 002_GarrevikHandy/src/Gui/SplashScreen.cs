@@ -78,14 +78,14 @@ namespace Garrevik.Handy.Gui {
 		}
 
 		protected override void OnGotFocus(System.EventArgs e) {
-			HoldnOnNonFullScreanMode();
+			CenterInWorkingArea();
 		}
 
 		/// <summary>
-		/// Runs on every animator tick. This is where a cancel set by StilusClick, or by another
+		/// Runs on every animator tick. This is where a cancel set by StylusClick, or by another
 		/// thread through AsyncClosed, takes effect.
 		/// </summary>
-		protected void RepaintForm(object myObject, EventArgs myEventArgs) {
+		protected void RepaintForm(object sender, EventArgs e) {
 			if (AsyncClosed) {
 				drawer.doAnimate(false);
 				Close();
@@ -94,16 +94,16 @@ namespace Garrevik.Handy.Gui {
 			Invalidate();
 		}
 
-		protected void HoldnOnNonFullScreanMode() {
+		protected void CenterInWorkingArea() {
 			// For example, a working area 240 wide and a realSize width of 200 give x = 20.
 			int x = (Screen.PrimaryScreen.WorkingArea.Width - realSize.Width) / 2;
 			int y = (Screen.PrimaryScreen.WorkingArea.Height - realSize.Height) / 2;
 
 			IntPtr hWnd = Win32Window.FromControl(this).Handle;
-			int current = Win32Window.GetWindowLong(hWnd, Win32Window.GWL_STYLE);
+			int style = Win32Window.GetWindowLong(hWnd, Win32Window.GWL_STYLE);
 			// The style is written back unchanged, and the window is then moved to the centre of
 			// the working area at realSize.
-			Win32Window.SetWindowLong(hWnd, Win32Window.GWL_STYLE, current);
+			Win32Window.SetWindowLong(hWnd, Win32Window.GWL_STYLE, style);
 			Win32Window.MoveWindow(hWnd, x, y, realSize.Width, realSize.Height);
 		}
 
@@ -140,10 +140,10 @@ namespace Garrevik.Handy.Gui {
 
 			// For example, if FitCoordinate(12) returns 12, rects[1].Y is 40 and the process image
 			// is 50 high, the two lines are drawn at y 102 and 114.
-			int graduation = GuiBuilder.FitCoordinate(12);
-			int contantY = rects[1].Y + images[1].Height + graduation;
-			drawer.drawCenteredLabel("Подождите,", backGraphics, realSize.Width, contantY);
-			drawer.drawCenteredLabel("идет запрос информации", backGraphics, realSize.Width, contantY + graduation);
+			int lineSpacing = GuiBuilder.FitCoordinate(12);
+			int textY = rects[1].Y + images[1].Height + lineSpacing;
+			drawer.drawCenteredLabel("Подождите,", backGraphics, realSize.Width, textY);
+			drawer.drawCenteredLabel("идет запрос информации", backGraphics, realSize.Width, textY + lineSpacing);
 
 			// The clip is set last so that the static drawing above covers the whole buffer; after
 			// this, only rects[1] can be changed.
@@ -160,11 +160,11 @@ namespace Garrevik.Handy.Gui {
 			MaximizeBox = false;
 			ControlBox = false;
 			MinimizeBox = false;
-			MouseDown += new MouseEventHandler(StilusClick);
-			HoldnOnNonFullScreanMode();
+			MouseDown += new MouseEventHandler(StylusClick);
+			CenterInWorkingArea();
 		}
 
-		private void StilusClick(object sender, MouseEventArgs e) {
+		private void StylusClick(object sender, MouseEventArgs e) {
 			// The !AsyncClosed test makes repeated taps call canceler only once. canceler runs
 			// before the flag is set, so the form is still open while it executes.
 			if (rects[2].Contains(e.X, e.Y) && !AsyncClosed) {
