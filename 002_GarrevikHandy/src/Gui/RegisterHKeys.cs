@@ -16,7 +16,7 @@ namespace Garrevik.Handy.Gui
         {
             if (m.Msg != 0x0100 || m.WParam.ToInt32() != (int)Keys.Enter)
                 return false;
-            Win32Window.SendMessage(hWnd, 0x0312, m.WParam.ToInt32(), 0);
+            Win32Window.SendMessage(hWnd, StatusBarMessageWindow.WM_HOTKEY, m.WParam.ToInt32(), 0);
             return true;
         }
 

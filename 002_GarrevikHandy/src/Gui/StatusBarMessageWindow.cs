@@ -10,12 +10,12 @@ namespace Garrevik.Handy.Gui
     public class StatusBarMessageWindow : MessageWindow
     {
         public const int WM_HOTKEY = 0x0312;
-        HandyStatusBar example;
+        HandyStatusBar statusBar;
 
-        public StatusBarMessageWindow(HandyStatusBar example)
+        public StatusBarMessageWindow(HandyStatusBar statusBar)
             : base()
         {
-            this.example = example;
+            this.statusBar = statusBar;
         }
 
         protected override void WndProc(ref Message msg)
@@ -23,12 +23,12 @@ namespace Garrevik.Handy.Gui
             switch (msg.Msg)
             {
                 case WM_HOTKEY:
-                    example.ButtonPressed(msg.WParam.ToInt32());
+                    statusBar.ButtonPressed(msg.WParam.ToInt32());
                     break;
 
-                case 6025:
-                    bool refresh = (msg.WParam.ToInt32() == 1);
-                    example.ChangeState(refresh);
+                case Garrevik.Handy.Net.NetworkManager.WM_CHANGE_STATUS:
+                    bool online = (msg.WParam.ToInt32() == 1);
+                    statusBar.ChangeState(online);
                     break;
 
                 default:
