@@ -219,7 +219,7 @@ namespace Garrevik.Handy.Gui {
 				vScrollBar.Visible = false;
 			}
 				
-			int rowdist = rowDist/2;
+			int halfRowDist = rowDist/2;
 				
 			// actually draw each item
 				
@@ -247,7 +247,7 @@ namespace Garrevik.Handy.Gui {
 				} else if(stripeline) {
 					graphics.FillRectangle(brushRow, 0, selectipad, Width, selectih);
 				}
-				ypad += rowdist;
+				ypad += halfRowDist;
 					
 				// item.paint will return the item's height (in other words,
 				// its the bottom y-cood that we need to increment ypad by
@@ -258,7 +258,7 @@ namespace Garrevik.Handy.Gui {
 					break;
 				}
 					
-				ypad += rowdist;
+				ypad += halfRowDist;
 				stripeline = !stripeline;
 			}
 				
@@ -481,7 +481,7 @@ namespace Garrevik.Handy.Gui {
 			 * Sets column format to each cell in the  row.
 			 */
 			public void SetColumns(ArrayList columns){
-				collums = columns;
+				this.columns = columns;
 				changed = true;
 			}
 				
@@ -511,7 +511,7 @@ namespace Garrevik.Handy.Gui {
 					GetHeight(graphics, font);
 				}			
 				// this is kinda tricky
-				IEnumerator en = collums.GetEnumerator();
+				IEnumerator en = columns.GetEnumerator();
 				int lastFormat = 0;
 				int remainWidth = listWidth;
 				int i = 0;
@@ -541,7 +541,7 @@ namespace Garrevik.Handy.Gui {
 				
 			private void SetWidth (int begin, int width ){
 				int i=-1;
-				IEnumerator en = collums.GetEnumerator();
+				IEnumerator en = columns.GetEnumerator();
 				while(en.MoveNext()){
 					i++;
 					if (i >= begin){
@@ -573,8 +573,8 @@ namespace Garrevik.Handy.Gui {
 					
 				int lineIndex = 0;
 					
-				IEnumerator en = collums.GetEnumerator();
-				for (int i = 0; i < collums.Count; i++){
+				IEnumerator en = columns.GetEnumerator();
+				for (int i = 0; i < columns.Count; i++){
 					en.MoveNext();
 					Column column = (Column)en.Current;
 					Object value = content[column.ID];
@@ -583,7 +583,7 @@ namespace Garrevik.Handy.Gui {
 						String s = (String)value;
 						int strwidth = graphics.MeasureString(s, font).ToSize().Width;
 						if (strwidth < colwidth){
-							int dx = halign(column, strwidth);
+							int dx = AlignOffset(column, strwidth);
 							graphics.DrawString(s, font, brush, (float)(x+dx), (float)(y));
 						} else {
 							s = HandyLabel.GetInscribedStr(graphics, font, s, colwidth);
@@ -592,7 +592,7 @@ namespace Garrevik.Handy.Gui {
 					} else if ( value is Image ){
 						Image img = (Image)value;
 						Size imgsize = img.Size;
-						int dx = halign(column, imgsize.Width);
+						int dx = AlignOffset(column, imgsize.Width);
 						Rectangle imageRect = new Rectangle(	x+dx, y,	imgsize.Width, imgsize.Height);
 						using (ImageAttributes attr = new ImageAttributes()) {
 							attr.SetColorKey(transparentColor, transparentColor);
@@ -608,7 +608,7 @@ namespace Garrevik.Handy.Gui {
 				return rowHeight;
 			}
 				
-			private static int halign (Column c, int w){
+			private static int AlignOffset (Column c, int w){
 				int aw = c.Width;
 				switch (c.HorizontalAlign){
 					case Column.Align.Center:
@@ -630,7 +630,7 @@ namespace Garrevik.Handy.Gui {
 			 */
 			private int GetHeight(Graphics graphics, Font font){
 				int linecount = 1;
-				IEnumerator en = collums.GetEnumerator();
+				IEnumerator en = columns.GetEnumerator();
 				while ( en.MoveNext() ){
 					if ( ((Column)en.Current).GetFormat() == Column.ColumnFormat.Last )
 						linecount++;
@@ -640,7 +640,7 @@ namespace Garrevik.Handy.Gui {
 				int lineIndex = 0;
 				int maxHeight = 0;
 					
-				foreach (Column col in collums) {
+				foreach (Column col in columns) {
 					Size s = new Size(0, 0);
 						
 					Object value = content[col.ID];
@@ -671,7 +671,7 @@ namespace Garrevik.Handy.Gui {
 				return height;
 			}
 
-			private ArrayList collums;
+			private ArrayList columns;
 			private int height;
 			private int[] lineHeight;
 			private bool changed;
