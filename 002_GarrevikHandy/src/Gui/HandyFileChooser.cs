@@ -117,8 +117,8 @@ namespace Garrevik.Handy.Gui
 			MinimizeBox = false;
 
 			pathLabel = new Label();			
-			Size textFiledSize = HandyThemeConstants.DEFAULT_TEXTFIELD_SIZE; 			
-			int pathLabelHeight = textFiledSize.Height;
+			Size textFieldSize = HandyThemeConstants.DEFAULT_TEXTFIELD_SIZE; 			
+			int pathLabelHeight = textFieldSize.Height;
 			pathLabel.Width = this.Width;
 			pathLabel.Height = pathLabelHeight ;
 			pathLabel.ForeColor = SystemColors.ControlDark;			
@@ -190,8 +190,7 @@ namespace Garrevik.Handy.Gui
 			{
 				Hashtable item = new Hashtable();
 				item["NAME"] = "..";                
-				String icon = "folder";
-				item["ICON"] = icon;                 
+				item["ICON"] = "folder";                 
 				item["SIZE"] = " ";				
 				item["FILE_SYSTEM_INFO"] = parent;
 				lvFiles.AddItem(item);
@@ -200,8 +199,7 @@ namespace Garrevik.Handy.Gui
 			{
 				Hashtable item = new Hashtable();
 				item["NAME"] = dir.Name;                
-				String icon = "folder";                 
-				item["ICON"] = icon;                 
+				item["ICON"] = "folder";                 
 				item["SIZE"] = " ";				
 				item["FILE_SYSTEM_INFO"] = dir;					
 				lvFiles.AddItem(item);

@@ -55,8 +55,7 @@ namespace Garrevik.Handy.Gui
 		}		
 		public void Init()
 		{			
-			bool b = (tabControl != null);			
-			if(b)
+			if(tabControl != null)
 			{
 				tabControl.Width = ClientSize.Width;
 				if(showStatusBar)
@@ -249,8 +248,8 @@ namespace Garrevik.Handy.Gui
 			TabControl.TabPageCollection col = tabControl.TabPages;
 			for(int i = 0; i < col.Count; i++)
 			{
-				HandyTabPage ht = (HandyTabPage)col[i];
-				if(ht.ID == tabID)
+				HandyTabPage tab = (HandyTabPage)col[i];
+				if(tab.ID == tabID)
 				{
 					tabControl.TabPages.RemoveAt(i);
 					return;
@@ -296,10 +295,10 @@ namespace Garrevik.Handy.Gui
 			ArrayList al = new ArrayList();
 			foreach(Object key in id2control.Keys)
 			{
-				Object controldId = id2control[key];
-				if(controldId is Control)
+				Object control = id2control[key];
+				if(control is Control)
 				{
-					al.Add(controldId);
+					al.Add(control);
 				}
 			}
 			return al; 
@@ -324,11 +323,11 @@ namespace Garrevik.Handy.Gui
 
 		public void setValidators(Hashtable validators) 
 		{
-			IDictionaryEnumerator enu2  = validators.GetEnumerator(); 
-			while(enu2.MoveNext()) 
+			IDictionaryEnumerator entries  = validators.GetEnumerator(); 
+			while(entries.MoveNext()) 
 			{                
-				string id = (string)enu2.Key;
-				Validator val = (Validator)enu2.Value; 
+				string id = (string)entries.Key;
+				Validator val = (Validator)entries.Value; 
 				Control ctrl = (Control)id2control[id];                
 				if(ctrl is MaskTextBox)
 				{
