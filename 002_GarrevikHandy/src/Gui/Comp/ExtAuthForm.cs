@@ -109,8 +109,8 @@ namespace Garrevik.Handy.Gui.Comp
 		{
 			if (canClose) return true;
 			
-			string clave=getPassword();
-			if (clave.Length==0)
+			string password=getPassword();
+			if (password.Length==0)
 			{
 				MessageBox.Show("Введите одноразовый пароль для входа в систему","Ошибка",MessageBoxButtons.OK,MessageBoxIcon.Hand,MessageBoxDefaultButton.Button1);
 				return false;

@@ -14,7 +14,7 @@ namespace Garrevik.Handy.Gui.Comp
 		private RadioButton otpRadioButton;
 		private RadioButton smsRadioButton;
 		private TextBox smsPasswordField;
-		private Button button1;
+		private Button smsButton;
 		
 		public OtpSmsAuthForm(string type, string sessionId) : base(type, sessionId)
 		{
@@ -33,7 +33,7 @@ namespace Garrevik.Handy.Gui.Comp
 			this.otpRadioButton = new System.Windows.Forms.RadioButton();
 			this.smsRadioButton = new System.Windows.Forms.RadioButton();
 			this.smsPasswordField = new System.Windows.Forms.TextBox();
-			this.button1 = new System.Windows.Forms.Button();
+			this.smsButton = new System.Windows.Forms.Button();
 
 			// 
 			// label1
@@ -92,17 +92,17 @@ namespace Garrevik.Handy.Gui.Comp
 			this.smsPasswordField.Text = "";
 			this.smsPasswordField.PasswordChar = '*';
 			//
-			// button1
+			// smsButton
 			//
-			this.button1.Location = new System.Drawing.Point(8, 232);
-			this.button1.Size = new System.Drawing.Size(224, 20);
-			this.button1.Text = "Получить по SMS";
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.smsButton.Location = new System.Drawing.Point(8, 232);
+			this.smsButton.Size = new System.Drawing.Size(224, 20);
+			this.smsButton.Text = "Получить по SMS";
+			this.smsButton.Click += new System.EventHandler(this.smsButton_Click);
 			
 			// 
 			// OtpSmsAuthForm
 			// 
-			this.Controls.Add(this.button1);
+			this.Controls.Add(this.smsButton);
 			this.Controls.Add(this.smsRadioButton);
 			this.Controls.Add(this.smsPasswordField);
 			this.Controls.Add(this.otpRadioButton);
@@ -157,7 +157,7 @@ namespace Garrevik.Handy.Gui.Comp
 				this.otpPasswordField.Text = "";
 			}
 		}
-		private void button1_Click(object sender, System.EventArgs e)
+		private void smsButton_Click(object sender, System.EventArgs e)
 		{
 			base.sendAuthSms();
 		}
