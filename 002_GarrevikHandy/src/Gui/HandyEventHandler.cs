@@ -36,21 +36,21 @@ namespace Garrevik.Handy.Gui
 			#region Creates eventsMask from names of events
 			for(int i = 0; i < eventsMask.Length; i++)
 			{
-				int maskName = -1;
+				int eventBit = -1;
 				for(int j = 0; j < EVENT_NAMES.Length; j++)
 				{
 					if(EVENT_NAMES[j].Equals(eventsMask[i]))
 					{
-						maskName = (2 << j);
+						eventBit = (2 << j);
 						break;
 					}
 				}
-				if(maskName == -1)
+				if(eventBit == -1)
 				{
 					this.eventsMask = -1;
 					break;
 				}
-				this.eventsMask |= maskName;
+				this.eventsMask |= eventBit;
 			}
 			#endregion
 			this.sourceFilter = sourceFilter;

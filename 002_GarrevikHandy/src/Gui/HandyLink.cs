@@ -13,15 +13,15 @@ namespace Garrevik.Handy.Gui
     {
         Bitmap m_bmp;
         Graphics m_graphics;
-        SolidBrush TextColor;
+        SolidBrush m_textBrush;
         Pen m_pen;
-        int TextWidth;
+        int m_textWidth;
 
         public HandyLink()
             : base()
         {
             // Stays 0 until Text changes, so before then the underline has no length.
-            this.TextWidth = 0;
+            this.m_textWidth = 0;
         }
 
         protected override void OnPaint(PaintEventArgs e)
@@ -35,8 +35,8 @@ namespace Garrevik.Handy.Gui
             // bitmap whose height is that same measure.
             int height = (int)m_graphics.MeasureString(this.Text, Font).Height;
             height--;
-            m_graphics.DrawString(this.Text, Font, TextColor, 0, 0);
-            m_graphics.DrawLine(m_pen, 0, height, TextWidth, height);
+            m_graphics.DrawString(this.Text, Font, m_textBrush, 0, 0);
+            m_graphics.DrawLine(m_pen, 0, height, m_textWidth, height);
 
             e.Graphics.DrawImage(m_bmp, 0, 0);
         }
@@ -44,11 +44,11 @@ namespace Garrevik.Handy.Gui
         protected override void OnTextChanged(EventArgs e)
         {
             // Measured apart from the bitmap, which cannot be made while the control has no size.
-            Size TextSize = GuiBuilder.MeasureString(this.Text, Font);
+            Size textSize = GuiBuilder.MeasureString(this.Text, Font);
             // Changing Size makes CreateMemoryBitmap build a new bitmap of matching size at the
             // next paint.
-            this.Size = TextSize;
-            this.TextWidth = TextSize.Width;
+            this.Size = textSize;
+            this.m_textWidth = textSize.Width;
             base.OnTextChanged(e);
         }
 
@@ -69,9 +69,9 @@ namespace Garrevik.Handy.Gui
 
         private void CreateGdiObjects()
         {
-            if (TextColor == null)
+            if (m_textBrush == null)
             {
-                TextColor = new SolidBrush(Color.Blue);
+                m_textBrush = new SolidBrush(Color.Blue);
             }
             if (m_pen == null)
             {

@@ -148,18 +148,18 @@ namespace Garrevik.Handy.Gui
             Hashtable oldModel = (Hashtable)this.model.Clone();
             this.model.Clear();
             Hashtable ht;
-            ListViewItem newOne;
+            ListViewItem newItem;
             int index;
             foreach (ListViewItem viewItem in items)
             {
                 ht = (Hashtable)oldModel[viewItem];
-                newOne = CreateItem(ht);
+                newItem = CreateItem(ht);
                 index = this.Items.IndexOf(viewItem);
                 this.Items.RemoveAt(index);
                 // Inserting at the same index keeps the order; the rebuilt item keeps the icon.
-                newOne.ImageIndex = viewItem.ImageIndex;
-                this.Items.Insert(index, newOne);
-                this.model[newOne] = ht;
+                newItem.ImageIndex = viewItem.ImageIndex;
+                this.Items.Insert(index, newItem);
+                this.model[newItem] = ht;
             }
         }
 

@@ -19,7 +19,7 @@ namespace Garrevik.Handy.Gui {
 			// if name is a thesaurus reference
 			if(name.StartsWith("resources:")) {
 				if(GuiBuilder.IS_HI_RES) {
-					name = name = name + "_hires";
+					name = name + "_hires";
 				}
 				
 				ThesaurusManager tm = ThesaurusManager.getInstance();
