@@ -208,8 +208,6 @@ namespace Garrevik.Handy.Gui
 			{
 				foreach(FileInfo file in directoryInfo.GetFiles(fileMask))
 				{
-					String text = file.Name;					
-					String icon = "file";
 					long fileSize = file.Length;
 					String sFileSize;
 					if(fileSize < 1024)
@@ -227,8 +225,8 @@ namespace Garrevik.Handy.Gui
 						sFileSize = databyte.ToString("#.00") + "M";
 					}
 					Hashtable item = new Hashtable();
-					item["NAME"] = text;
-					item["ICON"] = icon;
+					item["NAME"] = file.Name;
+					item["ICON"] = "file";
 					item["SIZE"] = sFileSize;
 					item["FILE_SYSTEM_INFO"] = file;						
 					lvFiles.AddItem(item);
