@@ -1,6 +1,5 @@
 // The small contracts the forms share: a container laid out by a TableLayout, a form that takes
-// script event handlers, the form-closed delegate (raised with the form's id), and the namespace
-// of the GUI resources (nothing in it is used).
+// script event handlers and the form-closed delegate (raised with the form's id).
 using System.Windows.Forms;
 
 namespace Garrevik.Handy
@@ -22,8 +21,4 @@ namespace Garrevik.Handy.Gui
 	}
 
 	public delegate void FormClose(object sender);
-}
-
-namespace Garrevik.Handy.Gui.Resources
-{
 }

@@ -12,7 +12,6 @@ using System.Collections;
 using System.Xml;
 using System.Drawing;
 using System.Windows.Forms;
-using Garrevik.Handy.Gui.Resources;
 
 namespace Garrevik.Handy.Gui {
 	/// <summary>
